@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace CytaZa
+{
+	/// <summary>
+	/// A script event for the OnTriggerEnter2D Unity event.
+	/// </summary>
+	[ScriptNode("Events/Unity/Component/On Unity Trigger Enter 2D", "This event occurs whenever this component has its OnTriggerEnter2D method called.", AllowInFunctions = false, Flags = ScriptNode.NodeFlags.AllowOnlyOne, UnityDocsFunction = "MonoBehaviour.OnTriggerEnter2D")]
+	sealed class OnUnityTriggerEnter2DScriptEvent : ScriptEvent
+	{
+		[ScriptPort("other", "The other collider.")]
+		private OutputPort<Collider2D> other = new OutputPort<Collider2D>();
+
+		internal void Invoke(Collider2D other)
+		{
+			// The collider is stored before firing. If the event is busy, it is overwritten
+			// without a trigger.
+			this.other.Value = other;
+
+			// Occur event.
+			this.OnEventOccured();
+		}
+	}
+}

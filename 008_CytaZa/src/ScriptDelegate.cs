@@ -1,0 +1,7 @@
+namespace CytaZa
+{
+    /// <summary>
+    /// Callback raised with the affected script.
+    /// </summary>
+    public delegate void ScriptDelegate(Script script);
+}

@@ -1,0 +1,23 @@
+namespace CytaZa
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    /// <summary>
+    /// Outputs the label's flexible width for layout, or 0 when no label is given; always
+    /// completes.
+    /// </summary>
+    public sealed class TextGetFlexibleWidth : ScriptAction
+    {
+        public InputPort<Text> text = new InputPort<Text>();
+        public OutputPort<float> result = new OutputPort<float>();
+
+        protected override void OnExecuted()
+        {
+            var target = text.GetValue();
+            if (target != null) result.Value = target.flexibleWidth;
+            else result.Value = 0;
+            SetAsDone();
+        }
+    }
+}

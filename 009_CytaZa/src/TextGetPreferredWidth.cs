@@ -1,0 +1,22 @@
+namespace CytaZa
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    /// <summary>
+    /// Outputs the label's preferred layout width, or 0 when no label is given; always completes.
+    /// </summary>
+    public sealed class TextGetPreferredWidth : ScriptAction
+    {
+        public InputPort<Text> text = new InputPort<Text>();
+        public OutputPort<float> result = new OutputPort<float>();
+
+        protected override void OnExecuted()
+        {
+            var target = text.GetValue();
+            if (target != null) result.Value = target.preferredWidth;
+            else result.Value = 0;
+            SetAsDone();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using RenroFen;
+
+public enum NemieStates
+{
+    Flying,
+    Holding,
+    Dragged,
+    Tossed,
+    Walking,
+    Climbing,
+    Collecting,
+    /// <summary>
+    /// Value order matters if states are stored as integers.
+    /// </summary>
+    Behaviour,//Following behaviour
+    Reseting,
+    Despawning,
+}
