@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The fade lerps the renderer colour and hides the renderers once faded out.
 /// </summary>
-public class ColorFadeInOut : ParticlesFadeInOut
+public class ColorFadeInOut : FadeInOut
 {
     public Renderer[] renderers;
 

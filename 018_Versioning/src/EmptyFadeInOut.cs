@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class EmptyFadeInOut : ParticlesFadeInOut
+public class EmptyFadeInOut : FadeInOut
 {
     protected override void OnFadeChanged(float t)
     {

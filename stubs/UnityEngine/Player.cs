@@ -79,6 +79,9 @@ namespace UnityEngine
             Coroutines.Resume(Coroutines.Phase.Update);
             RunInvokes();
             Each("LateUpdate", running);
+            // Scripts on an object with a visible renderer hear OnWillRenderObject when a camera renders.
+            if (Object.FindObjectOfType(typeof(Camera)) != null)
+                Each("OnWillRenderObject", running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList());
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             EndFrame();
         }

@@ -36,9 +36,10 @@ namespace UnityEngine
         bool enabledValue = true;
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
         public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
-        public Material material { get; set; } = new Material((Shader)null);
+        Material[] slots = { new Material((Shader)null) };
+        public Material material { get { return slots.Length > 0 ? slots[0] : null; } set { if (slots.Length == 0) slots = new Material[1]; slots[0] = value; } }
         public Material sharedMaterial { get { return material; } set { material = value; } }
-        public Material[] materials { get { return new[] { material }; } set { material = value.Length > 0 ? value[0] : null; } }
+        public Material[] materials { get { return (Material[])slots.Clone(); } set { slots = (Material[])value.Clone(); } }
         public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
