@@ -1,5 +1,6 @@
 // Stand-in for the engine's physics, camera, animation, audio and particle types: plain holders of the
-// values the code sets (nothing is simulated, drawn or played; a raycast hits nothing).
+// values the code sets (nothing is simulated, drawn or played; Physics.Raycast hits nothing, while
+// RaycastAll and Collider.Raycast test sphere and box colliders, see Colliders.cs).
 using System;
 using System.Collections.Generic;
 
@@ -87,10 +88,10 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default(RaycastHit); return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default(RaycastHit); return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
-        public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return new RaycastHit[0]; }
+        public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, Mathf.Infinity, DefaultRaycastLayers); }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return RaycastAll(ray, maxDistance, DefaultRaycastLayers); }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return Colliders.RaycastAll(ray, maxDistance, layerMask); }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
     }
     public static partial class Physics2D
     {
@@ -159,7 +160,7 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default(RaycastHit); return false; }
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Colliders.Raycast(this, ray, out hitInfo, maxDistance); }
     }
     public partial class BoxCollider : Collider
     {
