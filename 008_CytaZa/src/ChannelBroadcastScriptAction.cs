@@ -12,14 +12,14 @@ namespace CytaZa
 		/// The channel to broadcast to.
 		/// </summary>
 		[ScriptPort("channel", "The channel to broadcast to.")]
-		[StrictString(startsWith: true, endsWith: true, numbers: false, capitals: false, lowerCaps: false, ExtraCharacters = "_")]
+		[StrictString(true, true, false, false, false, ExtraCharacters = "_")]
 		InputPort<ScriptChannel> channel = new InputPort<ScriptChannel>();
 
 		/// <summary>
 		/// The name of the message to broadcast.
 		/// </summary>
 		[ScriptPort("messageName", "The name of the message to broadcast.")]
-		[StrictString(startsWith: true, endsWith: true, numbers: false, capitals: false, lowerCaps: false, ExtraCharacters = "_")]
+		[StrictString(true, true, false, false, false, ExtraCharacters = "_")]
 		InputPort<string> messageName = new InputPort<string>("OnMessage");
 
 		/// <summary>

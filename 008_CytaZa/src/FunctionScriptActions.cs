@@ -27,7 +27,7 @@ namespace CytaZa
 		}
 
 		[ScriptPort("name", "The name of this return port.")]
-		[StrictString(startsWith: true, endsWith: true, numbers: false, capitals: false, lowerCaps: false)]
+		[StrictString(true, true, false, false, false)]
 		InputPort<string> name = new InputPort<string>();
 
 		[ScriptPort("desc", "The description of this return port.")]

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using Debug = UnityEngine.Debug;
 
 namespace CytaZa {
 	/// <summary>

@@ -91,7 +91,7 @@ namespace CytaZa
 			return null;
 		}
 
-		protected void Awake()
+		protected virtual void Awake()
 		{
 			// Ensures the tracker and background executor singletons exist before any script may
 			// need them.

@@ -136,6 +136,23 @@ namespace CytaZa
         }
 
         /// <summary>
+        /// The GUID a persistent object is registered under (the reverse of FindPersistentObject).
+        /// </summary>
+        internal static bool TryFindPersistentGuid(UnityEngine.Object obj, out Guid guid)
+        {
+            foreach (var pair in persistentObjects)
+            {
+                if (pair.Value == obj)
+                {
+                    guid = pair.Key;
+                    return true;
+                }
+            }
+            guid = Guid.Empty;
+            return false;
+        }
+
+        /// <summary>
         /// 注册所有场景引用
         /// </summary>
         internal static void RegisterSceneObjects(ReferenceDB.RefObject[] objects)

@@ -44,7 +44,7 @@ namespace CytaZa
         /// This constructor does not set OnlyAsciiLetters, ExtraCharacters or ExcludeCharacters;
         /// they keep their defaults.
         /// </summary>
-        public StrictStringAttribute(bool allowLetters, bool allowNumbers, bool allowSpecial, bool allowSpace, bool allowControl)
+        public StrictStringAttribute(bool allowLetters, bool allowNumbers, bool allowSpecial, bool allowSpace = false, bool allowControl = false)
         {
             this.allowLetters = allowLetters;
             this.allowNumbers = allowNumbers;
