@@ -121,7 +121,7 @@ namespace CytaZa
             {
                 return text;
             }
-            return "(" + GetTypeName(value.GetType()) + ")" + text;
+            return "(" + GetTypeName(value is Type ? typeof(Type) : value.GetType()) + ")" + text;
         }
 
         internal static string SerializeValue(object value, ScriptLibrary libraryScope = null)

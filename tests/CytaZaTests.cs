@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using CytaZa;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class CytaZaTests : Scene
+    {
+        /// <summary>A node block; properties are written with ' for " to keep them short.</summary>
+        static string Node(int id, string type, params string[] props)
+        {
+            return ("{\n\t'id':" + id + ",\n\t'type':'CytaZa." + type + "',\n" + string.Concat(props.Select(p => "\t" + p + ",\n")) +
+                    "\t'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
+        }
+
+        static string Call(int id, string type, string method, int next, params string[] args)
+        {
+            return Node(id, "ReflectionCallMethodScriptAction", new[] { "'reflectionType':'" + type + "'", "'methodName':'" + method + "'", "'onFinished':'" + next + "'" }.Concat(args).ToArray());
+        }
+
+        static string Stage(int index, string body, string header = "")
+        {
+            return "<stage index=" + index + " name=\"S" + index + "\">\n" + header + Node(1, "StageEntrypointScriptEvent", "'onEvent':'2'") + body + "</stage>\n";
+        }
+
+        const string Library = "<library>\n<variable name=\"base\" type=\"float\" public=\"1\" value=2.5>\n" +
+                               "<variable name=\"greeting\" type=\"string\" public=\"1\" value=\"Hello\">\n</library>\n";
+
+        static readonly string TwoStages = "<script guid=6f1c2a52-0d5e-4c1b-9a51-3f4a8e0b7c11>\n" + Library +
+            Stage(0, Call(2, "UnityEngine.Mathf", "Max(float,float)", 3, "'param-a':var(base)", "'param-b':(float)4") +
+                     Call(3, "UnityEngine.Debug", "Log(object)", 4, "'param-message':link(2:result)") + Node(4, "StageExitScriptAction")) +
+            Stage(1, Call(2, "UnityEngine.Debug", "Log(object)", 3, "'param-message':var(greeting)") + Node(3, "StageExitScriptAction")) +
+            "</script>\n";
+
+        static T Holder<T>(string text) where T : ScriptHolder
+        {
+            GameObject go = new GameObject("holder");
+            go.SetActive(false);
+            T holder = go.AddComponent<T>();
+            Set(holder, "script", new ScriptBrowser { scriptAsset = new TextAsset(text) { name = "test" } });
+            go.SetActive(true);
+            return holder;
+        }
+
+        [Fact]
+        public void ScriptComponentRunsStagesAlongLinksAndDeactivates()
+        {
+            ScriptComponent component = Holder<ScriptComponent>(TwoStages);
+            Assert.True(component.Script.IsActive);
+            Frames(3);
+            Assert.Equal(new[] { "4", "Hello" }, Log);
+            Assert.False(component.Script.IsActive);
+            Assert.False(component.enabled);
+        }
+
+        [Fact]
+        public void LibraryFunctionReturnsItsResult()
+        {
+            string function = "<function name=\"Bigger\" public=\"1\">\n" + Node(1, "FunctionEntryScriptEvent", "'onEvent':'3'") +
+                Node(2, "FuncFloatParamScriptNode", "'name':'x'") +
+                Call(3, "UnityEngine.Mathf", "Max(float,float)", 4, "'param-a':link(2:output)", "'param-b':(float)10") +
+                Node(4, "FuncFloatReturnScriptAction", "'name':'y'", "'input':link(3:result)", "'onFinished':'5'") +
+                Node(5, "FunctionExitScriptAction", "'waitOneFrame':false") + "</function>\n";
+            string text = "<script>\n" + Library.Replace("</library>", function + "</library>") +
+                Stage(0, Node(2, "ScriptFunctionNode", "'function':'Bigger'", "'param-x':var(base)", "'onFinished':'3'") +
+                         Call(3, "UnityEngine.Debug", "Log(object)", 4, "'param-message':link(2:return-y)") + Node(4, "StageExitScriptAction")) + "</script>\n";
+            Holder<ScriptComponent>(text);
+            Frames(3);
+            Assert.Equal(new[] { "10" }, Log);
+        }
+
+        [Fact]
+        public void ActivatorNavigatesAndRestartsWithStageDefaults()
+        {
+            string text = "<script>\n" + Stage(0,
+                Call(2, "UnityEngine.Debug", "Log(object)", 3, "'param-message':var(n)") +
+                Call(3, "UnityEngine.Mathf", "Max(float,float)", 4, "'param-a':var(n)", "'param-b':(float)7", "'result':var(n)") +
+                Call(4, "UnityEngine.Debug", "Log(object)", 5, "'param-message':var(n)") +
+                Node(5, "NavigateStageScriptAction", "'stageIndex':3"), "<localvar name=\"n\" type=\"float\" value=1>\n") + "</script>\n";
+            ScriptActivator activator = Holder<ScriptActivator>(text);
+            Frames(3);
+            Assert.False(activator.Script.IsActive);
+            activator.Activate();
+            Frames(3);
+            Assert.Equal(new[] { "1", "7", "1", "7" }, Log);
+        }
+
+        static string Write(string text)
+        {
+            Script script = new Script(false, false, new Guid("6f1c2a52-0d5e-4c1b-9a51-3f4a8e0b7c11"), "test", "test");
+            script.Parse(new StringReader(text));
+            StringWriter writer = new StringWriter();
+            script.Serialize(new ScriptWriter(writer), false);
+            return writer.ToString();
+        }
+
+        [Fact]
+        public void ScriptTextReadAndWrittenAgainIsTheSame()
+        {
+            string written = Write(TwoStages);
+            Assert.Equal(written, Write(written));
+            Assert.Contains("\t\"param-a\":var(base),", written);
+            Assert.Contains("\t\"param-b\":(float)4,", written);
+            Assert.Contains("\t\"param-message\":link(2:result),", written);
+            Assert.Contains("\t\"position\":\"200,0\"\n}", written.Replace("\r", ""));
+            Assert.Contains("<variable name=\"greeting\" type=\"string\" public=\"1\" value=\"Hello\">", written);
+
+            object[] values = { new Vector3(1.5f, -2f, 0.25f), new Color(1f, 0.5f, 0f, 1f), Quaternion.identity, "a, \"b\"\nc", 'x', 42,
+                                new[] { 1, 2 }, TextAnchor.LowerRight, typeof(Debug), (LayerMask)5, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 2f)) };
+            foreach (object value in values)
+            {
+                string text = ScriptUtility.SerializeBoxedValue(value, null);
+                object parsed = ScriptUtility.ParseValue(null, null, "p", text, typeof(object), false, false, null);
+                Assert.IsType(value.GetType(), parsed, false);
+                Assert.Equal(text, ScriptUtility.SerializeBoxedValue(parsed, null));
+            }
+        }
+    }
+}
