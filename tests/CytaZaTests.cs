@@ -88,6 +88,21 @@ namespace Tests
             Assert.Equal(new[] { "1", "7", "1", "7" }, Log);
         }
 
+        [Fact]
+        public void ReflectionNodesGetAndSetStaticPropertiesAndObjectFields()
+        {
+            string text = "<script>\n" + Stage(0,
+                Node(2, "ReflectionSetPropertyScriptAction", "'reflectionType':'UnityEngine.Time'", "'propertyName':'timeScale'", "'input':(float)0.5", "'onFinished':'3'") +
+                Node(3, "ReflectionGetPropertyScriptAction", "'reflectionType':'UnityEngine.Time'", "'propertyName':'timeScale'", "'onFinished':'4'") +
+                Node(4, "ReflectionSetFieldScriptAction", "'reflectionType':'UnityEngine.Vector3'", "'obj':'1,2,3'", "'fieldName':'y'", "'input':link(3:result)", "'onFinished':'5'") +
+                Node(5, "ReflectionGetFieldScriptAction", "'reflectionType':'UnityEngine.Vector3'", "'obj':link(4:result)", "'fieldName':'y'", "'onFinished':'6'") +
+                Call(6, "UnityEngine.Debug", "Log(object)", 7, "'param-message':link(5:result)") + Node(7, "StageExitScriptAction")) + "</script>\n";
+            Holder<ScriptComponent>(text);
+            Frames(2);
+            Time.timeScale = 1f;
+            Assert.Equal(new[] { "0.5" }, Log);
+        }
+
         static string Write(string text)
         {
             Script script = new Script(false, false, new Guid("6f1c2a52-0d5e-4c1b-9a51-3f4a8e0b7c11"), "test", "test");
