@@ -35,12 +35,19 @@ namespace Tests
             Stage(1, Call(2, "UnityEngine.Debug", "Log(object)", 3, "'param-message':var(greeting)") + Node(3, "StageExitScriptAction")) +
             "</script>\n";
 
-        static T Holder<T>(string text) where T : ScriptHolder
+        static readonly string Bigger = "<function name=\"Bigger\" public=\"1\">\n" + Node(1, "FunctionEntryScriptEvent", "'onEvent':'3'") +
+            Node(2, "FuncFloatParamScriptNode", "'name':'x'") +
+            Call(3, "UnityEngine.Mathf", "Max(float,float)", 4, "'param-a':link(2:output)", "'param-b':(float)10") +
+            Node(4, "FuncFloatReturnScriptAction", "'name':'y'", "'input':link(3:result)", "'onFinished':'5'") +
+            Node(5, "FunctionExitScriptAction", "'waitOneFrame':false") + "</function>\n";
+
+        static T Holder<T>(string text, Action<T> configure = null) where T : ScriptHolder
         {
             GameObject go = new GameObject("holder");
             go.SetActive(false);
             T holder = go.AddComponent<T>();
             Set(holder, "script", new ScriptBrowser { scriptAsset = new TextAsset(text) { name = "test" } });
+            configure?.Invoke(holder);
             go.SetActive(true);
             return holder;
         }
@@ -59,12 +66,7 @@ namespace Tests
         [Fact]
         public void LibraryFunctionReturnsItsResult()
         {
-            string function = "<function name=\"Bigger\" public=\"1\">\n" + Node(1, "FunctionEntryScriptEvent", "'onEvent':'3'") +
-                Node(2, "FuncFloatParamScriptNode", "'name':'x'") +
-                Call(3, "UnityEngine.Mathf", "Max(float,float)", 4, "'param-a':link(2:output)", "'param-b':(float)10") +
-                Node(4, "FuncFloatReturnScriptAction", "'name':'y'", "'input':link(3:result)", "'onFinished':'5'") +
-                Node(5, "FunctionExitScriptAction", "'waitOneFrame':false") + "</function>\n";
-            string text = "<script>\n" + Library.Replace("</library>", function + "</library>") +
+            string text = "<script>\n" + Library.Replace("</library>", Bigger + "</library>") +
                 Stage(0, Node(2, "ScriptFunctionNode", "'function':'Bigger'", "'param-x':var(base)", "'onFinished':'3'") +
                          Call(3, "UnityEngine.Debug", "Log(object)", 4, "'param-message':link(2:return-y)") + Node(4, "StageExitScriptAction")) + "</script>\n";
             Holder<ScriptComponent>(text);
@@ -101,6 +103,95 @@ namespace Tests
             Frames(2);
             Time.timeScale = 1f;
             Assert.Equal(new[] { "0.5" }, Log);
+        }
+
+        /// <summary>An event node whose event logs the text (or the output port named by link).</summary>
+        static string On(int id, string type, string message)
+        {
+            return Node(id, type, "'onEvent':'" + (id + 1) + "'") + Call(id + 1, "UnityEngine.Debug", "Log(object)", 0, "'param-message':" + message);
+        }
+
+        [Fact]
+        public void ComponentForwardsEngineMessagesToTheStageEvents()
+        {
+            string text = "<script>\n" + Stage(0, Call(2, "UnityEngine.Debug", "Log(object)", 0, "'param-message':'entry'") +
+                On(3, "OnUnityAwakeScriptEvent", "'awake'") + On(5, "OnUnityStartScriptEvent", "'start'") +
+                On(7, "OnUnityFixedUpdateScriptEvent", "'fixed'") + On(9, "OnUnityUpdateScriptEvent", "link(9:deltaTime)") +
+                On(11, "OnUnityLateUpdateScriptEvent", "'late'") + On(13, "OnUnityApplicationPauseScriptEvent", "link(13:pauseStatus)") +
+                On(15, "OnUnityLevelWasLoadedScriptEvent", "link(15:level)") + On(17, "OnUnityTriggerEnterScriptEvent", "link(17:other)") +
+                On(19, "OnUnityTriggerExit2DScriptEvent", "'exit2D'") + On(21, "OnUnityApplicationQuitScriptEvent", "'quit'")) + "</script>\n";
+            ScriptComponent component = Holder<ScriptComponent>(text);
+            Frames(1, 0.25f);
+            Assert.Equal(new[] { "entry", "awake", "start", "fixed", "0.25" }, Log);
+            Log.Clear();
+            Player.SendApplicationMessage("OnApplicationPause", true);
+            Player.RegisterLevel("extra", () => { });
+            Application.LoadLevelAdditive("extra");
+            component.SendMessage("OnTriggerEnter", component.gameObject.AddComponent<BoxCollider>());
+            component.SendMessage("OnTriggerExit2D", component.gameObject.AddComponent<Collider2D>());
+            Frames(1, 0.5f);
+            Assert.Equal(new[] { "late", "True", "0", "holder (UnityEngine.BoxCollider)", "exit2D", "fixed", "0.5" }, Log);
+            Log.Clear();
+            Player.Quit();
+            Assert.Equal(new[] { "late", "quit" }, Log);
+        }
+
+        [Fact]
+        public void ActorEventsReachTheScriptWithTheirArguments()
+        {
+            string text = "<script>\n<actor name=\"this\">\n<actor name=\"door\">\n" + Stage(0, Call(2, "UnityEngine.Debug", "Log(object)", 0, "'param-message':'entry'") +
+                Node(3, "ActorEventScriptEvent", "'actor':actor(door)", "'eventName':'Open'", "'onEvent':'4'") +
+                Call(4, "UnityEngine.Debug", "Log(object)", 0, "'param-message':link(3:argumentInt)") +
+                Node(5, "ActorEventScriptEvent", "'actor':actor(this)", "'eventName':'Knock'", "'onEvent':'6'") +
+                Call(6, "UnityEngine.Debug", "Log(object)", 0, "'param-message':link(5:argumentRaw)") +
+                Node(7, "ActorEventScriptEvent", "'actor':actor(this)", "'eventName':'Step'", "'onEvent':'8'") +
+                Call(8, "UnityEngine.Debug", "Log(object)", 0, "'param-message':link(7:argumentFloat)")) + "</script>\n";
+            ScriptComponent component = Holder<ScriptComponent>(text);
+            GameObject door = new GameObject("door");
+            door.SetActive(false);
+            Set(door.AddComponent<ScriptActorLink>(), "actorName", "door");
+            door.SetActive(true);
+            ScriptAnimationEventReceiver receiver = component.gameObject.AddComponent<ScriptAnimationEventReceiver>();
+            Set(receiver, "scriptComponent", component);
+            Frames(1);
+            Assert.Equal("door", component.Script.FindActor("door").GameObject.name);
+
+            door.GetComponent<ScriptActorLink>().SendEvent("Open;5");
+            Frames(1);
+            Assert.True(component.SendEvent("Knock", 3, 1.5f, "knock-knock"));
+            Frames(1);
+            receiver.SendMessage("SendAnimEvent", new AnimationEvent { stringParameter = "Step", floatParameter = 0.75f });
+            Frames(1);
+            Assert.Equal(new[] { "entry", "5", "knock-knock", "0.75" }, Log);
+        }
+
+        [Fact]
+        public void LookAtTurnsTowardItsTarget()
+        {
+            GameObject target = new GameObject("target");
+            target.transform.position = new Vector3(10f, 0f, 0f);
+            ScriptActorLookAt lookAt = new GameObject("looker").AddComponent<ScriptActorLookAt>();
+            lookAt.SetTarget(target.transform);
+            Frames(120);
+            Assert.True(Vector3.Distance(lookAt.transform.forward, Vector3.right) < 0.01f);
+        }
+
+        [Fact]
+        public void ChannelMessagesReachListenersWithTypedArguments()
+        {
+            string text = "<script>\n" + Stage(0, Node(2, "ChannelBroadcastScriptAction", "'channel':channel(chat)", "'messageName':'Say'", "'arg1':(string)'hi'", "'arg2':(int)2") +
+                Node(3, "ChannelMessageScriptEvent", "'channel':channel(chat)", "'messageName':'Say'", "'arg1Type':'string'", "'onEvent':'4'") +
+                Call(4, "UnityEngine.Debug", "Log(object)", 0, "'param-message':link(3:arg1)")) + "</script>\n";
+            Holder<ScriptComponent>(text);
+            ScriptChannelBroadcast broadcast = new GameObject("broadcast").AddComponent<ScriptChannelBroadcast>();
+            Set(broadcast, "channelName", "chat");
+            Set(broadcast, "messageName", "Say");
+            Frames(1);
+            broadcast.BroadcastToChannel("yo");
+            Frames(1);
+            broadcast.BroadcastToChannel(7);
+            Frames(1);
+            Assert.Equal(new[] { "hi", "yo", "Null" }, Log);
         }
 
         static string Write(string text)

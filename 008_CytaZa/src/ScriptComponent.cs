@@ -477,6 +477,9 @@ namespace CytaZa
                 // Check changed stage..
                 CheckChangedStage();
                 onApplicationQuit.Invoke();
+                // Triggers raised by the quit event run immediately, because no Update follows
+                // the quit in which they could run.
+                loadedScript.ExecuteTriggers();
             }
         }
 
@@ -895,8 +898,7 @@ namespace CytaZa
             // the method returns false and nothing is sent.
             if (loadedScript != null && componentActor != null)
             {
-                // Empty args for now...
-                return loadedScript.SendActorEvent(componentActor, eventName, 0, 0.0f, null);
+                return loadedScript.SendActorEvent(componentActor, eventName, argumentInt, argumentFloat, argumentRaw);
             }
             return false;
         }

@@ -1516,16 +1516,16 @@ namespace CytaZa
 			// Analyze special values/contants
 			for (int i = 0; i < this.tokens.Count; i++)
 			{
-				if (this.tokens[i].tokenType == TokenTypes.Value)
+				// A function name followed by '(' (such as "exp" or "ceil") is left whole for the
+				// function pass.
+				bool isFunctionCall = this.tokens[i].tokenType == TokenTypes.Value && i + 1 < this.tokens.Count && this.tokens[i + 1].tokenType == TokenTypes.BracketBegin && s_functions.ContainsKey(this.tokens[i].tokenStr);
+				if (this.tokens[i].tokenType == TokenTypes.Value && !isFunctionCall)
 				{
 					string exprStr = this.tokens[i].tokenStr;
 
 					for (int j = 0; j < s_contantNames.Length; j++)
 					{
-						// Names are tried in list order, so "pi" is looked for before "e". A run
-						// such as "exp" becomes the constant e followed by "xp". This means a
-						// function name containing "e" or "pi" is split before the function pass
-						// can see it.
+						// Names are tried in list order, so "pi" is looked for before "e".
 						int contIndex = exprStr.IndexOf(s_contantNames[j]);
 						if (contIndex != -1)
 						{

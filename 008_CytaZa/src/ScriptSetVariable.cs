@@ -91,11 +91,11 @@ namespace CytaZa
             }
             else
             {
-                Script script = ScriptManager.FindScript(parsedGuid);
-                if(script != null)
+                Script script = Script.FindScriptByName(scriptInstanceName);
+                if(script != null && script.Guid == parsedGuid)
                 {
-                    // The same name-and-type lookup is used here, on the script instance
-                    // registered under this GUID.
+                    // The same name-and-type lookup is used here, on the loaded script instance
+                    // of that name made from the script with this GUID.
                     ScriptVariable<T> existing = script.FindVariable<T>(variableName);
                     if (existing != null)
                     {

@@ -25,7 +25,7 @@ namespace UnityEngine
         public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && destroyed); }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+        public override string ToString() { return ((this as Component)?.gameObject?.name ?? name) + " (" + GetType().FullName + ")"; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b)
