@@ -194,6 +194,87 @@ namespace Tests
             Assert.Equal(new[] { "hi", "yo", "Null" }, Log);
         }
 
+        [Fact]
+        public void SceneLibraryIsFoundThroughTheScriptsDependency()
+        {
+            string library = "<library guid=2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55>\n<variable name=\"limit\" type=\"float\" public=\"1\" value=10>\n" +
+                "<variable name=\"secret\" type=\"float\" public=\"0\" value=99>\n" + Bigger.Replace("(float)10", "var(limit)") + "</library>\n";
+            GameObject db = new GameObject("ReferenceDB");
+            db.SetActive(false);
+            Set(db.AddComponent<ReferenceDB>(), "referencedLibraries", new[] { new ReferenceDB.RefLibrary("2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55", new TextAsset(library) { name = "mathlib" }) });
+            db.SetActive(true);
+            string text = "<script>\n<library>\n<dependency guid=2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55>\n</library>\n" +
+                Stage(0, Node(2, "ScriptFunctionNode", "'function':'[0].Bigger'", "'param-x':42", "'onFinished':'3'") +
+                         Call(3, "UnityEngine.Debug", "Log(object)", 4, "'param-message':link(2:return-y)") +
+                         Call(4, "UnityEngine.Debug", "Log(object)", 5, "'param-message':var([0].limit)") +
+                         Call(5, "UnityEngine.Debug", "Log(object)", 0, "'param-message':var([0].secret)")) + "</script>\n";
+            Holder<ScriptComponent>(text);
+            Frames(2);
+            Assert.Equal(new[] { "Unable to find variable [[0].secret] for [param-message].", "42", "10", "Null" }, Log);
+        }
+
+        [Fact]
+        public void FunctionsInvokedFromCodeReturnTheirResults()
+        {
+            string text = "<script>\n" + Library.Replace("</library>", Bigger.Replace("\"waitOneFrame\":false", "\"waitOneFrame\":true") + "</library>") +
+                Stage(0, Node(2, "StageExitScriptAction")) + Stage(1, "") + "</script>\n";
+            ScriptComponent component = Holder<ScriptComponent>(text);
+            ScriptInvocation invocation = component.InvokeFunction("Bigger", true, 3f);
+            Assert.False(invocation.Finished);
+            Frames(1);
+            Assert.True(invocation.Finished);
+            Assert.Equal(10f, invocation.Result);
+            invocation = component.Script.FindFunction("Bigger").Invoke(false, 12.5f);
+            Frames(1);
+            Assert.Equal(12.5f, invocation.GetResult<float>(0));
+            Assert.Throws<ArgumentException>(() => component.InvokeFunction("Bigger", true, "3"));
+        }
+
+        [Fact]
+        public void SetVariableAndComponentOverridesReachTheScriptInstance()
+        {
+            GameObject target = new GameObject("target");
+            ScriptComponent component = Holder<ScriptComponent>(TwoStages.Replace("type=\"string\" public=\"1\" value=\"Hello\"", "type=\"UnityEngine.Object\" public=\"1\""), c =>
+            {
+                Set(c, "serializedProps", new[] { new ScriptComponent.SerializedProperty("base", "7"), new ScriptComponent.SerializedProperty("greeting", "obj(0)") });
+                Set(c, "serializedObjects", new UnityEngine.Object[] { target });
+            });
+            Frames(3);
+            Assert.Equal(new[] { "7", "target (UnityEngine.GameObject)" }, Log);
+
+            ScriptSetVariable setter = new GameObject("setter").AddComponent<ScriptSetVariable>();
+            Set(setter, "guid", "6f1c2a52-0d5e-4c1b-9a51-3f4a8e0b7c11");
+            Set(setter, "variableName", "base");
+            setter.SendMessage("Awake");
+            setter.SetFloatValue(1f);
+            Assert.Equal(7f, component.Script.FindVariable("base").GetValue());
+            Set(setter, "scriptInstanceName", "holder");
+            setter.SetFloatValue(1f);
+            Assert.Equal(1f, component.Script.FindVariable("base").GetValue());
+        }
+
+        [Fact]
+        public void ExpressionsEvaluateInDoubleAndLongMode()
+        {
+            ScriptExpression expression = new ScriptExpression();
+            Assert.True(expression.Parse("exp(0) + ceil(1.2) + 2pi - pi*2 + A"));
+            expression.SetVariableValue('A', 0.5);
+            Assert.Equal(3.5, expression.ExecuteDouble(), 6);
+            Assert.True(expression.Parse("7 / 2 + max(B, 3) - e"));
+            expression.SetVariableValue('B', 4L);
+            Assert.Equal(5L, expression.ExecuteLong());
+            Assert.False(expression.Parse("sqrt(2"));
+            Assert.True(expression.HasError);
+        }
+
+        [Fact]
+        public void DefinesAreReadFromTheResourceList()
+        {
+            Assert.True(ScriptDefines.IsDefined("UNITY_STANDALONE"));
+            Assert.False(ScriptDefines.IsDefined("UNITY_EDITOR"));
+            Assert.True(ScriptDefines.EvaluteExpression("UNITY_STANDALONE && !UNITY_EDITOR"));
+        }
+
         static string Write(string text)
         {
             Script script = new Script(false, false, new Guid("6f1c2a52-0d5e-4c1b-9a51-3f4a8e0b7c11"), "test", "test");
