@@ -119,10 +119,11 @@ namespace Tests
                 On(7, "OnUnityFixedUpdateScriptEvent", "'fixed'") + On(9, "OnUnityUpdateScriptEvent", "link(9:deltaTime)") +
                 On(11, "OnUnityLateUpdateScriptEvent", "'late'") + On(13, "OnUnityApplicationPauseScriptEvent", "link(13:pauseStatus)") +
                 On(15, "OnUnityLevelWasLoadedScriptEvent", "link(15:level)") + On(17, "OnUnityTriggerEnterScriptEvent", "link(17:other)") +
-                On(19, "OnUnityTriggerExit2DScriptEvent", "'exit2D'") + On(21, "OnUnityApplicationQuitScriptEvent", "'quit'")) + "</script>\n";
+                On(19, "OnUnityTriggerExit2DScriptEvent", "'exit2D'") + On(21, "OnUnityApplicationQuitScriptEvent", "'quit'") +
+                On(23, "OnUnityEnableScriptEvent", "'enable'")) + "</script>\n";
             ScriptComponent component = Holder<ScriptComponent>(text);
             Frames(1, 0.25f);
-            Assert.Equal(new[] { "entry", "awake", "start", "fixed", "0.25" }, Log);
+            Assert.Equal(new[] { "entry", "awake", "enable", "start", "fixed", "0.25" }, Log);
             Log.Clear();
             Player.SendApplicationMessage("OnApplicationPause", true);
             Player.RegisterLevel("extra", () => { });
