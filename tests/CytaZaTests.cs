@@ -196,22 +196,27 @@ namespace Tests
         }
 
         [Fact]
-        public void SceneLibraryIsFoundThroughTheScriptsDependency()
+        public void ReferenceDBLibrariesAndObjectsAreFoundByScripts()
         {
             string library = "<library guid=2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55>\n<variable name=\"limit\" type=\"float\" public=\"1\" value=10>\n" +
                 "<variable name=\"secret\" type=\"float\" public=\"0\" value=99>\n" + Bigger.Replace("(float)10", "var(limit)") + "</library>\n";
             GameObject db = new GameObject("ReferenceDB");
             db.SetActive(false);
-            Set(db.AddComponent<ReferenceDB>(), "referencedLibraries", new[] { new ReferenceDB.RefLibrary("2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55", new TextAsset(library) { name = "mathlib" }) });
+            ReferenceDB references = db.AddComponent<ReferenceDB>();
+            Set(references, "referencedLibraries", new[] { new ReferenceDB.RefLibrary("2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55", new TextAsset(library) { name = "mathlib" }) });
+            Set(references, "referencedSceneObjects", new[] { new ReferenceDB.RefObject("11111111-2222-3333-4444-555555555555", new GameObject("lamp")) });
+            Set(references, "referencedObjects", new[] { new ReferenceDB.RefObject("66666666-7777-8888-9999-000000000000", new TextAsset("") { name = "notes" }) });
             db.SetActive(true);
             string text = "<script>\n<library>\n<dependency guid=2c7d9a41-5b3e-4f60-8d21-9e4b1a6c3f55>\n</library>\n" +
                 Stage(0, Node(2, "ScriptFunctionNode", "'function':'[0].Bigger'", "'param-x':42", "'onFinished':'3'") +
                          Call(3, "UnityEngine.Debug", "Log(object)", 4, "'param-message':link(2:return-y)") +
                          Call(4, "UnityEngine.Debug", "Log(object)", 5, "'param-message':var([0].limit)") +
-                         Call(5, "UnityEngine.Debug", "Log(object)", 0, "'param-message':var([0].secret)")) + "</script>\n";
+                         Call(5, "UnityEngine.Debug", "Log(object)", 6, "'param-message':var([0].secret)") +
+                         Call(6, "UnityEngine.Debug", "Log(object)", 7, "'param-message':scene(11111111-2222-3333-4444-555555555555)") +
+                         Call(7, "UnityEngine.Debug", "Log(object)", 0, "'param-message':asset(66666666-7777-8888-9999-000000000000)")) + "</script>\n";
             Holder<ScriptComponent>(text);
             Frames(2);
-            Assert.Equal(new[] { "Unable to find variable [[0].secret] for [param-message].", "42", "10", "Null" }, Log);
+            Assert.Equal(new[] { "Unable to find variable [[0].secret] for [param-message].", "42", "10", "Null", "lamp (UnityEngine.GameObject)", "notes (UnityEngine.TextAsset)" }, Log);
         }
 
         [Fact]
