@@ -65,6 +65,7 @@ namespace UnityEngine
                     if (f.Name == "go" || f.Name == "awoken" || f.Name == "started" || f.IsInitOnly) continue;
                     object v = f.GetValue(from);
                     if (v is Object o && map.TryGetValue(o, out Object mapped)) v = mapped;
+                    else if (v is Events.UnityEventBase e) v = e.CopyFor(t => !ReferenceEquals(t, null) && map.TryGetValue(t, out Object m) ? m : t);
                     f.SetValue(to, v);
                 }
         }

@@ -252,12 +252,13 @@ namespace UnityEngine
     public static partial class Input
     {
         static readonly Queue<string> typed = new Queue<string>();
-        /// <summary>Keyboard text typed since the last frame; the host feeds it with Feed.</summary>
+        /// <summary>Keyboard text typed since the last frame; the host feeds it with Feed, one fed text per frame
+        /// (lines piped in at once arrive as if typed one after another).</summary>
         public static string inputString { get; private set; } = "";
         public static void Feed(string text) { lock (typed) typed.Enqueue(text); }
         internal static void BeginFrame()
         {
-            lock (typed) { inputString = string.Concat(typed); typed.Clear(); }
+            lock (typed) { inputString = typed.Count > 0 ? typed.Dequeue() : ""; }
             BeginPointerFrame();
         }
         static partial void BeginPointerFrame();

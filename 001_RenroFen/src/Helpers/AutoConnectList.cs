@@ -76,7 +76,7 @@ namespace RenroFen.Helpers
 
 		void UpdateAutoConnect()
 		{
-			List<BLEDevice> devices = BLE.GetDeviceList();
+			BLEDevice[] devices = BLE.GetDeviceList();
 
 			foreach( var device in devices )
 			{

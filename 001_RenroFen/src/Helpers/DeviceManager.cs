@@ -143,7 +143,7 @@ namespace RenroFen.Helpers
                 if( scanIntervalTimer <= 0 )
                 {
 					// look for new devices
-                    List<BLEDevice> devices = BLE.GetDeviceList();
+                    BLEDevice[] devices = BLE.GetDeviceList();
                     foreach( var device in devices )
 					{
 						UpdateKnownDevice( device );
