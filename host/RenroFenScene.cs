@@ -1,6 +1,10 @@
 // The RenroFen part of the host's scene: a BLE auto-connector, the device-manager levels (built in code,
 // as their scene files hold them), and a console monitor that prints what is broadcast on the BLE and
-// NFC channels.
+// NFC channels. The native BLE libraries are mapped to their stand-in, built beside the host.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
 using CalmCentral;
 using RenroFen;
 using RenroFen.Components;
@@ -10,6 +14,19 @@ using UnityEngine.UI;
 
 static class RenroFenScene
 {
+    static readonly Dictionary<string, string> nativeLibraries = new Dictionary<string, string>
+    { { "osxble", "libnativeble.so" }, { "WindowsBLE", "libnativeble.so" }, { "__Internal", "libnativeble.so" } };
+    static bool mapped;
+
+    /// <summary>Points the native libraries the platform layers import at the stand-in (before anything starts RenroFen).</summary>
+    internal static void MapNativeLibraries()
+    {
+        if (mapped) return;
+        mapped = true;
+        NativeLibrary.SetDllImportResolver(typeof(BLE).Assembly, (name, assembly, path) =>
+            nativeLibraries.TryGetValue(name, out string file) ? NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, file)) : IntPtr.Zero);
+    }
+
     internal static void Build()
     {
         GameObject go = new GameObject("BLEAutoConnector");

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using CalmCentral;
 using RenroFen;
@@ -15,9 +17,22 @@ namespace Tests
         protected readonly List<string> Messages = new List<string>();
         ComUser listener;
 
+        [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+
+        /// <summary>Names a device file with these lines for the simulated Bluetooth adapter.</summary>
+        protected static void Devices(params string[] lines)
+        {
+            string file = Path.Combine(Application.persistentDataPath, "devices.txt");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllLines(file, lines);
+            Environment.SetEnvironmentVariable("BLE_DEVICES", file);
+            setenv("BLE_DEVICES", file, 1);
+        }
+
         /// <summary>Starts RenroFen afresh (its class constructors run again, as in a new run) with the host's scene.</summary>
         protected void Start(RuntimePlatform platform)
         {
+            global::RenroFenScene.MapNativeLibraries();
             Application.platform = platform;
             RuntimeHelpers.RunClassConstructor(typeof(BLE).TypeHandle);
             Player.Reset();

@@ -200,7 +200,7 @@ namespace RenroFen.iOS
             {
                 case iOSBLE.BleDeviceType.RalvonexReader: return BLEDeviceType.RalvonexReader;
                 case iOSBLE.BleDeviceType.RalvonexPen: return BLEDeviceType.RalvonexPen;
-                case iOSBLE.BleDeviceType.TorlaTecPen: return BLEDeviceType.TorlaTecPen;
+                case iOSBLE.BleDeviceType.TorlaTecPen: return BLEDeviceType.GolemArcanaPen;
             }
 
             return BLEDeviceType.Unknown;
@@ -212,7 +212,7 @@ namespace RenroFen.iOS
         }
 
         /// <summary>
-        /// Both OID_ASCII and OID_Short map to OID. OID_ASCII payloads are reshaped in
+        /// Both OID_ASCII and OID_Short map to RalvonexPen (the pen's OID). OID_ASCII payloads are reshaped in
         /// OnNativeDeviceData so both arrive as bytes. Unknown and out-of-range values map to
         /// Unknown.
         /// </summary>
@@ -220,11 +220,11 @@ namespace RenroFen.iOS
         {
             switch (dataType)
             {
-                case iOSBLE.BleDeviceData.Nfc_V1: return DeviceDataType.Nfc;
-                case iOSBLE.BleDeviceData.Nfc_V2: return DeviceDataType.Nfc_V2;
-                case iOSBLE.BleDeviceData.OID_ASCII: return DeviceDataType.OID;
-                case iOSBLE.BleDeviceData.OID_Short: return DeviceDataType.OID;
-                case iOSBLE.BleDeviceData.OID_GA: return DeviceDataType.OID_GA;
+                case iOSBLE.BleDeviceData.Nfc_V1: return DeviceDataType.NFCv1;
+                case iOSBLE.BleDeviceData.Nfc_V2: return DeviceDataType.NFCv2;
+                case iOSBLE.BleDeviceData.OID_ASCII: return DeviceDataType.RalvonexPen;
+                case iOSBLE.BleDeviceData.OID_Short: return DeviceDataType.RalvonexPen;
+                case iOSBLE.BleDeviceData.OID_GA: return DeviceDataType.GolemArcana;
             }
 
             return DeviceDataType.Unknown;
@@ -245,6 +245,7 @@ namespace RenroFen.iOS
 
             // Throws if the service delivers this after Uninitialize, since instance is then null.
             instance.PushEvent(new BLEDeviceTypeEvent(device, deviceType));
+            instance.PushEvent(new BLEDeviceAddressEvent(device, device.ToString()));
         }
 
         /// <summary>
@@ -318,6 +319,7 @@ namespace RenroFen.iOS
             // The type is converted here, but battery, distance and the flags pass through
             // unchanged.
             instance.PushEvent(new BLEDeviceFullEvent(device, deviceType, battery, distance, connected, connecting));
+            instance.PushEvent(new BLEDeviceAddressEvent(device, device.ToString()));
         }
 
         /// <summary>

@@ -157,10 +157,10 @@ internal sealed class RenroFenOSX : RenroFenLib
 	{
 		switch (deviceType) {
 			case OSXBLE.BleDeviceType.RalvonexReader:
-				return BLEDeviceType.Reader;
+				return BLEDeviceType.RalvonexReader;
 
 			case OSXBLE.BleDeviceType.RalvonexPen:
-				return BLEDeviceType.Pen;
+				return BLEDeviceType.RalvonexPen;
 
 			case OSXBLE.BleDeviceType.GolemArcanaPen:
 				return BLEDeviceType.GolemArcanaPen;
@@ -180,19 +180,19 @@ internal sealed class RenroFenOSX : RenroFenLib
 	{
 		switch (dataType) {
 			case OSXBLE.BleDeviceData.Nfc_V1:
-				return DeviceDataType.NFC_V1;
+				return DeviceDataType.NFCv1;
 
 			case OSXBLE.BleDeviceData.Nfc_V2:
-				return DeviceDataType.NFC_V2;
+				return DeviceDataType.NFCv2;
 
-			// Both OID encodings map to OID_SHORT because OnNativeDeviceData turns ASCII payloads
+			// Both OID encodings map to RalvonexPen (the pen's OID) because OnNativeDeviceData turns ASCII payloads
 			// into the same two-byte form.
 			case OSXBLE.BleDeviceData.OID_ASCII:
 			case OSXBLE.BleDeviceData.OID_Short:
-				return DeviceDataType.OID_SHORT;
+				return DeviceDataType.RalvonexPen;
 
 			case OSXBLE.BleDeviceData.OID_GA:
-				return DeviceDataType.OID_GOLEM;
+				return DeviceDataType.GolemArcana;
 
 			default:
 				return DeviceDataType.Unknown;
@@ -208,6 +208,7 @@ internal sealed class RenroFenOSX : RenroFenLib
 
 		BLEDeviceType bleType = ConvertDeviceType(type);
 		PushEvent(new BLEDeviceTypeEvent(device, bleType));
+		PushEvent(new BLEDeviceAddressEvent(device, device.ToString()));
 	}
 
 	private void OnNativeUpdateDeviceBattery(int device, int battery)
@@ -244,6 +245,7 @@ internal sealed class RenroFenOSX : RenroFenLib
 
 		BLEDeviceType bleType = ConvertDeviceType(type);
 		PushEvent(new BLEDeviceFullEvent(device, bleType, battery, distance, connected, connecting));
+		PushEvent(new BLEDeviceAddressEvent(device, device.ToString()));
 	}
 
 	private void OnNativeRemoveDevice(int device)

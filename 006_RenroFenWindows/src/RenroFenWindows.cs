@@ -217,8 +217,8 @@ namespace RenroFen.Windows
         {
             switch (deviceType)
             {
-                case WindowsBLE.BleDeviceType.BadanamuReader: return BLEDeviceType.BadanamuReader;
-                case WindowsBLE.BleDeviceType.BadanamuPen: return BLEDeviceType.BadanamuPen;
+                case WindowsBLE.BleDeviceType.BadanamuReader: return BLEDeviceType.RalvonexReader;
+                case WindowsBLE.BleDeviceType.BadanamuPen: return BLEDeviceType.RalvonexPen;
                 case WindowsBLE.BleDeviceType.GolemArcanaPen: return BLEDeviceType.GolemArcanaPen;
             }
             return BLEDeviceType.Unknown;
@@ -230,20 +230,20 @@ namespace RenroFen.Windows
         }
 
         /// <summary>
-        /// Both printed-code forms, ASCII and Short, map to OID. The GA form maps to DBC. Unknown
-        /// or unlisted values give None.
+        /// Both printed-code forms, ASCII and Short, map to RalvonexPen. The GA form maps to GolemArcana.
+        /// Unknown or unlisted values give Unknown.
         /// </summary>
         static DeviceDataType ConvertDataType(WindowsBLE.BleDeviceData dataType)
         {
             switch (dataType)
             {
-                case WindowsBLE.BleDeviceData.Nfc_V1: return DeviceDataType.NFC_V1;
-                case WindowsBLE.BleDeviceData.Nfc_V2: return DeviceDataType.NFC_V2;
-                case WindowsBLE.BleDeviceData.OID_ASCII: return DeviceDataType.OID;
-                case WindowsBLE.BleDeviceData.OID_Short: return DeviceDataType.OID;
-                case WindowsBLE.BleDeviceData.OID_GA: return DeviceDataType.DBC;
+                case WindowsBLE.BleDeviceData.Nfc_V1: return DeviceDataType.NFCv1;
+                case WindowsBLE.BleDeviceData.Nfc_V2: return DeviceDataType.NFCv2;
+                case WindowsBLE.BleDeviceData.OID_ASCII: return DeviceDataType.RalvonexPen;
+                case WindowsBLE.BleDeviceData.OID_Short: return DeviceDataType.RalvonexPen;
+                case WindowsBLE.BleDeviceData.OID_GA: return DeviceDataType.GolemArcana;
             }
-            return DeviceDataType.None;
+            return DeviceDataType.Unknown;
         }
 
         void OnNativeUpdateDeviceType(int device, int type)
@@ -251,6 +251,7 @@ namespace RenroFen.Windows
             Debug.Log(string.Format("OnNativeUpdateDeviceType {0} {1}", device, type));
             var dtype = ConvertDeviceType(type);
             PushEvent(new BLEDeviceTypeEvent(device, dtype));
+            PushEvent(new BLEDeviceAddressEvent(device, device.ToString()));
         }
 
         void OnNativeUpdateDeviceBattery(int device, int battery)
@@ -285,6 +286,7 @@ namespace RenroFen.Windows
             Debug.Log(string.Format("OnNativeUpdateDeviceAll {0} {1} {2} {3} {4} {5}", device, type, battery, distance, connected, connecting));
             var dtype = ConvertDeviceType(type);
             PushEvent(new BLEDeviceFullEvent(device, dtype, battery, distance, connected, connecting));
+            PushEvent(new BLEDeviceAddressEvent(device, device.ToString()));
         }
 
         void OnNativeRemoveDevice(int device)
