@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using CalmCentral;
 using RenroFen;
+using RenroFen.Components;
+using RenroFen.Helpers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -15,7 +19,12 @@ namespace Tests
     public abstract class BleScene : Scene, IComChannelListener
     {
         protected readonly List<string> Messages = new List<string>();
-        ComUser listener;
+
+        static void Unregister()
+        {
+            foreach (string name in new[] { "Test", "Console" })
+                if (Communicator.FindUserByName(name) != null) Communicator.UnregisterUser(Communicator.FindUserByName(name));
+        }
 
         [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
 
@@ -29,7 +38,8 @@ namespace Tests
             setenv("BLE_DEVICES", file, 1);
         }
 
-        /// <summary>Starts RenroFen afresh (its class constructors run again, as in a new run) with the host's scene.</summary>
+        /// <summary>Starts RenroFen afresh with the host's scene: BLE's class constructor has run once per process, so
+        /// its work (the platform layer and the device-manager level) is done again on cleared state, as a new run does.</summary>
         protected void Start(RuntimePlatform platform)
         {
             global::RenroFenScene.MapNativeLibraries();
@@ -38,13 +48,14 @@ namespace Tests
             Player.Reset();
             foreach (FieldInfo f in typeof(BLE).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-            foreach (FieldInfo f in typeof(RenroFen.Helpers.DeviceManagerLoader).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            foreach (FieldInfo f in typeof(DeviceManagerLoader).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!f.FieldType.IsPrimitive && f.FieldType != typeof(string)) f.SetValue(null, null);
             RenroFenBase.HIDSequence = 0;
             typeof(BLE).GetMethod("CreateImplementation", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            RenroFen.Helpers.DeviceManagerLoader.LoadDeviceManager(false);
+            DeviceManagerLoader.LoadDeviceManager(false);
+            Unregister();
             global::RenroFenScene.Build();
-            listener = Communicator.RegisterUser("Test", this);
+            ComUser listener = Communicator.RegisterUser("Test", this);
             Communicator.ListenToChannel(listener, "NFC");
             Communicator.ListenToChannel(listener, "BLE");
             Frames(2);
@@ -53,8 +64,7 @@ namespace Tests
         public override void Dispose()
         {
             base.Dispose();
-            Communicator.UnregisterUser(listener);
-            Communicator.UnregisterUser(Communicator.FindUserByName("Console"));
+            Unregister();
             Application.platform = RuntimePlatform.LinuxPlayer;
         }
 
@@ -76,6 +86,108 @@ namespace Tests
             Type("08FF01040102030405");
             Assert.Equal(new[] { "NFC 2: 7, 123456", "NFC 1: 67305985, ATQXQZ" }, Messages);
             Assert.Contains("Data too short: 0", Log);
+        }
+
+        [Fact]
+        public void BleFacadeConnectsADeviceAndBroadcastsItsData()
+        {
+            Devices("1 reader 80 0.5", "2 pen 50 30 oid:000102");
+            Start(RuntimePlatform.WindowsPlayer);
+            List<string> events = new List<string>();
+            BLE.DeviceConnected += d => events.Add("connected " + d);
+            BLE.DeviceDisconnected += d => events.Add("disconnected " + d);
+            BLE.DeviceDataReceived += (d, type, seq, data) => events.Add(type + " " + data.Length);
+            bool? answer = null;
+            BLE.RequestEnableBluetooth(ok => answer = ok);
+            BLE.MultiMode = true;
+            Frames(1);
+
+            Assert.True(answer);
+            Assert.True(BLE.MultiMode);
+            BLEDevice pen = Array.Find(BLE.GetDeviceList(), d => d.Address == "2");
+            Assert.True(pen.Connect());
+            Frames(1);
+            pen.Disconnect();
+            Frames(1);
+            Assert.Equal(new[] { "connected 2 [RalvonexPen]", "RalvonexPen 3", "disconnected 2 [RalvonexPen]" }, events);
+            Assert.Equal(new[] { "BLE 1: 258" }, Messages);
+        }
+
+        [Fact]
+        public void DeviceManagerScreenScansListsAndTogglesAutomaticManagement()
+        {
+            Devices("1 reader 80 0.5", "2 pen 50 30");
+            Start(RuntimePlatform.WindowsPlayer);
+            Transform window = GameObject.Find("RenroFen.DeviceUI").transform.Find("DeviceManager");
+            Assert.False(window.gameObject.activeSelf);
+            DeviceManagerLoader.OpenDeviceManager();
+            Assert.True(window.gameObject.activeSelf);
+
+            window.Find("ScanButton").GetComponent<Button>().onClick.Invoke();
+            Frames(1);
+            Assert.True(window.Find("ScanningSpinner").gameObject.activeSelf);
+            Assert.Equal(new[] { "1", "2" }, Array.ConvertAll(window.Find("DeviceList").GetComponentsInChildren<Text>(), t => t.text).Where(t => t.Length == 1));
+            Frames(11 * 60);
+            Assert.False(window.Find("ScanningSpinner").gameObject.activeSelf);
+
+            BLEAutoConnector connector = UnityEngine.Object.FindObjectOfType<BLEAutoConnector>();
+            window.Find("AutomaticToggle").GetComponent<Toggle>().isOn = false;
+            Assert.False(connector.enabled);
+            Assert.Equal("False", PlayerPrefs.GetString("com.galdevel.RenroFen.autoManage"));
+            DeviceManagerLoader.CloseDeviceManager();
+            Assert.False(window.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ChosenDeviceIsKeptAcrossRunsAndReconnected()
+        {
+            Devices("5 pen 50 30 oid:D204");
+            Start(RuntimePlatform.WindowsPlayer);
+            Transform list = GameObject.Find("RenroFen.DeviceUI").transform.Find("DeviceManager/DeviceList");
+            DeviceManagerLoader.OpenDeviceManager();
+            list.parent.Find("ScanButton").GetComponent<Button>().onClick.Invoke();
+            Frames(2);
+            list.GetComponentInChildren<Toggle>().isOn = true;
+            Frames(1);
+            Assert.Equal(new[] { "BLE 1: 1234" }, Messages);
+
+            Player.Quit();
+            PlayerPrefs.Reload();
+            Messages.Clear();
+            Start(RuntimePlatform.WindowsPlayer);
+            Frames(2);
+            Assert.Equal(new[] { "BLE 1: 1234" }, Messages);
+            Assert.True(BLE.GetDeviceList()[0].IsConnected);
+        }
+
+        [Fact]
+        public void LowBatteryNoticeShowsBelow25AndClearsAbove35()
+        {
+            Devices("1 reader 20 0.5");
+            Start(RuntimePlatform.WindowsPlayer);
+            Frames(70);
+            Transform notes = GameObject.Find("RenroFen.DeviceUI").transform.Find("Notifications");
+            RenroFenLib impl = GameObject.Find("_BLEInterface").GetComponent<RenroFenLib>();
+            int[] shown = new int[4];
+            int i = 0;
+            foreach (int battery in new[] { 20, 30, 40, 30 })
+            {
+                impl.OnDeviceBatteryEvent("1", battery);
+                Frames(1);
+                shown[i++] = notes.childCount;
+            }
+            Assert.Equal(new[] { 1, 1, 0, 0 }, shown);
+        }
+
+        [Fact]
+        public void VolumeControlMutesAndUnmutesOnce()
+        {
+            FieldInfo muted = typeof(VolumeControl).GetField("isMuted", BindingFlags.Static | BindingFlags.NonPublic);
+            VolumeControl.MuteSystemSound();
+            VolumeControl.MuteSystemSound();
+            Assert.True((bool)muted.GetValue(null));
+            VolumeControl.UnmuteSystemSound();
+            Assert.False((bool)muted.GetValue(null));
         }
     }
 }
