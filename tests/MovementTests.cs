@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using CytaZa;
 using Movement.Components;
 using Movement.Splines;
 using UnityEngine;
@@ -140,7 +141,7 @@ namespace Tests
             Assert.True(Vector3.Angle(Vector3.right, follower.transform.forward) < 10f);
             Near(3 * Vector3.forward, follower.transform.position);
         }
-    
+
 
         [Fact]
         public void GroundMoverFallsAtCappedSpeedAndBounces()
@@ -203,5 +204,104 @@ namespace Tests
                 Frames(1);
             }
         }
-    }
+
+        /// <summary>
+        /// Runs a script of one stage: the nodes ("Type 'port':value ...") in order, each going on
+        /// to the next, then the exit; @name stands for a scene object a ReferenceDB registers.
+        /// </summary>
+        static void RunNodes(Dictionary<string, Object> scene, params string[] nodes)
+        {
+            var refs = scene.Select((e, i) => new ReferenceDB.RefObject(new System.Guid(i + 1, 0, 0, new byte[8]), e.Value)).ToArray();
+            var db = new GameObject("ReferenceDB");
+            db.SetActive(false);
+            Set(db.AddComponent<ReferenceDB>(), "referencedSceneObjects", refs);
+            db.SetActive(true);
+
+            string text = "<script>\n<stage index=0 name=\"S\">\n{\n'id':1,\n'type':'CytaZa.StageEntrypointScriptEvent',\n'onEvent':'2',\n'position':'0,0'\n}\n";
+            for (int i = 0; i <= nodes.Length; i++)
+            {
+                string node = i < nodes.Length ? nodes[i] : "CytaZa.StageExitScriptAction";
+                for (int r = 0; r < refs.Length; r++)
+                    node = node.Replace("@" + scene.Keys.ElementAt(r), "scene(" + refs[r].guid + ")");
+                string[] parts = node.Split(' ');
+                text += "{\n'id':" + (i + 2) + ",\n'type':'" + (parts[0].Contains(".") ? parts[0] : "Movement.ScriptingNodes." + parts[0]) + "',\n" +
+                    string.Concat(parts.Skip(1).Select(p => p + ",\n")) + "'onFinished':'" + (i + 3) + "',\n'position':'0,0'\n}\n";
+            }
+            var go = new GameObject("script");
+            go.SetActive(false);
+            Set(go.AddComponent<ScriptComponent>(), "script", new ScriptBrowser { scriptAsset = new TextAsset((text + "</stage>\n</script>\n").Replace('\'', '"')) { name = "test" } });
+            go.SetActive(true);
+        }
+
+        static string LogNode(string port)
+        {
+            return "CytaZa.ReflectionCallMethodScriptAction 'reflectionType':'UnityEngine.Debug' 'methodName':'Log(object)' 'param-message':" + port;
+        }
+
+        [Fact]
+        public void GroundMoverNodesReadSetAndToggleTheMover()
+        {
+            var mover = new GameObject("unit").AddComponent<GroundMover>();
+            RunNodes(new Dictionary<string, Object> { { "mover", mover } },
+                "GetGroundMoverActive 'groundMover':@mover", LogNode("link(2:isActive)"),
+                "GroundMoverToggleActive 'groundMover':@mover",
+                "GetGroundMoverActive 'groundMover':@mover", LogNode("link(5:isActive)"),
+                "SetGroundMoverBouncyness 'groundMover':@mover 'bouncyness':1.5",
+                "GetGroundMoverBouncyness 'groundMover':@mover", LogNode("link(8:bouncyness)"),
+                "SetGroundMoverLayer 'groundMover':@mover 'groundLayers':5",
+                "GetGroundMoverLayer 'groundMover':@mover", "GroundMoverToggleActive 'groundMover':@mover");
+            Frames(3);
+
+            // Bouncyness is clamped to 1; the mover's own layer (0) is taken out of the mask.
+            Assert.Equal(new[] { "True", "False", "1" }, Log);
+            Assert.Equal(4, mover.GroundLayers.value);
+            Assert.True(mover.IsActive);
+        }
+
+        [Fact]
+        public void FollowerNodesSetTheSplineAndWrappedTime()
+        {
+            var loop = Path<ClosedCatmullRomSpline>(new ClosedCatmullRom(new[] { Vector3.left, Vector3.back, Vector3.right, Vector3.forward }));
+            var follower = new GameObject("mover").AddComponent<SplineFollower>();
+            RunNodes(new Dictionary<string, Object> { { "follower", follower }, { "loop", loop } },
+                "SetFollowerSpline 'follower':@follower 'spline':@loop", "SetFollowerTime 'follower':@follower 'time':1.25");
+            Frames(2);
+            Assert.Same(loop, follower.Spline);
+            Assert.Equal(0.25f, follower.SplineTime, 4);
+        }
+
+        [Fact]
+        public void SplineQueryNodesEvaluateAndFindTheClosest()
+        {
+            var line = Path<LinearSpline>(new LinearCurve(Vector3.zero, new Vector3(0, 0, 4)));
+            RunNodes(new Dictionary<string, Object> { { "line", line } },
+                "SplineEvaluatePoint 'spline':@line 'time':0.25", LogNode("link(2:point)"),
+                "SplineEvaluateVelocity 'spline':@line 'time':0.25", LogNode("link(4:velocity)"),
+                "SplineClosestPoint 'spline':@line 'point':'3,1,9'", LogNode("link(6:result)"),
+                "SplineClosestTime 'spline':@line 'point':'3,1,-2'", LogNode("link(8:time)"));
+            Frames(2);
+            Assert.Equal(new[] { "(0.0, 0.0, 1.0)", "(0.0, 0.0, 4.0)", "(0.0, 0.0, 4.0)", "0" }, Log);
+        }
+
+        [Fact]
+        public void JumpNodeArcsToTheDestinationAndGivesTheMoverBack()
+        {
+            var unit = new GameObject("unit");
+            var mover = unit.AddComponent<GroundMover>();
+            var agent = unit.AddComponent<NavMeshAgent>();
+            RunNodes(new Dictionary<string, Object> { { "unit", unit.transform } },
+                "TransformJumpScriptAction 'transform':@unit 'destination':'4,0,0' 'jumpHeight':2 'jumpTime':1", LogNode("'landed'"));
+            // Half way through the jump time: half way across, at the jump height.
+            Frames(30);
+            Near(new Vector3(2, 2, 0), unit.transform.position, 0.05f);
+            Assert.False(mover.IsActive);
+            Assert.True(agent.isStopped && !agent.updatePosition);
+            Assert.Empty(Log);
+
+            Frames(31);
+            Near(new Vector3(4, 0, 0), unit.transform.position);
+            Assert.True(mover.IsActive);
+            Assert.Equal(new[] { "landed" }, Log);
+        }
+}
 }
