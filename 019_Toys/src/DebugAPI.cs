@@ -7,12 +7,12 @@ namespace Toys
 		/// </summary>
 		public static bool RegisterDebugToy(ToyType toyType, string toyCode)
 		{
-			return Internal.ToyDatabase.RegisterDebugToy(toyType, toyCode);
+			return ToyDatabase.RegisterDebugToy(toyType, toyCode);
 		}
 
 		public static bool RegisterDebugToy(ToyType toyType, uint toyCode)
 		{
-			return Internal.ToyDatabase.RegisterDebugToy(toyType, toyCode);
+			return ToyDatabase.RegisterDebugToy(toyType, toyCode);
 		}
 	}
 }

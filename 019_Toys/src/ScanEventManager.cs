@@ -42,6 +42,7 @@ namespace Toys
 
 		private const string BLE_CHANNEL_NAME = "BLE";
 		private const int BLE_BADAPEN_MSG_ID = 1;
+		private const int BLE_COORDINATE_MSG_ID = 2;
 		private const int BLE_GOLEMARCANAPEN_MSG_ID = 1000;
 
 
@@ -57,6 +58,7 @@ namespace Toys
 		private Queue<ToyEventData> toyScans = new Queue<ToyEventData>();
 		private Queue<ToyRawScan> toyRawScans = new Queue<ToyRawScan>();
 		private Queue<OIDEventData> oidScans = new Queue<OIDEventData>();
+		private Queue<CoordinateEventData> coordinateScans = new Queue<CoordinateEventData>();
 
 
 
@@ -196,6 +198,7 @@ namespace Toys
 			ToyEventManager.UpdateListeners();
 			OIDScanEventManager.UpdateListeners();
 			LetterTracingManager.UpdateListeners();
+			CoordinateEventManager.UpdateListeners();
 
 
 			// Each queue is locked only while dequeuing, so receivers run without holding the lock
@@ -282,6 +285,22 @@ namespace Toys
 					}
 				}
 			}
+
+
+			while(true)
+			{
+				CoordinateEventData coordinates;
+
+				lock(coordinateScans)
+				{
+					if(coordinateScans.Count == 0)
+						break;
+
+					coordinates = coordinateScans.Dequeue();
+				}
+
+				CoordinateEventManager.BroadcastEvent(coordinates);
+			}
 		}
 
 		/// <summary>
@@ -363,6 +382,21 @@ namespace Toys
 						Debug.LogError("Received unknown arguments for Ralvonex BLE Pen scan.", this);
 					}
 				}
+				else if(messageID == BLE_COORDINATE_MSG_ID)
+				{
+					// float, float
+					if(args.Length == 2 && args[0] is float && args[1] is float)
+					{
+						lock(coordinateScans)
+						{
+							coordinateScans.Enqueue(new CoordinateEventData((float)args[0], (float)args[1]));
+						}
+					}
+					else
+					{
+						Debug.LogError("Received unknown arguments for Ralvonex BLE Pen coordinates.", this);
+					}
+				}
 				else if (messageID == BLE_GOLEMARCANAPEN_MSG_ID)
 				{
 					if (args.Length == 1 && args[0] is uint)
@@ -400,7 +434,7 @@ namespace Toys
 
 		private static ToyType GetToyType(uint productValue, string productCode)
 		{
-			ToyType productType = Internal.ToyDatabase.GetToy(productValue);
+			ToyType productType = ToyDatabase.GetToy(productValue);
 
 			// Mini-legacy check for our early product value
 			if(productType == ToyType.UNDEFINED)

@@ -76,11 +76,10 @@ namespace Toys {
 			}
 			// The mapped broadcast runs even if a receiver consumed the raw scan, and its result
 			// does not change the return value.
-			if( scanEvent.IsMapped ) {
-				// Passing the OIDEventData copy chooses the same overload again, so the mapped
-				// copy is sent to OnOIDScanned, not OnMappedOIDScan. The copy is repeated only if
-				// it is itself mapped.
-				BroadcastEvent( scanEvent.mappedOID );
+			uint mappedID;
+			if( OIDScanEventManager.GetMappedID(scanEvent.type, scanEvent.oid, out mappedID) ) {
+				// The mapped ID is sent to OnMappedOIDScan.
+				BroadcastEvent( mappedID );
 			}
 			
 			return consumed;

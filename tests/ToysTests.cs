@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using CalmCentral;
+using Toys;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ToysTests : Scene
+    {
+        class Receiver : IToyEventReceiver, IOIDEventReceiver, ILetterTraceEventReceiver, ICoordinateEventReceiver, IComChannelListener
+        {
+            public readonly List<string> Heard = new List<string>();
+            public void OnComMessageReceived(ComChannel ch, ComUser from, int id, object[] args) { Heard.Add(id + ":" + string.Join(",", args)); }
+            public void OnComMessageReceived(ComChannel ch, ComUser from, string name, object[] args) { }
+            public readonly List<string> Got = new List<string>();
+            public bool Consume = true;
+            public string ReceiverName { get { return "test"; } }
+            public void OnToyRead(ToyEventData d, out bool c) { Got.Add(d.type + "/" + d.source); c = Consume; }
+            public void OnOIDScanned(OIDEventData d, out bool c) { Got.Add("oid " + d.oid); c = Consume; }
+            public void OnMappedOIDScan(uint id, out bool c) { Got.Add("mapped " + id); c = Consume; }
+            public void OnLetterTraced(LetterTraceEventData d, out bool c) { Got.Add(d.letterChar + " " + d.areaIndex); c = Consume; }
+            public void OnCoordinateScanned(CoordinateEventData d, out bool c) { Got.Add(d.x + "," + d.y); c = Consume; }
+        }
+
+        readonly Receiver receiver = new Receiver();
+        readonly ComUser sender;
+
+        public ToysTests() { sender = Communicator.RegisterUser("TestScanner", receiver); }
+
+        public override void Dispose()
+        {
+            ToyEventManager.UnsubscribeReadEvents(receiver);
+            OIDScanEventManager.UnsubscribeReadEvents(receiver);
+            LetterTracingManager.UnsubscribeReadEvents(receiver);
+            CoordinateEventManager.UnsubscribeReadEvents(receiver);
+            OIDScanEventManager.ClearMappedOIDs();
+            Communicator.UnregisterUser(sender);
+            base.Dispose();
+        }
+
+        void Send(string channel, int id, params object[] args)
+        {
+            Communicator.FindOrCreateChannel(channel).Broadcast(sender, id, args);
+            Frames(1);
+        }
+
+        [Fact]
+        public void TagScanGivesToyTypeFromDatabaseElseLegacyLetter()
+        {
+            ToyEventManager.SubscribeReadEvents(receiver);
+            Frames(1);
+            Send("NFC", 1, 0x00000101u, "QQQQQQ");
+            Send("NFC", 1, 0x40000401u, "QQQQQQ");
+            Send("NFC", 1, 0x00000777u, "8ABCDE");
+            Send("NFC", 1, 0x00000778u, "9ABCDE");
+            Send("NFC", 1, 0x00000779u, "1ABCDE");
+            Send("NFC", 2, (ushort)ToyType.BADA, 42ul);
+            Assert.Equal(new[] { "LETTER_A/RalvonexNFCv1", "LETTER_B/RalvonexNFCv1", "ACTION_GREEN/RalvonexNFCv1",
+                "LETTER_O/RalvonexNFCv1", "BADA/RalvonexNFCv2" }, receiver.Got);
+        }
+
+        [Fact]
+        public void PenScansGoToToysOidsMappingLettersAndCoordinates()
+        {
+            OIDScanEventManager.SubscribeReadEvents(receiver);
+            LetterTracingManager.SubscribeReadEvents(receiver);
+            CoordinateEventManager.SubscribeReadEvents(receiver);
+            ToyEventManager.SubscribeReadEvents(receiver);
+            OIDScanEventManager.RegisterMappedOIDRegion(OIDTypes.RalvonexPen, 1000, 1009, 50);
+            Frames(1);
+            Send("BLE", 1, 203u);
+            Send("BLE", 1, 1003u);
+            Send("BLE", 1, 415u);
+            Send("BLE", 1, 590u);
+            Send("BLE", 2, 2f, 3.5f);
+            receiver.Consume = false;
+            Send("BLE", 1, 1005u);
+            Assert.Equal(new[] { "LETTER_C/RalvonexPen", "oid 1003", "c 2", "2,3.5", "oid 1005", "mapped 55" }, receiver.Got);
+        }
+
+        [Fact]
+        public void UnconsumedCoordinatesGoToTheCoordinateChannel()
+        {
+            CoordinateEventManager.SubscribeReadEvents(receiver);
+            receiver.Consume = false;
+            Frames(1);
+            Communicator.ListenToChannel(sender, "com.galdevel.Toys.CoordinateData");
+            Send("BLE", 2, 1f, 2f);
+            Assert.Equal(new[] { "1,2" }, receiver.Got);
+            Assert.Equal(new[] { "0:1,2" }, receiver.Heard);
+        }
+
+        [Fact]
+        public void DebugToyIsFoundAndTypeNamesConvert()
+        {
+            Assert.True(DebugAPI.RegisterDebugToy(ToyType.MIMI, 0x00000555u));
+            Assert.False(DebugAPI.RegisterDebugToy(ToyType.PUNK, 0x00000555u));
+            Assert.Equal(ToyType.MIMI, Toys.ToyDatabase.GetToy(0x00000555u));
+            Assert.Equal("letter_a", ToyTypeUtility.ToyTypeString(ToyType.LETTER_A));
+            Assert.Equal(ToyType.ACTION_RED, ToyTypeUtility.StringToyType("action_red"));
+            Assert.Throws<System.ArgumentException>(() => ToyTypeUtility.StringToyType("nothing"));
+        }
+    }
+}
