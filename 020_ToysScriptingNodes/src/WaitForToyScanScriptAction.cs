@@ -16,7 +16,7 @@ namespace Toys.ScriptingNodes
 				if (Stage.Script != null)
 					return string.Format("{0} (NodeID: {1}) in stage {2}, script {3}", NodeName, ID, Stage.StageName, Stage.Script.ScriptName);
 				else
-					return string.Format("{0} (NodeID: {1}) in stage {2}, library {3}", NodeName, ID, Stage.StageName, Module.Name);
+					return string.Format("{0} (NodeID: {1}) in stage {2}, library {3}", NodeName, ID, Stage.StageName, Library.Name);
 			}
 		}
 
@@ -54,6 +54,7 @@ namespace Toys.ScriptingNodes
 		}
 		protected override void OnDeinit(bool stage)
 		{
+			ToyEventManager.UnsubscribeReadEvents(this);
 			hasScanned = false;
 
 			base.OnDeinit(stage);
@@ -64,6 +65,9 @@ namespace Toys.ScriptingNodes
 			// Resets on each execution so a scan from an earlier run cannot finish this one
 			// immediately.
 			hasScanned = false;
+
+			// Toy reads are received only while waiting.
+			ToyEventManager.SubscribeReadEvents(this);
 		}
 
 		public override void Update(float dt)
@@ -72,6 +76,7 @@ namespace Toys.ScriptingNodes
 			if (hasScanned)
 			{
 				// We're done!
+				ToyEventManager.UnsubscribeReadEvents(this);
 				SetAsDone();
 			}
 		}
