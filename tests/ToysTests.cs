@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CalmCentral;
 using Toys;
 using UnityEngine;
@@ -100,6 +101,47 @@ namespace Tests
             Assert.Equal("letter_a", ToyTypeUtility.ToyTypeString(ToyType.LETTER_A));
             Assert.Equal(ToyType.ACTION_RED, ToyTypeUtility.StringToyType("action_red"));
             Assert.Throws<System.ArgumentException>(() => ToyTypeUtility.StringToyType("nothing"));
+        }
+
+        static string Node(int id, string type, params string[] props)
+        {
+            return ("{\n'id':" + id + ",\n'type':'" + type + "',\n" + string.Concat(props.Select(p => p + ",\n")) + "'position':'0,0'\n}\n").Replace('\'', '"');
+        }
+
+        static string Print(int id, string message, int next = 0)
+        {
+            return Node(id, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
+                "'param-message':" + message, "'onFinished':'" + (next == 0 ? "" : next.ToString()) + "'");
+        }
+
+        [Fact]
+        public void ToyNodesFireOnScansAndActOnMappings()
+        {
+            const string N = "Toys.ScriptingNodes.";
+            string script = "<script>\n<stage index=0 name=\"Toys\">\n" +
+                Node(1, "CytaZa.StageEntrypointScriptEvent", "'onEvent':'2'") +
+                Node(2, N + "RegisterMappedOIDRangeScriptAction", "'oidType':RalvonexPen", "'oidStart':1000", "'oidEnd':1009", "'mappedIDStart':50", "'onFinished':'3'") +
+                Node(3, N + "RegisterMappedOIDScriptAction", "'oidType':RalvonexPen", "'oid':777", "'mappedID':9", "'onFinished':'4'") +
+                Node(4, N + "WaitForToyScanScriptAction", "'onFinished':'5'") +
+                Print(5, "\"waited\"", 6) + Node(6, N + "ClearMappedOIDsScriptAction") +
+                Node(10, N + "ToyScanScriptEvent", "'consumeEvents':false", "'onEvent':'11'") + Print(11, "link(10:toyType)") +
+                Node(12, N + "OIDScanScriptEvent", "'consumeEvents':false", "'onEvent':'13'") + Print(13, "link(12:oid)") +
+                Node(14, N + "MappedOIDScanScriptEvent", "'onEvent':'15'") + Print(15, "link(14:mappedID)") +
+                Node(16, N + "LetterTracedScriptEvent", "'onEvent':'17'") + Print(17, "link(16:letterChar)") +
+                "</stage>\n</script>\n";
+            GameObject go = new GameObject("toys");
+            go.SetActive(false);
+            Set(go.AddComponent<CytaZa.ScriptComponent>(), "script", new CytaZa.ScriptBrowser { scriptAsset = new TextAsset(script) { name = "toys" } });
+            go.SetActive(true);
+            Frames(3);
+            Send("BLE", 1, 1003u);
+            Send("BLE", 1, 777u);
+            Send("BLE", 1, 420u);
+            Send("NFC", 1, 0x00000201u, "QQQQQQ");
+            Frames(3);
+            Send("BLE", 1, 1004u);
+            Frames(2);
+            Assert.Equal(new[] { "1003", "53", "777", "9", "d", "ACTION_RED", "waited", "1004" }, Log);
         }
     }
 }
