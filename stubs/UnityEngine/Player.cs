@@ -124,7 +124,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject go in AllGameObjects().Where(g => g.transform.parent == null)) go.DestroyNow();
-            objects.Clear(); destroyQueue.Clear(); timedDestroys.Clear(); invokes.Clear();
+            objects.Clear(); destroyQueue.Clear(); timedDestroys.Clear(); invokes.Clear(); levels.Clear(); levelOrder.Clear();
             Coroutines.Clear();
         }
 
