@@ -1,3 +1,4 @@
+using System.Linq;
 using Analytics;
 using UnityEngine;
 using Versioning;
@@ -7,15 +8,37 @@ namespace Tests
 {
     public class VersioningTests : Scene
     {
-        [Fact]
-        public void VersionComesFromTheShippedAsset()
+        static string Node(int id, string type, params string[] props)
         {
-            Assert.Equal("1.4.2.7", VersionInfo.FullBuildVersion);
-            Assert.Equal("1.4.2", VersionInfo.BuildVersion);
-            Assert.Equal("1.4", VersionInfo.ShortBuildVersion);
-            Assert.Equal(10402, VersionInfo.AndroidVersionCode);
-            Assert.Equal(5127, VersionInfo.SVNRevision);
-            Assert.True(VersionInfo.IsBuiltWithCloudBuild);
+            return ("{\n'id':" + id + ",\n'type':'" + type + "',\n" + string.Concat(props.Select(p => p + ",\n")) + "'position':'0,0'\n}\n").Replace('\'', '"');
+        }
+
+        static string Print(int id, string message, int next)
+        {
+            return Node(id, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
+                "'param-message':" + message, "'onFinished':'" + (next == 0 ? "" : next.ToString()) + "'");
+        }
+
+        [Fact]
+        public void VersionNodesGiveTheShippedAssetsValues()
+        {
+            const string N = "Versioning.Nodes.";
+            string[] getters = { "GetFullBuildVersionScriptAction:fullBuildVersion", "GetBuildVersionScriptAction:buildVersion",
+                "GetShortBuildVersionScriptAction:shortBuildVersion", "GetAndroidVersionCodeScriptAction:versionCode",
+                "GetSVNRevisionScriptAction:svnRevision", "GetCloudBuildNumberScriptAction:buildNumber" };
+            string nodes = Node(1, "CytaZa.StageEntrypointScriptEvent", "'onEvent':'10'");
+            for (int i = 0; i < getters.Length; i++)
+            {
+                string[] g = getters[i].Split(':');
+                nodes += Node(10 + 2 * i, N + g[0], "'onFinished':'" + (11 + 2 * i) + "'") + Print(11 + 2 * i, "link(" + (10 + 2 * i) + ":" + g[1] + ")", 12 + 2 * i);
+            }
+            nodes += Node(22, N + "IsBuiltWithCloudBuildScriptAction", "'onTrue':'23'", "'onFalse':'24'") + Print(23, "\"cloud build\"", 0) + Print(24, "\"local build\"", 0);
+            GameObject go = new GameObject("version");
+            go.SetActive(false);
+            Set(go.AddComponent<CytaZa.ScriptComponent>(), "script", new CytaZa.ScriptBrowser { scriptAsset = new TextAsset("<script>\n<stage index=0 name=\"Version\">\n" + nodes + "</stage>\n</script>\n") { name = "version" } });
+            go.SetActive(true);
+            Frames(2);
+            Assert.Equal(new[] { "1.4.2.7", "1.4.2", "1.4", "10402", "5127", "38", "cloud build" }, Log);
         }
 
         [Fact]
