@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using Analytics;
+using CalmAndroid;
 using UnityEngine;
 using Versioning;
 using Xunit;
@@ -72,6 +75,42 @@ namespace Tests
             // The sent payload is pooled and handed out again empty.
             Assert.Same(data, Analytics.Analytics.GetEvent());
             Assert.Equal(0, data.Count);
+        }
+
+        [Fact]
+        public void ObbIsDownloadedOverCellularOnceAllowedThenUpToDate()
+        {
+            Application.platform = RuntimePlatform.Android;
+            string dir = Path.Combine(Application.persistentDataPath, "device"), sdcard = Path.Combine(dir, "sdcard"), server = Path.Combine(dir, "store.obb");
+            Directory.CreateDirectory(sdcard);
+            File.WriteAllBytes(server, Enumerable.Range(0, 2500).Select(i => (byte)i).ToArray());
+            File.WriteAllText(Path.Combine(dir, "device.txt"), "storage " + sdcard + "\nversionCode 7\nserver " + server + "\nnetwork cellular\nspeed 60000\n");
+            Environment.SetEnvironmentVariable("OBB_DEVICE", Path.Combine(dir, "device.txt"));
+            try
+            {
+                Assert.True(CalmOBB.Initialize());
+                Assert.False(CalmOBB.IsUpToDate());
+                Assert.Equal(CalmOBB.StartResults.DOWNLOAD_REQUIRED, CalmOBB.StartDownload());
+                Frames(1);
+                Assert.Equal(CalmOBB.DownloaderState.STATE_PAUSED_WIFI_DISABLED_NEED_CELLULAR_PERMISSION, CalmOBB.State);
+                CalmOBB.OpenWifiSettings();
+                Assert.Contains("[Android] activity started: android.settings.WIFI_SETTINGS", Log);
+                CalmOBB.ResumeOverCellular();
+                Frames(2);
+                Assert.Equal(CalmOBB.DownloaderState.STATE_DOWNLOADING, CalmOBB.State);
+                Assert.Equal(1000, CalmOBB.DownloadedBytes);
+                Assert.Equal(0.4f, CalmOBB.Progress, 4);
+                Assert.Equal(TimeSpan.FromMilliseconds(25), CalmOBB.TimeLeft);
+                Frames(2);
+                Assert.Equal(CalmOBB.DownloaderState.STATE_COMPLETED, CalmOBB.State);
+                Assert.True(CalmOBB.IsUpToDate());
+                Assert.Equal(sdcard + "/Android/obb/com.example.game/main.7.com.example.game.obb", CalmOBB.MainPath);
+                Assert.Equal(File.ReadAllBytes(server), File.ReadAllBytes(CalmOBB.MainPath));
+                Assert.Equal(CalmOBB.StartResults.NO_DOWNLOAD_REQUIRED, CalmOBB.StartDownload());
+                CalmOBB.RefreshUnity();
+                Assert.Contains("[Android] com.unity3d.player.UnityPlayerActivity restarted", Log);
+            }
+            finally { Environment.SetEnvironmentVariable("OBB_DEVICE", null); Application.platform = RuntimePlatform.LinuxPlayer; }
         }
     }
 }

@@ -2,7 +2,7 @@
 // UnitySendMessage, which calls a method by name on a scene object with a string argument.
 namespace com.unity3d.player
 {
-    public class UnityPlayerActivity { }
+    public partial class UnityPlayerActivity { }
 
     public class UnityPlayer
     {

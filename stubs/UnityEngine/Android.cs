@@ -1,6 +1,7 @@
 // Stand-in for the engine's Java bridge: AndroidJavaObject, AndroidJavaClass and AndroidJavaProxy call,
 // by Java class name, the C# stand-ins of those Java classes (stubs/Android, assembly AndroidJava); a
-// proxy reaches the Java side as an object of the Java interface it names.
+// proxy reaches the Java side as an object of the Java interface it names; a class passed as an argument
+// reaches it as its Java class (the C# type).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -34,7 +35,7 @@ namespace UnityEngine
 
         static object[] ToJava(object[] args)
         {
-            return args.Select(a => a is AndroidJavaObject o ? o.obj : a is AndroidJavaProxy p ? p.ToJava() : a).ToArray();
+            return args.Select(a => a is AndroidJavaClass c ? c.type : a is AndroidJavaObject o ? o.obj : a is AndroidJavaProxy p ? p.ToJava() : a).ToArray();
         }
 
         static T Run<T>(Func<T> call)
