@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using CalmCentral;
+using Toys;
 using UnityEngine;
 using Xunit;
 
@@ -183,6 +188,42 @@ namespace Tests
             Assert.True(bubble);
             Frames(31);
             Assert.False(bubble);
+        }
+
+        class ToyReader : IToyEventReceiver, IComChannelListener
+        {
+            public readonly List<ToyType> Read = new List<ToyType>();
+            public string ReceiverName { get { return "test"; } }
+            public void OnToyRead(ToyEventData d, out bool consume) { Read.Add(d.type); consume = true; }
+            public void OnComMessageReceived(ComChannel ch, ComUser from, int id, object[] args) { }
+            public void OnComMessageReceived(ComChannel ch, ComUser from, string name, object[] args) { }
+        }
+
+        [Fact]
+        public void DebugToysAreRegisteredSoTheirScanIsRecognised()
+        {
+            Type entry = typeof(LoadDebugToys).GetNestedType("ToyEntry", BindingFlags.NonPublic);
+            Array entries = Array.CreateInstance(entry, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                object e = Activator.CreateInstance(entry);
+                Set(e, "toyType", i == 0 ? ToyType.PUNK : ToyType.MIMI);
+                Set(e, "toyCode", 0x666);
+                entries.SetValue(e, i);
+            }
+            Add<LoadDebugToys>(new GameObject("DebugToys"), d => Set(d, "toyEntries", entries));
+            ToyReader reader = new ToyReader();
+            ToyEventManager.SubscribeReadEvents(reader);
+            ComUser scanner = Communicator.RegisterUser("DebugScanner", reader);
+            try
+            {
+                Frames(1);
+                Assert.Contains("Unable to register toy code [1638] as a [MIMI].", Log);
+                Communicator.FindOrCreateChannel("NFC").Broadcast(scanner, 1, 0x666u, "QQQQQQ");
+                Frames(1);
+                Assert.Equal(new[] { ToyType.PUNK }, reader.Read);
+            }
+            finally { ToyEventManager.UnsubscribeReadEvents(reader); Communicator.UnregisterUser(scanner); }
         }
     }
 }
