@@ -120,11 +120,11 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours()) Lifecycle.Call(mb, message, value, true);
         }
 
-        /// <summary>Destroys every object and forgets pending work, so a new scene starts clean.</summary>
+        /// <summary>Destroys every object and forgets pending work and registered levels, so a new scene starts clean.</summary>
         public static void Reset()
         {
             foreach (GameObject go in AllGameObjects().Where(g => g.transform.parent == null)) go.DestroyNow();
-            objects.Clear(); destroyQueue.Clear(); timedDestroys.Clear(); invokes.Clear();
+            objects.Clear(); destroyQueue.Clear(); timedDestroys.Clear(); invokes.Clear(); levels.Clear(); levelOrder.Clear();
             Coroutines.Clear();
         }
 
