@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using CalmCentral;
+using CytaZa;
 using RenroFen;
 using RenroFen.Components;
 using RenroFen.Helpers;
@@ -40,7 +41,7 @@ namespace Tests
 
         /// <summary>Starts RenroFen afresh with the host's scene: BLE's class constructor has run once per process, so
         /// its work (the platform layer and the device-manager level) is done again on cleared state, as a new run does.</summary>
-        protected void Start(RuntimePlatform platform)
+        protected void Start(RuntimePlatform platform, Action moreOfTheScene = null)
         {
             global::RenroFenScene.MapNativeLibraries();
             Application.platform = platform;
@@ -58,6 +59,7 @@ namespace Tests
             ComUser listener = Communicator.RegisterUser("Test", this);
             Communicator.ListenToChannel(listener, "NFC");
             Communicator.ListenToChannel(listener, "BLE");
+            moreOfTheScene?.Invoke();
             Frames(2);
         }
 
@@ -188,6 +190,57 @@ namespace Tests
             Assert.True((bool)muted.GetValue(null));
             VolumeControl.UnmuteSystemSound();
             Assert.False((bool)muted.GetValue(null));
+        }
+
+        static string Node(int id, string type, params string[] props)
+        {
+            return ("{\n'id':" + id + ",\n'type':'" + (type.Contains('.') ? type : "RenroFen.ScriptingNodes." + type) + "',\n" +
+                    string.Concat(props.Select(p => p + ",\n")) + "'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
+        }
+
+        /// <summary>Logs the text followed by the value (nodes id and id + 50).</summary>
+        static string LogNode(int id, string text, string value, int next)
+        {
+            return Node(id, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'System.String'", "'methodName':'Concat(object,object)'",
+                       "'param-arg0':'" + text + "'", "'param-arg1':" + value, "'onFinished':'" + (id + 50) + "'") +
+                   Node(id + 50, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
+                       "'param-message':link(" + id + ":result)", "'onFinished':'" + next + "'");
+        }
+
+        [Fact]
+        public void ScriptNodesQueryConnectAndDisconnectDevices()
+        {
+            Devices("2 pen 50 30 oid:D204", "1 reader 80 25");
+            string text = "<script>\n<stage index=0 name=\"BLE\">\n" + Node(1, "CytaZa.StageEntrypointScriptEvent", "'onEvent':'2'") +
+                Node(2, "BluetoothIsSupported", "'onTrue':'3'") + Node(3, "BluetoothIsEnabled", "'onTrue':'5'", "'onFalse':'4'") +
+                Node(4, "BluetoothRequestEnable", "'onFinished':'5'") + Node(5, "BluetoothGetEnabledNode", "'onFinished':'6'") +
+                LogNode(6, "enabled ", "link(5:outBluetoothEnabled)", 7) + Node(7, "BluetoothSetMultiModeNode", "'inMultiMode':true", "'onFinished':'8'") +
+                Node(8, "BluetoothGetMultiModeNode", "'onFinished':'9'") + LogNode(9, "multi mode ", "link(8:outMultiMode)", 10) +
+                Node(10, "BluetoothOpenDeviceManager", "'onFinished':'11'") + Node(11, "BluetoothCloseDeviceManager") +
+                Node(20, "BluetoothDeviceActionEvent", "'onEvent':'21'") + Node(21, "BluetoothDeviceInfoScriptAction", "'inDevice':link(20:outDevice)", "'onFinished':'22'") +
+                LogNode(22, "action ", "link(20:outAction)", 23) + LogNode(23, "battery ", "link(21:outBattery)", 25) +
+                Node(25, "BluetoothDeviceListAction", "'inStatusFilter':Connected", "'onFinished':'26'") +
+                Node(26, "BluetoothDeviceAnyConnectedNode", "'inDeviceList':link(25:outDevices)", "'onTrue':'27'", "'onFalse':'29'") +
+                Node(27, "BluetoothDeviceDisconnect", "'device':link(26:outDeviceResult)", "'onFinished':'28'") + Node(28, "CytaZa.StageExitScriptAction") +
+                Node(29, "BluetoothDeviceConnect", "'device':link(20:outDevice)") + "</stage>\n</script>\n";
+            ScriptComponent script = null;
+            Start(RuntimePlatform.WindowsPlayer, () =>
+            {
+                GameObject go = new GameObject("ble");
+                go.SetActive(false);
+                script = go.AddComponent<ScriptComponent>();
+                Set(script, "script", new ScriptBrowser { scriptAsset = new TextAsset(text) { name = "ble" } });
+                go.SetActive(true);
+            });
+            Frames(10);
+
+            // The service reports the new multi mode back a frame later.
+            Assert.True(BLE.MultiMode);
+            Assert.Equal(new[] { "enabled True", "multi mode False", "action Detected", "battery 50", "action Detected", "battery 80" },
+                Log.Where(l => l.StartsWith("enabled") || l.StartsWith("multi") || l.StartsWith("action") || l.StartsWith("battery")));
+            Assert.Equal(new[] { "BLE 1: 1234" }, Messages);
+            Assert.Contains("Disconnected from device: 2", Log);
+            Assert.False(script.Script.IsActive);
         }
     }
 }
