@@ -867,10 +867,9 @@ namespace Nfc {
 		/// <param name="readerName">Reader name.</param>
 		public static ReaderType MatchReaderType (string readerName) {
 			ReaderType result = ReaderType.READER_UNKNOWN;
-			// Only the inner loop breaks, so a later table entry that also matches overwrites an
-			// earlier result. Order in lookup therefore decides ties. Note that "ACS" contains the
-			// substring "SC".
-			for (int i=0; i<lookup.Length; i++) {
+			// The first table entry that matches wins, so order in lookup decides ties. Note that
+			// "ACS" contains the substring "SC".
+			for (int i=0; i<lookup.Length && result == ReaderType.READER_UNKNOWN; i++) {
 				for (int p=0; p<lookup[i].MatchPattern.Length; p++) {
 					string pattern = lookup[i].MatchPattern[p];
 					// Matching is a case-sensitive substring test, which is why several casings
