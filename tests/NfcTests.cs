@@ -93,6 +93,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AndroidBroadcastsTheRecordsThePluginReads()
+        {
+            File.WriteAllLines(readersFile, new[] { "02 " + V2Record.Substring(0, 35), "02 " + V2BadCheck.Substring(0, 35), "01 12 34 56 78" });
+            Environment.SetEnvironmentVariable("ANDROID_NFC", readersFile);
+            try
+            {
+                Listener listener = new Listener();
+                StartNfc(RuntimePlatform.Android);
+                Frames(120);
+                Assert.Equal(new[] { "2:258,12345", "1:2018915346,BQFRSK" }, listener.Received);
+            }
+            finally { Environment.SetEnvironmentVariable("ANDROID_NFC", null); }
+        }
+
+        [Fact]
         public void ReaderNamesPickTheFirstMatchingDriver()
         {
             Assert.IsType<ReaderACS>(ReaderFactory.CreateReaderForName("ACS ACR122U PICC Interface 00 00"));

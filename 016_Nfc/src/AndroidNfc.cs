@@ -100,10 +100,10 @@ namespace Nfc
 						byte[] record = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(recordData.GetRawObject());
 						if (record != null && record.Length > 0) {
 
-							// The first byte is a version tag cast to NfcRecord.Version, and the
+							// The first byte is a version tag cast to Version, and the
 							// remaining bytes are the payload; a 5-byte record gives a 4-byte
 							// payload.
-							var recordType = (NfcRecord.Version)record[0];
+							var recordType = (Version)record[0];
 							var recordData2 = new byte[record.Length - 1];
 							Buffer.BlockCopy(record, 1, recordData2, 0, record.Length - 1);
 
