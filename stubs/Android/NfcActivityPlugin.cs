@@ -9,17 +9,18 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using com.unity3d.player;
 
 namespace com.galdevel.garmetix
 {
     public class NfcActivityPlugin
     {
-        object activity;
+        UnityPlayerActivity activity;
         int popped;
 
         static string File { get { return Environment.GetEnvironmentVariable("ANDROID_NFC"); } }
 
-        public void attachPlugin(object activity)
+        public void attachPlugin(UnityPlayerActivity activity)
         {
             this.activity = activity;
             popped = 0;

@@ -1,7 +1,6 @@
-// Stand-in for the engine's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNIHelper). There is
-// no Java VM: a Java class is the C# class whose full name is the Java class name (nested classes: '$'),
-// and calls, fields and statics go to its members by name. The stand-ins of the Java classes the code
-// uses (the activity, the plugins) are in stubs/Android/ (assembly Android).
+// Stand-in for the engine's Java bridge: AndroidJavaObject, AndroidJavaClass and AndroidJavaProxy call,
+// by Java class name, the C# stand-ins of those Java classes (stubs/Android, assembly AndroidJava); a
+// proxy reaches the Java side as an object of the Java interface it names.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -11,44 +10,71 @@ namespace UnityEngine
 {
     public class AndroidJavaException : Exception
     {
-        public AndroidJavaException(string message) : base(message) { }
+        public AndroidJavaException(string message, Exception inner) : base(message, inner) { }
     }
 
     public class AndroidJavaObject : IDisposable
     {
-        internal readonly Type type;
-        internal readonly object instance;
+        internal object obj;
+        internal Type type;
+        const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-        public AndroidJavaObject(string className, params object[] args)
+        internal AndroidJavaObject(object obj, Type type) { this.obj = obj; this.type = type; }
+        public AndroidJavaObject(string className, params object[] args) : this((object)null, JavaClass(className))
         {
-            type = JavaClasses.Find(className);
-            instance = Activator.CreateInstance(type, JavaClasses.Unwrap(args));
+            obj = Run(() => Activator.CreateInstance(type, ToJava(args ?? new object[] { null })));
         }
 
-        internal AndroidJavaObject(Type type, object instance) { this.type = type; this.instance = instance; }
-
-        public void Call(string methodName, params object[] args) { JavaClasses.Invoke(type, instance, methodName, args); }
-        public T Call<T>(string methodName, params object[] args) { return JavaClasses.Wrap<T>(JavaClasses.Invoke(type, instance, methodName, args)); }
-
-        public T GetStatic<T>(string fieldName)
+        internal static Type JavaClass(string className)
         {
-            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
-            FieldInfo field = type.GetField(fieldName, flags);
-            if (field != null) return JavaClasses.Wrap<T>(field.GetValue(null));
-            PropertyInfo property = type.GetProperty(fieldName, flags);
-            if (property == null) throw new AndroidJavaException("java.lang.NoSuchFieldError: " + fieldName);
-            return JavaClasses.Wrap<T>(property.GetValue(null));
+            Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(x => x != null)
+                ?? Assembly.Load("AndroidJava").GetType(className);
+            if (t == null) throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className, null);
+            return t;
         }
+
+        static object[] ToJava(object[] args)
+        {
+            return args.Select(a => a is AndroidJavaObject o ? o.obj : a is AndroidJavaProxy p ? p.ToJava() : a).ToArray();
+        }
+
+        static T Run<T>(Func<T> call)
+        {
+            try { return call(); }
+            catch (TargetInvocationException e) { throw new AndroidJavaException(e.InnerException.GetType().Name + ": " + e.InnerException.Message, e.InnerException); }
+        }
+
+        object Invoke(string methodName, object[] args)
+        {
+            args = ToJava(args ?? new object[] { null });
+            MethodInfo m = type.GetMethods(Members).FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == args.Length);
+            if (m == null) throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName, null);
+            return Run(() => m.Invoke(obj, args));
+        }
+
+        internal static T FromJava<T>(object value)
+        {
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)(value == null ? null : new AndroidJavaObject(value, value.GetType()));
+            return (T)value;
+        }
+
+        object Field(string fieldName)
+        {
+            FieldInfo f = type.GetField(fieldName, Members);
+            if (f == null) throw new AndroidJavaException("java.lang.NoSuchFieldError: " + fieldName, null);
+            return f.GetValue(obj);
+        }
+
+        public void Call(string methodName, params object[] args) { Invoke(methodName, args); }
+        public T Call<T>(string methodName, params object[] args) { return FromJava<T>(Invoke(methodName, args)); }
+        public void CallStatic(string methodName, params object[] args) { Invoke(methodName, args); }
+        public T CallStatic<T>(string methodName, params object[] args) { return FromJava<T>(Invoke(methodName, args)); }
+        public T Get<T>(string fieldName) { return FromJava<T>(Field(fieldName)); }
+        public T GetStatic<T>(string fieldName) { return FromJava<T>(Field(fieldName)); }
+        public void Dispose() { obj = null; }
 
         /// <summary>The Java reference: zero for Java's null.</summary>
-        public IntPtr GetRawObject() { return JavaClasses.Handle(instance); }
-
-        public void Dispose() { }
-    }
-
-    public class AndroidJavaClass : AndroidJavaObject
-    {
-        public AndroidJavaClass(string className) : base(JavaClasses.Find(className), null) { }
+        public IntPtr GetRawObject() { return obj == null ? IntPtr.Zero : GCHandle.ToIntPtr(GCHandle.Alloc(obj)); }
     }
 
     public static class AndroidJNIHelper
@@ -59,42 +85,39 @@ namespace UnityEngine
         }
     }
 
-    internal static class JavaClasses
+    public class AndroidJavaClass : AndroidJavaObject
     {
-        internal static Type Find(string className)
+        public AndroidJavaClass(string className) : base((object)null, JavaClass(className)) { }
+    }
+
+    public class AndroidJavaProxy
+    {
+        public readonly AndroidJavaClass javaInterface;
+        public AndroidJavaProxy(string javaInterface) { this.javaInterface = new AndroidJavaClass(javaInterface); }
+
+        /// <summary>Called for each call the Java side makes on the interface: the method of this name, with Java objects as AndroidJavaObject.</summary>
+        public virtual AndroidJavaObject Invoke(string methodName, object[] args)
         {
-            string name = className.Replace('$', '+');
-            try { Assembly.Load("Android"); } catch (Exception) { }
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
-            if (type == null) throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
-            return type;
+            MethodInfo m = GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == args.Length);
+            if (m == null) throw new AndroidJavaException("No such proxy method: " + methodName, null);
+            ParameterInfo[] ps = m.GetParameters();
+            object result = m.Invoke(this, args.Select((a, i) => ps[i].ParameterType == typeof(AndroidJavaObject) ? AndroidJavaObject.FromJava<AndroidJavaObject>(a) : a).ToArray());
+            return result == null ? null : new AndroidJavaObject(result, result.GetType());
         }
 
-        internal static object[] Unwrap(object[] args)
+        internal object ToJava()
         {
-            return args.Select(a => a is AndroidJavaObject o ? o.instance : a).ToArray();
+            object java = DispatchProxy.Create(javaInterface.type, typeof(JavaInterface));
+            ((JavaInterface)java).proxy = this;
+            return java;
         }
 
-        internal static object Invoke(Type type, object instance, string methodName, object[] args)
+        /// <summary>The Java interface object that forwards each call to the proxy.</summary>
+        public class JavaInterface : DispatchProxy
         {
-            BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | (instance == null ? BindingFlags.Static : BindingFlags.Instance);
-            MethodInfo method = type.GetMethods(flags).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
-            if (method == null) throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
-            try { return method.Invoke(instance, Unwrap(args)); }
-            catch (TargetInvocationException e) { throw new AndroidJavaException(e.InnerException.ToString()); }
-        }
-
-        /// <summary>A returned Java object comes back as an AndroidJavaObject (around null for Java's null).</summary>
-        internal static T Wrap<T>(object value)
-        {
-            if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)))
-                return (T)(object)new AndroidJavaObject(value == null ? typeof(object) : value.GetType(), value);
-            return (T)value;
-        }
-
-        internal static IntPtr Handle(object instance)
-        {
-            return instance == null ? IntPtr.Zero : GCHandle.ToIntPtr(GCHandle.Alloc(instance));
+            internal AndroidJavaProxy proxy;
+            protected override object Invoke(MethodInfo targetMethod, object[] args) { return proxy.Invoke(targetMethod.Name, args)?.obj; }
         }
     }
 }
