@@ -227,3 +227,45 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class DeviceStatusTests : BleScene
+    {
+        [Fact]
+        public void InputWarningShowsWithoutAConnectedDeviceAndRechecksOnEvents()
+        {
+            GameObject window = null;
+            Devices("9 reader 80 0.5");
+            Debug.isDebugBuild = false;
+            try
+            {
+                Start(RuntimePlatform.WindowsPlayer, () =>
+                {
+                    window = new GameObject("Window");
+                    window.SetActive(false);
+                    GameObject go = new GameObject("DeviceInputWarning");
+                    go.SetActive(false);
+                    DeviceInputWarning warning = go.AddComponent<DeviceInputWarning>();
+                    warning.window = window;
+                    warning.enableOnNonMobile = warning.disableOnNonMobile = new GameObject[0];
+                    go.SetActive(true);
+                });
+                Assert.True(window.activeSelf && Screen.showCursor);
+                Frames(70);
+                Assert.Contains("Connected to device: 9", Log);
+                Assert.False(window.activeSelf || Screen.showCursor);
+
+                // Shown by something else, the window goes once a tag read makes it look again.
+                window.SetActive(true);
+                CalmCentral.Communicator.FindOrCreateChannel("NFC").Broadcast(CalmCentral.Communicator.FindUserByName("Test"), 1, 7u, "QQQQQQ");
+                Frames(1);
+                Assert.False(window.activeSelf);
+                RenroFen.BLE.GetDeviceList()[0].Disconnect();
+                Frames(1);
+                Assert.True(window.activeSelf);
+            }
+            finally { Debug.isDebugBuild = true; }
+        }
+    }
+}

@@ -44,7 +44,7 @@ namespace UnityEngine
     {
         /// <summary>Every line logged, with its type; the host prints them and tests read them.</summary>
         public static event Action<string, LogType> Logged;
-        public static bool isDebugBuild { get { return true; } }
+        public static bool isDebugBuild { get; set; } = true;
         public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, object message)
