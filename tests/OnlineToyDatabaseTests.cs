@@ -13,8 +13,12 @@ using Xunit;
 
 namespace Tests
 {
-    public class OnlineToyDatabaseTests : Scene
+    public class OnlineToyDatabaseTests : BleScene, IToyEventReceiver
     {
+        readonly System.Collections.Generic.List<ToyType> scanned = new System.Collections.Generic.List<ToyType>();
+        public string ReceiverName { get { return "test"; } }
+        public void OnToyRead(ToyEventData toy, out bool consume) { scanned.Add(toy.type); consume = true; }
+
         /// <summary>Serves index.json and toys.db on loopback and counts the database downloads.</summary>
         class Server : IDisposable
         {
@@ -97,7 +101,11 @@ namespace Tests
                 Assert.Equal(1, server.Downloads);
                 Assert.Equal(server.Db, File.ReadAllBytes(cachePath));
                 Assert.Contains("Successfully updated the toy code database.", Log);
-                Assert.Equal(ToyType.PUNK, Toys.ToyDatabase.GetToy(0x40000A01u));
+                Start(RuntimePlatform.LinuxPlayer);
+                ToyEventManager.SubscribeReadEvents(this);
+                Type("08FF0104010A004001");
+                ToyEventManager.UnsubscribeReadEvents(this);
+                Assert.Equal(new[] { ToyType.PUNK }, scanned);
             }
         }
 

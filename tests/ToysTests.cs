@@ -1,20 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
 using CalmCentral;
+using RenroFen;
 using Toys;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
-    public class ToysTests : Scene
+    /// <summary>Tags typed on the keyboard scanner and pen data handed to RenroFen, as its devices report them.</summary>
+    public class ToysTests : BleScene
     {
         class Receiver : IToyEventReceiver, IOIDEventReceiver, ILetterTraceEventReceiver, ICoordinateEventReceiver, IComChannelListener
         {
-            public readonly List<string> Heard = new List<string>();
-            public void OnComMessageReceived(ComChannel ch, ComUser from, int id, object[] args) { Heard.Add(id + ":" + string.Join(",", args)); }
-            public void OnComMessageReceived(ComChannel ch, ComUser from, string name, object[] args) { }
             public readonly List<string> Got = new List<string>();
+            public readonly List<string> Heard = new List<string>();
             public bool Consume = true;
             public string ReceiverName { get { return "test"; } }
             public void OnToyRead(ToyEventData d, out bool c) { Got.Add(d.type + "/" + d.source); c = Consume; }
@@ -22,12 +22,11 @@ namespace Tests
             public void OnMappedOIDScan(uint id, out bool c) { Got.Add("mapped " + id); c = Consume; }
             public void OnLetterTraced(LetterTraceEventData d, out bool c) { Got.Add(d.letterChar + " " + d.areaIndex); c = Consume; }
             public void OnCoordinateScanned(CoordinateEventData d, out bool c) { Got.Add(d.x + "," + d.y); c = Consume; }
+            public void OnComMessageReceived(ComChannel ch, ComUser from, int id, object[] args) { Heard.Add(id + ":" + string.Join(",", args)); }
+            public void OnComMessageReceived(ComChannel ch, ComUser from, string name, object[] args) { }
         }
 
         readonly Receiver receiver = new Receiver();
-        readonly ComUser sender;
-
-        public ToysTests() { sender = Communicator.RegisterUser("TestScanner", receiver); }
 
         public override void Dispose()
         {
@@ -36,29 +35,26 @@ namespace Tests
             LetterTracingManager.UnsubscribeReadEvents(receiver);
             CoordinateEventManager.UnsubscribeReadEvents(receiver);
             OIDScanEventManager.ClearMappedOIDs();
-            Communicator.UnregisterUser(sender);
             base.Dispose();
         }
 
-        void Send(string channel, int id, params object[] args)
-        {
-            Communicator.FindOrCreateChannel(channel).Broadcast(sender, id, args);
-            Frames(1);
-        }
+        static void Pen(uint oid) { CommunicationHelper.BroadcastBLEData(DeviceDataType.RalvonexPen, new[] { (byte)(oid >> 16), (byte)(oid >> 8), (byte)oid }); Frames(1); }
+        static void PenAt(params byte[] xy) { CommunicationHelper.BroadcastBLEData(DeviceDataType.PenCoordinates, xy); Frames(1); }
 
         [Fact]
         public void TagScanGivesToyTypeFromDatabaseElseLegacyLetter()
         {
+            Start(RuntimePlatform.LinuxPlayer);
             ToyEventManager.SubscribeReadEvents(receiver);
             Frames(1);
-            Send("NFC", 1, 0x00000101u, "QQQQQQ");
-            Send("NFC", 1, 0x40000401u, "QQQQQQ");
-            Send("NFC", 1, 0x00000777u, "8ABCDE");
-            Send("NFC", 1, 0x00000778u, "9ABCDE");
-            Send("NFC", 1, 0x00000779u, "1ABCDE");
-            Send("NFC", 2, (ushort)ToyType.BADA, 42ul);
-            Assert.Equal(new[] { "LETTER_A/RalvonexNFCv1", "LETTER_B/RalvonexNFCv1", "ACTION_GREEN/RalvonexNFCv1",
-                "LETTER_O/RalvonexNFCv1", "BADA/RalvonexNFCv2" }, receiver.Got);
+            Type("08FF01040101000001");                 // 0x101: LETTER_A in the offline chunk
+            Type("08FF01040104004002");                 // 0x40000401: LETTER_B, stored with the legacy bits
+            Type("08FF01041B05000003");                 // unknown, code "8...": ACTION_GREEN
+            Type("08FF01041D05000004");                 // unknown, code "9...": LETTER_O
+            Type("08FF01040705000005");                 // unknown, code "3...": no toy, dropped
+            Type("10FF020C0100070040E20100000000A406"); // V2: type 7 (LETTER_G), code 123456
+            Assert.Equal(6, Messages.Count);
+            Assert.Equal(new[] { "LETTER_A/RalvonexNFCv1", "LETTER_B/RalvonexNFCv1", "ACTION_GREEN/RalvonexNFCv1", "LETTER_O/RalvonexNFCv1", "LETTER_G/RalvonexNFCv2" }, receiver.Got);
         }
 
         [Fact]
@@ -70,13 +66,13 @@ namespace Tests
             ToyEventManager.SubscribeReadEvents(receiver);
             OIDScanEventManager.RegisterMappedOIDRegion(OIDTypes.RalvonexPen, 1000, 1009, 50);
             Frames(1);
-            Send("BLE", 1, 203u);
-            Send("BLE", 1, 1003u);
-            Send("BLE", 1, 415u);
-            Send("BLE", 1, 590u);
-            Send("BLE", 2, 2f, 3.5f);
+            Pen(203);
+            Pen(1003);
+            Pen(415);
+            Pen(590);
+            PenAt(0, 1, 0, 0, 1, 0xC0);
             receiver.Consume = false;
-            Send("BLE", 1, 1005u);
+            Pen(1005);
             Assert.Equal(new[] { "LETTER_C/RalvonexPen", "oid 1003", "c 2", "2,3.5", "oid 1005", "mapped 55" }, receiver.Got);
         }
 
@@ -85,9 +81,11 @@ namespace Tests
         {
             CoordinateEventManager.SubscribeReadEvents(receiver);
             receiver.Consume = false;
+            ComUser user = Communicator.RegisterUser("ToysTest", receiver);
+            Communicator.ListenToChannel(user, "com.galdevel.Toys.CoordinateData");
             Frames(1);
-            Communicator.ListenToChannel(sender, "com.galdevel.Toys.CoordinateData");
-            Send("BLE", 2, 1f, 2f);
+            PenAt(0, 0, 128, 0, 1, 0);
+            Communicator.UnregisterUser(user);
             Assert.Equal(new[] { "1,2" }, receiver.Got);
             Assert.Equal(new[] { "0:1,2" }, receiver.Heard);
         }
@@ -129,19 +127,21 @@ namespace Tests
                 Node(14, N + "MappedOIDScanScriptEvent", "'onEvent':'15'") + Print(15, "link(14:mappedID)") +
                 Node(16, N + "LetterTracedScriptEvent", "'onEvent':'17'") + Print(17, "link(16:letterChar)") +
                 "</stage>\n</script>\n";
+            Start(RuntimePlatform.LinuxPlayer);
             GameObject go = new GameObject("toys");
             go.SetActive(false);
             Set(go.AddComponent<CytaZa.ScriptComponent>(), "script", new CytaZa.ScriptBrowser { scriptAsset = new TextAsset(script) { name = "toys" } });
             go.SetActive(true);
             Frames(3);
-            Send("BLE", 1, 1003u);
-            Send("BLE", 1, 777u);
-            Send("BLE", 1, 420u);
-            Send("NFC", 1, 0x00000201u, "QQQQQQ");
+            Log.Clear();
+            Pen(1003);
+            Pen(777);
+            Pen(420);
+            Type("08FF01040102000001");
             Frames(3);
-            Send("BLE", 1, 1004u);
+            Pen(1004);
             Frames(2);
-            Assert.Equal(new[] { "1003", "53", "777", "9", "d", "ACTION_RED", "waited", "1004" }, Log);
+            Assert.Equal(new[] { "1003", "53", "777", "9", "d", "ACTION_RED", "waited", "1004" }, Log.Where(l => !l.StartsWith("BLE ") && !l.StartsWith("NFC ")));
         }
     }
 }
