@@ -79,6 +79,9 @@ namespace UnityEngine
             Coroutines.Resume(Coroutines.Phase.Update);
             RunInvokes();
             Each("LateUpdate", running);
+            // Scripts on an object with a visible renderer hear OnWillRenderObject when a camera renders.
+            if (Object.FindObjectOfType(typeof(Camera)) != null)
+                Each("OnWillRenderObject", running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList());
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             EndFrame();
         }
@@ -120,7 +123,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours()) Lifecycle.Call(mb, message, value, true);
         }
 
-        /// <summary>Destroys every object and forgets pending work, so a new scene starts clean.</summary>
+        /// <summary>Destroys every object and forgets pending work and registered levels, so a new scene starts clean.</summary>
         public static void Reset()
         {
             foreach (GameObject go in AllGameObjects().Where(g => g.transform.parent == null)) go.DestroyNow();
