@@ -107,6 +107,31 @@ namespace Tests
             finally { Environment.SetEnvironmentVariable("ANDROID_NFC", null); }
         }
 
+        static string Node(int id, string type, string ports)
+        {
+            return ("{\n'id':" + id + ",\n'type':'" + type + "',\n" + ports + ",\n'position':'0,0'\n}\n").Replace('\'', '"');
+        }
+
+        [Fact]
+        public void ScanEventNodeHandsTheScriptEachRecordsBytesAndVersion()
+        {
+            Readers("ACS ACR122U PICC Interface 00 00 | " + Head + "02 " + V2Record, "DUALi DE-620 Combi 00 00 | " + Head + "01 " + V1Record);
+            StartNfc(RuntimePlatform.LinuxPlayer);
+            string script = "<script>\n<stage index=0 name=\"Scan\">\n" +
+                Node(1, "Nfc.ScriptingNodes.NfcScanScriptEvent", "'onEvent':'2'") +
+                Node(2, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'System.BitConverter',\n'methodName':'ToString(byte[])',\n'param-value':link(1:bytes),\n'onFinished':'3'") +
+                Node(3, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug',\n'methodName':'Log(object)',\n'param-message':link(2:result),\n'onFinished':'4'") +
+                Node(4, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug',\n'methodName':'Log(object)',\n'param-message':link(1:version)") +
+                "</stage>\n</script>\n";
+            GameObject go = new GameObject("nfc");
+            go.SetActive(false);
+            Set(go.AddComponent<CytaZa.ScriptComponent>(), "script", new CytaZa.ScriptBrowser { scriptAsset = new TextAsset(script) { name = "nfc" } });
+            go.SetActive(true);
+            Frames(40);
+
+            Assert.Equal(new[] { "01-00-02-01-39-30-00-00-00-00-00-53", "VERSION_V2", "12-34-56-78", "VERSION_V1" }, Log);
+        }
+
         [Fact]
         public void ReaderNamesPickTheFirstMatchingDriver()
         {

@@ -13,7 +13,7 @@ namespace Nfc.ScriptingNodes
                 {
                     recordQueue.Clear();
                 }
-                Nfc.Nfc.SubscribeReadEvents(OnNfcTagScanned);
+                Nfc.SubscribeReadEvents(OnNfcTagScanned);
             }
             base.OnInit(stage);
         }
@@ -24,7 +24,7 @@ namespace Nfc.ScriptingNodes
             {
                 // Unsubscribing before clearing stops a late scan from refilling the queue after
                 // deinit.
-                Nfc.Nfc.UnsubscribeReadEvents(OnNfcTagScanned);
+                Nfc.UnsubscribeReadEvents(OnNfcTagScanned);
                 lock (recordQueue)
                 {
                     recordQueue.Clear();
@@ -73,9 +73,7 @@ namespace Nfc.ScriptingNodes
 
         public NfcScanScriptEvent()
         {
-            useQueue = new InputPort<bool>(true);
-            bytes = new OutputPort<byte[]>();
-            version = new OutputPort<Nfc.Version>();
+            // The ports are set where they are declared: ScriptEvent gathers them before this body runs.
             recordQueue = new Queue<NfcRecord>();
         }
     }
