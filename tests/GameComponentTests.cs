@@ -251,19 +251,22 @@ namespace Tests
                     warning.enableOnNonMobile = warning.disableOnNonMobile = new GameObject[0];
                     go.SetActive(true);
                 });
-                Assert.True(window.activeSelf && Screen.showCursor);
                 Frames(70);
                 Assert.Contains("Connected to device: 9", Log);
                 Assert.False(window.activeSelf || Screen.showCursor);
+                RenroFen.BLEDevice reader = RenroFen.BLE.GetDeviceList()[0];
+                reader.Disconnect();
+                Frames(1);
+                Assert.True(window.activeSelf && Screen.showCursor);
+                reader.Connect();
+                Frames(1);
+                Assert.False(window.activeSelf);
 
                 // Shown by something else, the window goes once a tag read makes it look again.
                 window.SetActive(true);
                 CalmCentral.Communicator.FindOrCreateChannel("NFC").Broadcast(CalmCentral.Communicator.FindUserByName("Test"), 1, 7u, "QQQQQQ");
                 Frames(1);
                 Assert.False(window.activeSelf);
-                RenroFen.BLE.GetDeviceList()[0].Disconnect();
-                Frames(1);
-                Assert.True(window.activeSelf);
             }
             finally { Debug.isDebugBuild = true; }
         }

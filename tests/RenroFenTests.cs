@@ -182,13 +182,13 @@ namespace Tests
         }
 
         [Fact]
-        public void VolumeControlMutesAndUnmutesOnce()
+        public void MuteSystemSoundsMutesWhileItLives()
         {
             FieldInfo muted = typeof(VolumeControl).GetField("isMuted", BindingFlags.Static | BindingFlags.NonPublic);
-            VolumeControl.MuteSystemSound();
+            MuteSystemSounds mute = new GameObject("mute").AddComponent<MuteSystemSounds>();
             VolumeControl.MuteSystemSound();
             Assert.True((bool)muted.GetValue(null));
-            VolumeControl.UnmuteSystemSound();
+            UnityEngine.Object.DestroyImmediate(mute.gameObject);
             Assert.False((bool)muted.GetValue(null));
         }
 
