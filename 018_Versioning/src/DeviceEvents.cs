@@ -105,12 +105,12 @@ public class DeviceEvents : MonoBehaviour
         BLEDeviceType device_type = device.DeviceType;
 
         bool isOnlyOfDeviceType = false;
-        if (device_type == BLEDeviceType.Pen)
+        if (device_type == BLEDeviceType.RalvonexPen)
         {
             isOnlyOfDeviceType = connectedPens.Count == 0;
             connectedPens.Add(device);
         }
-        else if (device_type == BLEDeviceType.Reader)
+        else if (device_type == BLEDeviceType.RalvonexReader)
         {
             isOnlyOfDeviceType = connectedReaders.Count == 0;
             connectedReaders.Add(device);
@@ -144,11 +144,11 @@ public class DeviceEvents : MonoBehaviour
         BLEDeviceType device_type = device.DeviceType;
 
         bool wasOnlyOfDeviceType = false;
-        if (device_type == BLEDeviceType.Pen)
+        if (device_type == BLEDeviceType.RalvonexPen)
         {
             wasOnlyOfDeviceType = connectedPens.Count == 0 && !wasPenZero;
         }
-        else if (device_type == BLEDeviceType.Reader)
+        else if (device_type == BLEDeviceType.RalvonexReader)
         {
             wasOnlyOfDeviceType = connectedReaders.Count == 0 && !wasReaderZero;
         }
