@@ -520,14 +520,14 @@ namespace CytaZa
 	public sealed class ImageSetType : ScriptAction
 	{
 		public InputPort<UnityEngine.UI.Image> image = new InputPort<UnityEngine.UI.Image>();
-		public InputPort<UnityEngine.UI.Image.Type> type = new InputPort<UnityEngine.UI.Image.Type>();
+		public InputPort<UnityEngine.UI.Image.Type> type_2 = new InputPort<UnityEngine.UI.Image.Type>();
 
 		protected override void OnExecuted()
 		{
 			UnityEngine.UI.Image value = image.GetValue();
 			if (value != null)
 			{
-				value.type = type.GetValue();
+				value.type = type_2.GetValue();
 			}
 
 			SetAsDone();

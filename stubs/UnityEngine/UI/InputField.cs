@@ -89,7 +89,7 @@ namespace UnityEngine.UI
                 }
                 caretPosition = Math.Min(caretPosition, textValue.Length);
                 caretSelectPosition = Math.Min(caretSelectPosition, textValue.Length);
-                onValueChange.Invoke(textValue);
+                if (onValueChange != null) onValueChange.Invoke(textValue);
                 UpdateLabel();
             }
         }
@@ -189,7 +189,7 @@ namespace UnityEngine.UI
             {
                 if (wasCanceled) text = originalText;
                 caretPosition = caretSelectPosition = 0;
-                onEndEdit.Invoke(textValue);
+                if (onEndEdit != null) onEndEdit.Invoke(textValue);
             }
         }
 
