@@ -1608,15 +1608,15 @@ namespace CytaZa
             triggerPortExtraCount = 0;
 
             var nodeType = GetType();
-            // Only fields carrying ScriptPortAttribute become ports; other fields become node
-            // properties only when they carry ScriptPropertyAttribute.
+            // Fields carrying ScriptPortAttribute, and public port fields without it, become ports;
+            // other fields become node properties only when they carry ScriptPropertyAttribute.
             var ports = ScriptPortCollector.CollectPorts(nodeType);
             foreach (var port in ports)
             {
                 var attributes = port.GetCustomAttributes(typeof (ScriptPortAttribute), true);
-                if (attributes.Length > 0)
+                if (attributes.Length > 0 || ScriptPortCollector.IsUnmarkedPort(port))
                 {
-                    var attribute = attributes[0] as ScriptPortAttribute;
+                    var attribute = attributes.Length > 0 ? attributes[0] as ScriptPortAttribute : new ScriptPortAttribute(port.Name, port.Name);
                     var fieldValue = port.GetValue(this);
                     if (fieldValue is InputPort)
                     {

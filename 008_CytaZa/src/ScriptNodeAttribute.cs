@@ -103,5 +103,22 @@ namespace CytaZa
 			this.path = path;
 			this.description = description;
 		}
+
+		/// <summary>
+		/// The form the UI nodes use: the node is listed under its category by its label.
+		/// </summary>
+		public ScriptNodeAttribute( NodeType nodeType, string category, string label ) : this( category + "/" + label, label )
+		{
+		}
+	}
+
+	/// <summary>
+	/// What a node made for one engine member does with it.
+	/// </summary>
+	public enum NodeType
+	{
+		Getter,
+		Setter,
+		Caller,
 	}
 }

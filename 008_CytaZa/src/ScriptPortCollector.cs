@@ -55,7 +55,7 @@ namespace CytaZa
 
                 object[] attributes = field.GetCustomAttributes(typeof(ScriptPortAttribute), true);
                 object[] propertyAttr = field.GetCustomAttributes(typeof(ScriptPropertyAttribute), true);
-                if (attributes.Length > 0 || propertyAttr.Length > 0)
+                if (attributes.Length > 0 || propertyAttr.Length > 0 || IsUnmarkedPort(field))
                 {
                     bool isDuplicated = false;
 
@@ -87,6 +87,15 @@ namespace CytaZa
             cachedFields.Add(nodeType.TypeHandle, ret);
 
             return ret;
+        }
+
+        /// <summary>
+        /// A public port field without ScriptPort is a port too, named after its field.
+        /// </summary>
+        internal static bool IsUnmarkedPort(FieldInfo field)
+        {
+            return field.IsPublic && (typeof(InputPort).IsAssignableFrom(field.FieldType) ||
+                typeof(OutputPort).IsAssignableFrom(field.FieldType) || typeof(TriggerPort).IsAssignableFrom(field.FieldType));
         }
     }
 
