@@ -1,6 +1,7 @@
 using System.Linq;
 using CytaZa;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Tests
         /// <summary>A node block leading to the next id; properties are written with ' for " to keep them short.</summary>
         static string Node(int id, string type, params string[] props)
         {
-            return ("{\n\t'id':" + id + ",\n\t'type':'CytaZa." + type + "',\n" + string.Concat(props.Select(p => "\t" + p + ",\n")) +
+            return ("{\n\t'id':" + id + ",\n\t'type':'" + (type.Contains(".") ? type : "CytaZa." + type) + "',\n" + string.Concat(props.Select(p => "\t" + p + ",\n")) +
                     "\t'onFinished':'" + (id + 1) + "',\n\t'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
         }
 
@@ -120,6 +121,19 @@ namespace Tests
                 Node(3, "InputFieldSetText", "'inputField':var(input)", "'text':'-1a2b3'"), Node(4, "InputFieldGetText", "'inputField':var(input)"), Print(5, "link(4:result)"));
             Assert.Equal(new[] { "-123" }, Log);
             Assert.Equal("-123", input.textComponent.text);
+        }
+
+        [Fact]
+        public void PointerOverUINodeTakesTheGraphicUnderThePointer()
+        {
+            new GameObject("events").AddComponent<EventSystem>();
+            Image image = UI<Image>("image");
+            image.transform.SetParent(UI<Canvas>("canvas").transform);
+            Input.FeedPointer(new Vector3(30, -40, 0), false);
+            Run(new Component[0], Node(2, "CalmUI.ScriptingNodes.IsPointerOverUIScriptAction"), Print(3, "link(2:result)"));
+            Input.FeedPointer(new Vector3(30, -60, 0), false);
+            Run(new Component[0], Node(2, "CalmUI.ScriptingNodes.IsPointerOverUIScriptAction"), Print(3, "link(2:result)"));
+            Assert.Equal(new[] { "True", "False" }, Log);
         }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for the engine's UI Selectable and its settings (Navigation, ColorBlock, SpriteState,
-// AnimationTriggers): the list of enabled selectables, navigation between them worked out as the engine
-// does, and selection through the EventSystem; the transition settings are plain holders.
+// AnimationTriggers), and Button (onClick): the list of enabled selectables, navigation between them worked
+// out as the engine does, and selection through the EventSystem; the transition settings are plain holders.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -128,5 +129,11 @@ namespace UnityEngine.UI
         public virtual Selectable FindSelectableOnRight() { return Navigate(navigation.selectOnRight, Navigation.Mode.Horizontal, Vector3.right); }
         public virtual Selectable FindSelectableOnUp() { return Navigate(navigation.selectOnUp, Navigation.Mode.Vertical, Vector3.up); }
         public virtual Selectable FindSelectableOnDown() { return Navigate(navigation.selectOnDown, Navigation.Mode.Vertical, Vector3.down); }
+    }
+
+    public partial class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the engine's UI Toggle and ToggleGroup: the on state, the change event, and a group that
 // keeps one toggle on (nothing is drawn).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -9,12 +10,12 @@ namespace UnityEngine.UI
 {
     public partial class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-        bool isOnValue;
+        bool isOnValue = true;
         ToggleGroup groupValue;
 
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public ToggleEvent onValueChanged = new ToggleEvent();
 
         public ToggleGroup group { get { return groupValue; } set { SetToggleGroup(value, true); } }
 

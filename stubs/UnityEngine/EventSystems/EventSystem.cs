@@ -1,6 +1,7 @@
 // Stand-in for the engine's EventSystem: the current one (the last enabled), the selected object, and
-// whether the pointer is over an object (the scene has no pointer input module, so it never is).
+// whether the pointer is over a UI graphic that takes raycasts (canvases are taken as screen-space overlays).
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -33,6 +34,15 @@ namespace UnityEngine.EventSystems
         }
 
         public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            Vector2 point = Input.mousePosition;
+            foreach (Graphic g in FindObjectsOfType<Graphic>())
+            {
+                RectTransform rt = g.rectTransform;
+                if (g.canvas != null && rt != null && rt.rect.Contains(rt.InverseTransformPoint(point)) && g.Raycast(point, null)) return true;
+            }
+            return false;
+        }
     }
 }

@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+using CalmCentral;
+using Toys;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ToysTests : Scene
+    {
+        class Receiver : IToyEventReceiver, IOIDEventReceiver, ILetterTraceEventReceiver, ICoordinateEventReceiver, IComChannelListener
+        {
+            public readonly List<string> Heard = new List<string>();
+            public void OnComMessageReceived(ComChannel ch, ComUser from, int id, object[] args) { Heard.Add(id + ":" + string.Join(",", args)); }
+            public void OnComMessageReceived(ComChannel ch, ComUser from, string name, object[] args) { }
+            public readonly List<string> Got = new List<string>();
+            public bool Consume = true;
+            public string ReceiverName { get { return "test"; } }
+            public void OnToyRead(ToyEventData d, out bool c) { Got.Add(d.type + "/" + d.source); c = Consume; }
+            public void OnOIDScanned(OIDEventData d, out bool c) { Got.Add("oid " + d.oid); c = Consume; }
+            public void OnMappedOIDScan(uint id, out bool c) { Got.Add("mapped " + id); c = Consume; }
+            public void OnLetterTraced(LetterTraceEventData d, out bool c) { Got.Add(d.letterChar + " " + d.areaIndex); c = Consume; }
+            public void OnCoordinateScanned(CoordinateEventData d, out bool c) { Got.Add(d.x + "," + d.y); c = Consume; }
+        }
+
+        readonly Receiver receiver = new Receiver();
+        readonly ComUser sender;
+
+        public ToysTests() { sender = Communicator.RegisterUser("TestScanner", receiver); }
+
+        public override void Dispose()
+        {
+            ToyEventManager.UnsubscribeReadEvents(receiver);
+            OIDScanEventManager.UnsubscribeReadEvents(receiver);
+            LetterTracingManager.UnsubscribeReadEvents(receiver);
+            CoordinateEventManager.UnsubscribeReadEvents(receiver);
+            OIDScanEventManager.ClearMappedOIDs();
+            Communicator.UnregisterUser(sender);
+            base.Dispose();
+        }
+
+        void Send(string channel, int id, params object[] args)
+        {
+            Communicator.FindOrCreateChannel(channel).Broadcast(sender, id, args);
+            Frames(1);
+        }
+
+        [Fact]
+        public void TagScanGivesToyTypeFromDatabaseElseLegacyLetter()
+        {
+            ToyEventManager.SubscribeReadEvents(receiver);
+            Frames(1);
+            Send("NFC", 1, 0x00000101u, "QQQQQQ");
+            Send("NFC", 1, 0x40000401u, "QQQQQQ");
+            Send("NFC", 1, 0x00000777u, "8ABCDE");
+            Send("NFC", 1, 0x00000778u, "9ABCDE");
+            Send("NFC", 1, 0x00000779u, "1ABCDE");
+            Send("NFC", 2, (ushort)ToyType.BADA, 42ul);
+            Assert.Equal(new[] { "LETTER_A/RalvonexNFCv1", "LETTER_B/RalvonexNFCv1", "ACTION_GREEN/RalvonexNFCv1",
+                "LETTER_O/RalvonexNFCv1", "BADA/RalvonexNFCv2" }, receiver.Got);
+        }
+
+        [Fact]
+        public void PenScansGoToToysOidsMappingLettersAndCoordinates()
+        {
+            OIDScanEventManager.SubscribeReadEvents(receiver);
+            LetterTracingManager.SubscribeReadEvents(receiver);
+            CoordinateEventManager.SubscribeReadEvents(receiver);
+            ToyEventManager.SubscribeReadEvents(receiver);
+            OIDScanEventManager.RegisterMappedOIDRegion(OIDTypes.RalvonexPen, 1000, 1009, 50);
+            Frames(1);
+            Send("BLE", 1, 203u);
+            Send("BLE", 1, 1003u);
+            Send("BLE", 1, 415u);
+            Send("BLE", 1, 590u);
+            Send("BLE", 2, 2f, 3.5f);
+            receiver.Consume = false;
+            Send("BLE", 1, 1005u);
+            Assert.Equal(new[] { "LETTER_C/RalvonexPen", "oid 1003", "c 2", "2,3.5", "oid 1005", "mapped 55" }, receiver.Got);
+        }
+
+        [Fact]
+        public void UnconsumedCoordinatesGoToTheCoordinateChannel()
+        {
+            CoordinateEventManager.SubscribeReadEvents(receiver);
+            receiver.Consume = false;
+            Frames(1);
+            Communicator.ListenToChannel(sender, "com.galdevel.Toys.CoordinateData");
+            Send("BLE", 2, 1f, 2f);
+            Assert.Equal(new[] { "1,2" }, receiver.Got);
+            Assert.Equal(new[] { "0:1,2" }, receiver.Heard);
+        }
+
+        [Fact]
+        public void DebugToyIsFoundAndTypeNamesConvert()
+        {
+            Assert.True(DebugAPI.RegisterDebugToy(ToyType.MIMI, 0x00000555u));
+            Assert.False(DebugAPI.RegisterDebugToy(ToyType.PUNK, 0x00000555u));
+            Assert.Equal(ToyType.MIMI, Toys.ToyDatabase.GetToy(0x00000555u));
+            Assert.Equal("letter_a", ToyTypeUtility.ToyTypeString(ToyType.LETTER_A));
+            Assert.Equal(ToyType.ACTION_RED, ToyTypeUtility.StringToyType("action_red"));
+            Assert.Throws<System.ArgumentException>(() => ToyTypeUtility.StringToyType("nothing"));
+        }
+
+        static string Node(int id, string type, params string[] props)
+        {
+            return ("{\n'id':" + id + ",\n'type':'" + type + "',\n" + string.Concat(props.Select(p => p + ",\n")) + "'position':'0,0'\n}\n").Replace('\'', '"');
+        }
+
+        static string Print(int id, string message, int next = 0)
+        {
+            return Node(id, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
+                "'param-message':" + message, "'onFinished':'" + (next == 0 ? "" : next.ToString()) + "'");
+        }
+
+        [Fact]
+        public void ToyNodesFireOnScansAndActOnMappings()
+        {
+            const string N = "Toys.ScriptingNodes.";
+            string script = "<script>\n<stage index=0 name=\"Toys\">\n" +
+                Node(1, "CytaZa.StageEntrypointScriptEvent", "'onEvent':'2'") +
+                Node(2, N + "RegisterMappedOIDRangeScriptAction", "'oidType':RalvonexPen", "'oidStart':1000", "'oidEnd':1009", "'mappedIDStart':50", "'onFinished':'3'") +
+                Node(3, N + "RegisterMappedOIDScriptAction", "'oidType':RalvonexPen", "'oid':777", "'mappedID':9", "'onFinished':'4'") +
+                Node(4, N + "WaitForToyScanScriptAction", "'onFinished':'5'") +
+                Print(5, "\"waited\"", 6) + Node(6, N + "ClearMappedOIDsScriptAction") +
+                Node(10, N + "ToyScanScriptEvent", "'consumeEvents':false", "'onEvent':'11'") + Print(11, "link(10:toyType)") +
+                Node(12, N + "OIDScanScriptEvent", "'consumeEvents':false", "'onEvent':'13'") + Print(13, "link(12:oid)") +
+                Node(14, N + "MappedOIDScanScriptEvent", "'onEvent':'15'") + Print(15, "link(14:mappedID)") +
+                Node(16, N + "LetterTracedScriptEvent", "'onEvent':'17'") + Print(17, "link(16:letterChar)") +
+                "</stage>\n</script>\n";
+            GameObject go = new GameObject("toys");
+            go.SetActive(false);
+            Set(go.AddComponent<CytaZa.ScriptComponent>(), "script", new CytaZa.ScriptBrowser { scriptAsset = new TextAsset(script) { name = "toys" } });
+            go.SetActive(true);
+            Frames(3);
+            Send("BLE", 1, 1003u);
+            Send("BLE", 1, 777u);
+            Send("BLE", 1, 420u);
+            Send("NFC", 1, 0x00000201u, "QQQQQQ");
+            Frames(3);
+            Send("BLE", 1, 1004u);
+            Frames(2);
+            Assert.Equal(new[] { "1003", "53", "777", "9", "d", "ACTION_RED", "waited", "1004" }, Log);
+        }
+    }
+}
