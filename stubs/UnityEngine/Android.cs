@@ -4,6 +4,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -71,6 +72,17 @@ namespace UnityEngine
         public T Get<T>(string fieldName) { return FromJava<T>(Field(fieldName)); }
         public T GetStatic<T>(string fieldName) { return FromJava<T>(Field(fieldName)); }
         public void Dispose() { obj = null; }
+
+        /// <summary>The Java reference: zero for Java's null.</summary>
+        public IntPtr GetRawObject() { return obj == null ? IntPtr.Zero : GCHandle.ToIntPtr(GCHandle.Alloc(obj)); }
+    }
+
+    public static class AndroidJNIHelper
+    {
+        public static ArrayType ConvertFromJNIArray<ArrayType>(IntPtr array)
+        {
+            return array == IntPtr.Zero ? default(ArrayType) : (ArrayType)GCHandle.FromIntPtr(array).Target;
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
