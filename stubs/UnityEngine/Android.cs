@@ -54,7 +54,8 @@ namespace UnityEngine
 
         internal static T FromJava<T>(object value)
         {
-            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)(value == null ? null : new AndroidJavaObject(value, value.GetType()));
+            // A Java null comes back as an object whose raw reference is zero.
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(value, value == null ? typeof(object) : value.GetType());
             return (T)value;
         }
 
