@@ -180,6 +180,55 @@ namespace Movement.Splines
         }
 
         /// <summary>
+        /// Finds the time the distance s away from t, searching forward (positive) or backward between
+        /// the given bounds, which must hold the answer.
+        /// </summary>
+        protected float SolveTimeByDistance(float t, float s, bool positive, float oldT, float startTime, float endTime)
+        {
+            // Use Newton-Raphson iteration to find the solution.
+            var time = t + s * (endTime - startTime) / totalDistance;
+            // Newton-Raphson steps are kept inside a shrinking bracket. oldT is moved up when the
+            // arc falls short and the far bound is moved in when it overshoots.
+            for (int i = 0; i < 32; i++) {
+                var f = positive ? ArcLength(t, time) - s : ArcLength(time, t) + s;
+                if (Mathf.Abs(f) < 0.001f) {
+                    return time;
+                }
+                if (f < 0) {
+                    oldT = time;
+                } else if (positive) {
+                    endTime = time;
+                } else {
+                    startTime = time;
+                }
+                var df = EvaluateVelocity(time).magnitude;
+                if (positive) {
+                    // Takes a bisection step when the Newton step would leave the bracket,
+                    // detected by the sign test on both bounds.
+                    if (((time - oldT) * df - f) * ((time - endTime) * df - f) > -0.001f) {
+                        // Bisection used if next Newton-Raphson iteration is outside of bounds.
+                        time = 0.5f * (oldT + endTime);
+                    } else {
+                        // Newton-Raphson iteration.
+                        time -= f / df;
+                    }
+                } else {
+                    // The backward case mirrors the forward case, with startTime as the far bound.
+                    if (((oldT - time) * df - f) * ((startTime - time) * df - f) > -0.001f) {
+                        // Bisection used if next Newton-Raphson iteration is outside of bounds.
+                        time = 0.5f * (oldT + startTime);
+                    } else {
+                        // Newton-Raphson iteration.
+                        time += f / df;
+                    }
+                }
+            }
+
+            // Ensure that we don't end up with an unreasonable result because no root was found.
+            return t;
+        }
+
+        /// <summary>
         /// Repair the spline if it is null or invalid.
         /// </summary>
         protected abstract void RepairSpline();

@@ -138,37 +138,7 @@ namespace Movement.Splines
                 return oldT;
             }
 
-            // Newton-Raphson iteration kept inside a shrinking bracket, as in ClosedCatmullRom.
-            var time = t + s * (endTime - startTime) / totalDistance;
-            for (int i = 0; i < 32; i++) {
-                var f = positive ? ArcLength(t, time) - s : ArcLength(time, t) + s;
-                if (Mathf.Abs(f) < 0.001f) {
-                    return time;
-                }
-                if (f < 0) {
-                    oldT = time;
-                } else if (positive) {
-                    endTime = time;
-                } else {
-                    startTime = time;
-                }
-                var df = EvaluateVelocity(time).magnitude;
-                if (positive) {
-                    if (((time - oldT) * df - f) * ((time - endTime) * df - f) > -0.001f) {
-                        time = 0.5f * (oldT + endTime);
-                    } else {
-                        time -= f / df;
-                    }
-                } else {
-                    if (((oldT - time) * df - f) * ((startTime - time) * df - f) > -0.001f) {
-                        time = 0.5f * (oldT + startTime);
-                    } else {
-                        time += f / df;
-                    }
-                }
-            }
-
-            return t;
+            return SolveTimeByDistance(t, s, positive, oldT, startTime, endTime);
         }
 
         /// <summary>
