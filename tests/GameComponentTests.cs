@@ -157,6 +157,9 @@ namespace Tests
             sparks.AddComponent<ParticleSystem>();
             sparks.AddComponent<ParticleSortingLayer>();
 
+            UnityEngine.UI.Image icon = new GameObject("Icon", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+            Add<PulsateNotificationIcon>(icon.gameObject, p => Set(p, "iconImage", icon));
+
             Frames(1);
             Assert.Same(a, skinned.sharedMaterial);
             Assert.Equal("Particles", sparks.renderer.sortingLayerName);
@@ -170,6 +173,8 @@ namespace Tests
             Assert.Same(original, skinned.sharedMaterial);
             Frames(13);
             Assert.Same(open, eyes.sharedMaterials[1]);
+            Assert.Equal(Mathf.Lerp(0.4f, 0.7f, (Mathf.Cos(Time.time) + 1f) * 0.5f), icon.color.a, 4);
+            Assert.Equal(1f, icon.color.r);
             Frames(20);
             Assert.Same(rockMesh, rock.GetComponent<MeshFilter>().mesh);
         }
@@ -225,6 +230,64 @@ namespace Tests
             }
             finally { ToyEventManager.UnsubscribeReadEvents(reader); Communicator.UnregisterUser(scanner); }
         }
+
+        class Grab : InteractableObject
+        {
+            public readonly List<string> Heard = new List<string>();
+            public override bool OnBeginInteraction(Vector3 p) { Heard.Add("begin"); return true; }
+            public override void OnDragInteraction(Vector3 p) { Heard.Add("drag"); }
+            public override void OnEndInteraction(bool endAtObject, Vector3 p) { Heard.Add("end " + endAtObject); }
+        }
+
+        static void Touch(params (float x, float y)[] path)
+        {
+            foreach ((float x, float y) in path) { Input.FeedPointer(new Vector3(x, y), true); Frames(1); }
+            Input.FeedPointer(new Vector3(path[path.Length - 1].x, path[path.Length - 1].y), false);
+            Frames(1);
+        }
+
+        static T Seen<T>(string name, float x, float depth) where T : Component
+        {
+            GameObject cam = new GameObject(name + "Camera");
+            cam.transform.position = new Vector3(x, 0, -10);
+            cam.AddComponent<Camera>().depth = depth;
+            cam.AddComponent<TouchCamera>();
+            GameObject target = new GameObject(name);
+            target.transform.position = new Vector3(x, 0, 0);
+            target.AddComponent<SphereCollider>();
+            target.AddComponent<Rigidbody>();
+            return target.AddComponent<T>();
+        }
+
+        [Fact]
+        public void TouchGoesToTheLowestDepthCameraThatTakesItUnlessOverUI()
+        {
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            GameObject panel = new GameObject("Panel", typeof(RectTransform));
+            panel.transform.SetParent(canvas.transform);
+            panel.transform.localPosition = new Vector3(640, 360, 0);
+            RaycastAgainstRect blocker = panel.AddComponent<RaycastAgainstRect>();
+            GameObject pop = new GameObject("Pop");
+            FishBubble bubble = Seen<FishBubble>("Bubble", 100, 1);
+            bubble.popParticleEffect = pop;
+            Grab grab = Seen<Grab>("Grab", 0, 0);
+            Frames(1);
+
+            Touch((640, 360));
+            Assert.Empty(grab.Heard);
+            blocker.enabled = false;
+            Touch((640, 360), (650, 360));
+            Assert.Equal(new[] { "begin", "drag", "end True" }, grab.Heard);
+            Assert.True(bubble);
+
+            // A disabled interactable lets the ray through; the next camera's bubble pops.
+            grab.enabled = false;
+            Touch((640, 360));
+            Assert.False(bubble);
+            Assert.NotNull(GameObject.Find("Pop(Clone)"));
+        }
     }
 }
 
@@ -269,6 +332,42 @@ namespace Tests
                 Assert.False(window.activeSelf);
             }
             finally { Debug.isDebugBuild = true; }
+        }
+
+        [Fact]
+        public void StatusIconSlidesInWhenAReaderConnectsAndAgainWhenItGoes()
+        {
+            Sprite on = new Sprite(), off = new Sprite();
+            GameObject bar = null;
+            Devices("9 reader 80 0.5");
+            Start(RuntimePlatform.WindowsPlayer, () =>
+            {
+                GameObject prefabs = new GameObject("Prefabs");
+                prefabs.SetActive(false);
+                GameObject icon = new GameObject("StatusIcon", typeof(RectTransform));
+                icon.transform.SetParent(prefabs.transform);
+                icon.AddComponent<UnityEngine.UI.Image>();
+                icon.AddComponent<DeviceStatusIcon>();
+                bar = new GameObject("StatusBar", typeof(RectTransform));
+                DeviceEvents events = bar.AddComponent<DeviceEvents>();
+                events.statusIconPrefab = icon;
+                events.deviceSprites = new[] { new DeviceEvents.DeviceSprites { deviceType = RenroFen.BLEDeviceType.RalvonexReader, connectedSprite = on, disconnectedSprite = off } };
+            });
+            Frames(70);
+            Assert.Contains("Connected to device: 9", Log);
+            Frames(60);
+            DeviceStatusIcon connected = bar.GetComponentInChildren<DeviceStatusIcon>();
+            Assert.Same(on, connected.GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.Equal(Vector2.zero, ((RectTransform)connected.transform).anchoredPosition);
+
+            RenroFen.BLE.GetDeviceList()[0].Disconnect();
+            Frames(1);
+            DeviceStatusIcon gone = bar.GetComponentsInChildren<DeviceStatusIcon>()[1];
+            Assert.Same(off, gone.GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.InRange(((RectTransform)gone.transform).anchoredPosition.y, -120f, -1f);
+            Frames(310);
+            Assert.False(connected);
+            Assert.False(gone);
         }
     }
 }
