@@ -25,7 +25,6 @@ namespace Tests
             readonly HttpListener listener = new HttpListener();
             public readonly string Url;
             public byte[] Db;
-            public string Md5;
             public int Downloads;
 
             public Server()
@@ -48,7 +47,7 @@ namespace Tests
                         HttpListenerContext c = listener.GetContext();
                         byte[] body = new byte[0];
                         if (c.Request.Url.AbsolutePath == "/index.json")
-                            body = System.Text.Encoding.UTF8.GetBytes("{\"md5\":\"" + (Md5 ?? Convert.ToHexString(MD5.HashData(Db))) + "\",\"url\":\"" + Url + "toys.db\"}");
+                            body = System.Text.Encoding.UTF8.GetBytes("{\"md5\":\"" + Convert.ToHexString(MD5.HashData(Db)) + "\",\"url\":\"" + Url + "toys.db\"}");
                         else if (c.Request.Url.AbsolutePath == "/toys.db") { body = Db; Interlocked.Increment(ref Downloads); }
                         else c.Response.StatusCode = 404;
                         c.Response.OutputStream.Write(body, 0, body.Length);
