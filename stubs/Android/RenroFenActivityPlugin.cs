@@ -1,8 +1,8 @@
 // Stand-in for the RenroFen Android plugin (Java class com.galdevel.renrofen.RenroFenActivityPlugin) and
 // the Bluetooth adapter it drives. It simulates the devices listed in the text file named by the
 // BLE_DEVICES environment variable (the format of stubs/NativeBLE/nativeble.c; no file: no adapter) and
-// reports them through the IDirectCallback proxy when one is set, else by UnitySendMessage to
-// _BLEInterface, as the plugin does.
+// reports them through the IDirectCallback proxy (the answer to an enable request by UnitySendMessage to
+// _BLEInterface), as the plugin does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -78,32 +78,28 @@ namespace com.galdevel.renrofen
         {
             Device d = devices.FirstOrDefault(x => x.address == address && x.present);
             if (!attached || !enabled || d == null) return;
-            Report(c => c.onUpdateDeviceConnecting(address, true), "OnJavaUpdateDeviceConnecting", address + "!1");
-            Report(c => c.onUpdateDeviceConnected(address, true), "OnJavaUpdateDeviceConnected", address + "!1");
-            Report(c => c.onUpdateDeviceConnecting(address, false), "OnJavaUpdateDeviceConnecting", address + "!0");
+            callback.onUpdateDeviceConnecting(address, true);
+            callback.onUpdateDeviceConnected(address, true);
+            callback.onUpdateDeviceConnecting(address, false);
             foreach ((int type, byte[] bytes) in d.data)
-            {
-                byte seq = (byte)++sequence;
-                Report(c => c.onDeviceData(address, new JavaEnum(type), new DeviceData { data = bytes }, seq), "OnJavaDeviceData",
-                    address + "!" + type + "!" + seq + "!" + Convert.ToBase64String(bytes));
-            }
+                callback.onDeviceData(address, new JavaEnum(type), new DeviceData { data = bytes }, (byte)++sequence);
             if (d.off)
             {
                 d.present = false;
-                Report(c => c.onDeviceShutdown(address, new JavaEnum(1)), "OnJavaDeviceShutdown", address + "!1");
-                Report(c => c.onRemoveDevice(address), "OnJavaRemoveDevice", address);
+                callback.onDeviceShutdown(address, new JavaEnum(1));
+                callback.onRemoveDevice(address);
             }
         }
 
         public void disconnectDevice(string address)
         {
             if (attached && devices.Any(x => x.address == address && x.present))
-                Report(c => c.onUpdateDeviceConnected(address, false), "OnJavaUpdateDeviceConnected", address + "!0");
+                callback.onUpdateDeviceConnected(address, false);
         }
 
         public void setMultiMode(bool multiMode)
         {
-            if (attached) Report(c => c.onMultiModeStatus(multiMode), "OnJavaMultiModeStatus", multiMode ? "1" : "0");
+            if (attached) callback.onMultiModeStatus(multiMode);
         }
 
         void Discover()
@@ -111,21 +107,14 @@ namespace com.galdevel.renrofen
             if (!attached || !enabled) return;
             foreach (Device d in devices.Where(x => x.present))
             {
-                Report(c => c.onUpdateDeviceType(d.address, new JavaEnum(d.type)), "OnJavaUpdateDeviceType", d.address + "!" + d.type);
-                Report(c => c.onUpdateDeviceBattery(d.address, d.battery), "OnJavaUpdateDeviceBattery", d.address + "!" + d.battery);
-                Report(c => c.onUpdateDeviceDistance(d.address, d.distance), "OnJavaUpdateDeviceDistance", d.address + "!" + d.distance.ToString(CultureInfo.InvariantCulture));
+                callback.onUpdateDeviceType(d.address, new JavaEnum(d.type));
+                callback.onUpdateDeviceBattery(d.address, d.battery);
+                callback.onUpdateDeviceDistance(d.address, d.distance);
             }
-        }
-
-        void Report(Action<IDirectCallback> direct, string message, string args)
-        {
-            if (callback != null) direct(callback);
-            else UnityPlayer.UnitySendMessage(Receiver, message, args);
         }
 
         void Load(string path)
         {
-            devices.Clear();
             foreach (string raw in File.ReadAllLines(path))
             {
                 string[] tok = raw.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
