@@ -6,7 +6,6 @@
 // is a new tap.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using com.unity3d.player;
@@ -18,7 +17,7 @@ namespace com.galdevel.garmetix
         UnityPlayerActivity activity;
         int popped;
 
-        static string File { get { return Environment.GetEnvironmentVariable("ANDROID_NFC"); } }
+        static string TapsFile { get { return Environment.GetEnvironmentVariable("ANDROID_NFC"); } }
 
         public void attachPlugin(UnityPlayerActivity activity)
         {
@@ -33,7 +32,7 @@ namespace com.galdevel.garmetix
 
         public bool isNfcSupported()
         {
-            return !string.IsNullOrEmpty(File) && System.IO.File.Exists(File);
+            return !string.IsNullOrEmpty(TapsFile) && File.Exists(TapsFile);
         }
 
         /// <summary>The next tag's record, or null when no tag was read since the last call.</summary>
@@ -41,14 +40,10 @@ namespace com.galdevel.garmetix
         {
             if (activity == null || !isNfcSupported())
                 return null;
-            List<string> taps = System.IO.File.ReadAllLines(File).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToList();
+            List<string> taps = File.ReadAllLines(TapsFile).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToList();
             if (popped >= taps.Count)
                 return null;
-            string hex = taps[popped++].Replace(" ", "");
-            byte[] record = new byte[hex.Length / 2];
-            for (int i = 0; i < record.Length; i++)
-                record[i] = byte.Parse(hex.Substring(i * 2, 2), NumberStyles.HexNumber);
-            return record;
+            return Convert.FromHexString(taps[popped++].Replace(" ", ""));
         }
     }
 }

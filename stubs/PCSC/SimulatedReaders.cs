@@ -11,7 +11,6 @@
 // off/on, REQ-A, anti-collision and read block.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 
 namespace PCSC
@@ -40,11 +39,7 @@ namespace PCSC
         static byte[] Hex(string text)
         {
             string digits = text.Replace(" ", "").Replace("\t", "");
-            if (digits.Length == 0) return null;
-            byte[] bytes = new byte[digits.Length / 2];
-            for (int i = 0; i < bytes.Length; i++)
-                bytes[i] = byte.Parse(digits.Substring(i * 2, 2), NumberStyles.HexNumber);
-            return bytes;
+            return digits.Length == 0 ? null : Convert.FromHexString(digits);
         }
 
         /// <summary>One connection's RF state: the field, and whether the tag answered REQ-A and was selected.</summary>
