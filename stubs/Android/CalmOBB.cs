@@ -86,7 +86,7 @@ namespace com.galdevel.calmobb
 
         static string MainFile
         {
-            get { string dir = GooglePlayDownloader.GetExpansionFilePath(); return dir + "/main." + ObbDevice.VersionCode + "." + Application.bundleIdentifier + ".obb"; }
+            get { return GooglePlayDownloader.OBBFile(GooglePlayDownloader.GetExpansionFilePath(), "main"); }
         }
 
         /// <summary>Nothing to do when the main file is there at the store's size; else the service starts.</summary>

@@ -23,7 +23,13 @@ public static class GooglePlayDownloader
     static string OBBPath(string expansionFilePath, string kind)
     {
         if (expansionFilePath == null) return null;
-        string file = expansionFilePath + "/" + kind + "." + OBBVersionCode + "." + Application.bundleIdentifier + ".obb";
+        string file = OBBFile(expansionFilePath, kind);
         return File.Exists(file) ? file : null;
+    }
+
+    /// <summary>Where the expansion file of this kind ("main" or "patch") goes in the folder.</summary>
+    internal static string OBBFile(string expansionFilePath, string kind)
+    {
+        return expansionFilePath + "/" + kind + "." + OBBVersionCode + "." + Application.bundleIdentifier + ".obb";
     }
 }
