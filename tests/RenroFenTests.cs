@@ -186,7 +186,6 @@ namespace Tests
         {
             FieldInfo muted = typeof(VolumeControl).GetField("isMuted", BindingFlags.Static | BindingFlags.NonPublic);
             MuteSystemSounds mute = new GameObject("mute").AddComponent<MuteSystemSounds>();
-            VolumeControl.MuteSystemSound();
             Assert.True((bool)muted.GetValue(null));
             UnityEngine.Object.DestroyImmediate(mute.gameObject);
             Assert.False((bool)muted.GetValue(null));
