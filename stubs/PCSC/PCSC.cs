@@ -7,18 +7,17 @@ using System.Collections.Generic;
 
 namespace PCSC
 {
-    public enum SCardScope { User = 0, Terminal = 1, System = 2 }
-    public enum SCardShareMode { Exclusive = 1, Shared = 2, Direct = 3 }
-    [Flags] public enum SCardProtocol { Unset = 0, T0 = 1, T1 = 2, Raw = 4, T15 = 8, Any = T0 | T1 }
-    public enum SCardReaderDisposition { Leave = 0, Reset = 1, Unpower = 2, Eject = 3 }
-    [Flags] public enum SCRState { Unaware = 0, Ignore = 1, Changed = 2, Unknown = 4, Unavailable = 8, Empty = 0x10, Present = 0x20 }
+    public enum SCardScope { System = 2 }
+    public enum SCardShareMode { Shared = 2 }
+    [Flags] public enum SCardProtocol { Unset = 0, T0 = 1, T1 = 2, Any = T0 | T1 }
+    public enum SCardReaderDisposition { Leave = 0 }
+    [Flags] public enum SCRState { Unknown = 4, Empty = 0x10, Present = 0x20 }
 
     public enum SCardError
     {
-        Success = 0, InvalidHandle = unchecked((int)0x80100003), InvalidParameter = unchecked((int)0x80100004),
-        UnknownReader = unchecked((int)0x80100009), InsufficientBuffer = unchecked((int)0x80100008),
-        NoSmartcard = unchecked((int)0x8010000C), UnknownError = unchecked((int)0x80100014),
-        NoReadersAvailable = unchecked((int)0x8010002E), RemovedCard = unchecked((int)0x80100069)
+        Success = 0, InvalidHandle = unchecked((int)0x80100003), UnknownReader = unchecked((int)0x80100009),
+        InsufficientBuffer = unchecked((int)0x80100008), NoSmartcard = unchecked((int)0x8010000C),
+        UnknownError = unchecked((int)0x80100014), RemovedCard = unchecked((int)0x80100069)
     }
 
     public static class SCardHelper
@@ -44,9 +43,7 @@ namespace PCSC
         bool established;
 
         public SCardError Establish(SCardScope scope) { established = true; return SCardError.Success; }
-        public SCardError Release() { established = false; return SCardError.Success; }
-        public void Dispose() { Release(); }
-        public bool IsValid() { return established; }
+        public void Dispose() { established = false; }
         public SCardError CheckValidity() { return established ? SCardError.Success : SCardError.InvalidHandle; }
 
         /// <summary>The names of the readers attached now (none: an empty array).</summary>
@@ -135,8 +132,8 @@ namespace PCSC
 
 namespace PCSC.Iso7816
 {
-    public enum IsoCase { Case1, Case2Short, Case3Short, Case4Short, Case2Extended, Case3Extended, Case4Extended }
-    public enum InstructionCode : byte { ReadBinary = 0xB0, UpdateBinary = 0xD6, GetData = 0xCA }
+    public enum IsoCase { Case1, Case2Short, Case3Short, Case4Short }
+    public enum InstructionCode : byte { ReadBinary = 0xB0 }
 
     /// <summary>A command APDU built from its fields (short cases).</summary>
     public class CommandApdu
