@@ -225,13 +225,13 @@ namespace CytaZa
             }
             if (value is IScriptVariable)
             {
-                return "var(" + GetVariablePath((IScriptVariable)value, libraryScope) + ")";
+                IScriptVariable variable = (IScriptVariable)value;
+                bool ownName = variable.IsGlobal || variable.IsLocal;
+                return "var(" + (ownName ? variable.Name : GetLibraryPath(libraryScope, variable.Library, variable.Name, false)) + ")";
             }
             if (value is ScriptFunction)
             {
-                ScriptFunction function = (ScriptFunction)value;
-                bool sameLibrary = libraryScope == null || function.Library == libraryScope;
-                return "func(" + (sameLibrary ? function.Name : GetLibraryPath(libraryScope, function, false)) + ")";
+                return "func(" + GetLibraryPath(libraryScope, (ScriptFunction)value, false) + ")";
             }
             if (value is OutputPort)
             {
@@ -296,30 +296,24 @@ namespace CytaZa
         }
 
         /// <summary>
-        /// How a variable is named from the given library: by its own name when global, local or in
-        /// that library, else through the library's dependency index ([n].name) or the library name.
-        /// </summary>
-        private static string GetVariablePath(IScriptVariable variable, ScriptLibrary libraryScope)
-        {
-            ScriptLibrary library = variable.Library;
-            if (variable.IsGlobal || variable.IsLocal || library == null || libraryScope == null || library == libraryScope)
-            {
-                return variable.Name;
-            }
-            int index = libraryScope.GetLibraryDependencyIndex(library);
-            return (index >= 0 ? "[" + index + "]" : library.Name) + "." + variable.Name;
-        }
-
-        /// <summary>
         /// The name under which a function of another library is found from the given library
         /// (ScriptLibrary.FindFunction): [n].name through its dependency index, else Library.name.
         /// </summary>
         internal static string GetLibraryPath(ScriptLibrary libraryScope, ScriptFunction function, bool addDependency)
         {
-            ScriptLibrary library = function.Library;
-            if (library == null || library == libraryScope)
+            return GetLibraryPath(libraryScope, function.Library, function.Name, addDependency);
+        }
+
+        /// <summary>
+        /// How a variable or function of a library is named from the given library (as
+        /// ScriptLibrary.FindVariable and FindFunction read it): by its own name when in that library,
+        /// else through the library's dependency index ([n].name) or the library name.
+        /// </summary>
+        private static string GetLibraryPath(ScriptLibrary libraryScope, ScriptLibrary library, string name, bool addDependency)
+        {
+            if (library == null || libraryScope == null || library == libraryScope)
             {
-                return function.Name;
+                return name;
             }
             int index = libraryScope.GetLibraryDependencyIndex(library);
             if (index < 0 && addDependency)
@@ -327,10 +321,14 @@ namespace CytaZa
                 libraryScope.AddLibraryDependency(library);
                 index = libraryScope.GetLibraryDependencyIndex(library);
             }
-            return (index >= 0 ? "[" + index + "]" : library.Name) + "." + function.Name;
+            return (index >= 0 ? "[" + index + "]" : library.Name) + "." + name;
         }
 
-        private static string GetTypeName(Type type)
+        /// <summary>
+        /// The C# keyword of a type, else its full name (as FindType reads it back) or its short
+        /// name (for display); arrays as the element's name with [].
+        /// </summary>
+        private static string GetTypeName(Type type, bool fullName = true)
         {
             string name;
             if (shortNames.TryGetValue(type, out name))
@@ -339,9 +337,9 @@ namespace CytaZa
             }
             if (type.IsArray)
             {
-                return GetTypeName(type.GetElementType()) + "[]";
+                return GetTypeName(type.GetElementType(), fullName) + "[]";
             }
-            return type.FullName;
+            return fullName ? type.FullName : type.Name;
         }
 
         private static Type FindType(string typeName, bool allowEditorTypes)
@@ -761,16 +759,7 @@ namespace CytaZa
 
         internal static string GetVarTypeShortName(Type type)
         {
-            string name;
-            if (shortNames.TryGetValue(type, out name))
-            {
-                return name;
-            }
-            if (type.IsArray)
-            {
-                return GetVarTypeShortName(type.GetElementType()) + "[]";
-            }
-            return type.Name;
+            return GetTypeName(type, false);
         }
 
         internal static bool IsInputStringSet(InputPort<string> inputPort)
