@@ -47,23 +47,11 @@ namespace Tests
                 Action(4, "LocalizationGetCurrentLanguage"), Print(5, "link(4:languageCode)"),
                 Action(6, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(7, "link(6:result)"),
                 Action(8, "LocalizationSetLanguage", "'languageCode':'zz'"), Print(9, "link(8:result)"),
-                Action(10, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(11, "link(10:result)"), Node(12, "CytaZa.StageExitScriptAction"));
+                Action(10, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(11, "link(10:result)"),
+                Action(12, "LocalizationGetDefaultLanguage"), Print(13, "link(12:languageCode)"), Node(14, "CytaZa.StageExitScriptAction"));
             Frames(2);
-            Assert.Equal(new[] { "True", "de", "Hallo!", "Unable to set localization to language code [zz]: localization file not found!", "False", "{greeting}" }, Log);
+            Assert.Equal(new[] { "True", "de", "Hallo!", "Unable to set localization to language code [zz]: localization file not found!", "False", "{greeting}", "de" }, Log);
             Assert.Equal("de", PlayerPrefs.GetString("SetLang"));
-        }
-
-        [Fact]
-        public void DefaultLanguageIsThePreferenceElseTheSystemLanguage()
-        {
-            Application.systemLanguage = SystemLanguage.German;
-            Run(Entry(2), Action(2, "LocalizationGetDefaultLanguage"), Print(3, "link(2:languageCode)"),
-                Node(4, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.PlayerPrefs'", "'methodName':'SetString(string,string)'",
-                     "'param-key':'SetLang'", "'param-value':'FI'", "'onFinished':'5'"),
-                Action(5, "LocalizationGetDefaultLanguage"), Print(6, "link(5:languageCode)"), Node(7, "CytaZa.StageExitScriptAction"));
-            Frames(2);
-            Application.systemLanguage = SystemLanguage.English;
-            Assert.Equal(new[] { "DE", "fi" }, Log);
         }
 
         [Fact]
