@@ -128,7 +128,7 @@ namespace UnityEngine
         {
             AsyncOperation op = new AsyncOperation();
             isLoadingLevel = true;
-            // The level is built at the next frame's end, as the engine finishes a load in the background.
+            // The level is built in the next frame's Update, as the engine finishes a load in the background.
             GameObject loader = new GameObject("__LevelLoader") { hideFlags = HideFlags.HideAndDontSave };
             loader.AddComponent<LevelLoader>().Begin(name, additive, op);
             return op;
@@ -194,13 +194,11 @@ namespace UnityEngine
         {
             string file = FindFile(path);
             if (file == null) return null;
-            Object asset = Loaders.Select(l => l(file, type)).FirstOrDefault(a => a != null);
+            Object asset = ScriptableAssets.Load(file, type);
             if (asset == null && (type == typeof(Object) || type == typeof(TextAsset))) asset = new TextAsset(File.ReadAllBytes(file));
             if (asset != null) asset.name = Path.GetFileNameWithoutExtension(file);
             return asset;
         }
-        /// <summary>Readers of asset kinds other than text (a file and the type asked for; null when not theirs).</summary>
-        internal static readonly List<Func<string, Type, Object>> Loaders = new List<Func<string, Type, Object>>();
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(true); return op; }
     }
