@@ -114,7 +114,6 @@ namespace UnityEngine
             {
                 if (c.done || !running.Contains(c)) continue;
                 if (c.owner == null || !c.owner.gameObject.activeInHierarchy) { Finish(c); continue; }
-                if (c.waitingFor is Coroutine child && !child.done) continue;
                 if (Ready(c, phase)) Step(c);
             }
         }

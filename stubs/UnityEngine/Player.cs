@@ -80,8 +80,8 @@ namespace UnityEngine
             RunInvokes();
             Each("LateUpdate", running);
             // Scripts on an object with a visible renderer hear OnWillRenderObject when a camera renders.
-            if (Object.FindObjectOfType(typeof(Camera)) != null)
-                Each("OnWillRenderObject", running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList());
+            List<MonoBehaviour> visible = running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList();
+            if (visible.Count > 0 && Object.FindObjectOfType(typeof(Camera)) != null) Each("OnWillRenderObject", visible);
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             EndFrame();
         }
