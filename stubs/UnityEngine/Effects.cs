@@ -1,14 +1,11 @@
 // Stand-in for the engine's material colour properties and its skinned mesh, trail and particle
 // renderers: plain holders of the values the code sets (nothing is drawn).
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public partial class Material
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        /// <summary>Sets a colour property; "_Color" is the main colour, as in the engine's shaders.</summary>
-        public void SetColor(string propertyName, Color value) { if (propertyName == "_Color") color = value; else colors[propertyName] = value; }
+        /// <summary>Sets a colour property; "_Color" is the main colour, as in the engine's shaders (no other is held).</summary>
+        public void SetColor(string propertyName, Color value) { if (propertyName == "_Color") color = value; }
     }
 
     public partial class SkinnedMeshRenderer : Renderer
