@@ -69,8 +69,6 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { Invoke(methodName, args); }
         public T Call<T>(string methodName, params object[] args) { return FromJava<T>(Invoke(methodName, args)); }
-        public void CallStatic(string methodName, params object[] args) { Invoke(methodName, args); }
-        public T CallStatic<T>(string methodName, params object[] args) { return FromJava<T>(Invoke(methodName, args)); }
         public T Get<T>(string fieldName) { return FromJava<T>(Field(fieldName)); }
         public T GetStatic<T>(string fieldName) { return FromJava<T>(Field(fieldName)); }
         public void Dispose() { obj = null; }

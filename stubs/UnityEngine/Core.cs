@@ -4,7 +4,6 @@
 // and AsyncOperation.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -13,18 +12,13 @@ namespace UnityEngine
 {
     public static partial class Time
     {
-        static readonly Stopwatch clock = Stopwatch.StartNew();
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return time; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
         internal static float levelLoadTime;
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 
@@ -45,7 +39,6 @@ namespace UnityEngine
         /// <summary>Every line logged, with its type; the host prints them and tests read them.</summary>
         public static event Action<string, LogType> Logged;
         public static bool isDebugBuild { get; set; } = true;
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, object message)
         {
@@ -55,22 +48,16 @@ namespace UnityEngine
         }
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
         public static void Break() { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
     public enum RuntimePlatform
@@ -97,32 +84,18 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isEditor { get; set; }
         public static bool isPlaying { get; set; } = true;
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
-        public static string temporaryCachePath { get; set; } = Path.GetTempPath();
         public static string dataPath { get; set; } = Directory.GetCurrentDirectory();
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static string unityVersion { get { return "5.0.0f4"; } }
-        public static string version { get; set; } = "1.0";
         public static string bundleIdentifier { get; set; } = "com.example.game";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int loadedLevel { get; internal set; }
         public static string loadedLevelName { get; internal set; } = "";
         public static bool isLoadingLevel { get; internal set; }
-        /// <summary>Set when the code asks to quit; the host ends its frame loop.</summary>
-        public static bool quitRequested { get; private set; }
-        public static void Quit() { quitRequested = true; }
-        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
-        public static void LoadLevel(string name) { Player.LoadLevel(name, false); }
-        public static void LoadLevel(int index) { LoadLevel(Player.LevelName(index)); }
         public static void LoadLevelAdditive(string name) { Player.LoadLevel(name, true); }
-        public static AsyncOperation LoadLevelAsync(string name) { return LevelOperation(name, false); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return LevelOperation(name, true); }
         public static AsyncOperation LoadLevelAdditiveAsync(int index) { return LevelOperation(Player.LevelName(index), true); }
-        public static bool CanStreamedLevelBeLoaded(string name) { return Player.HasLevel(name); }
 
         static AsyncOperation LevelOperation(string name, bool additive)
         {
@@ -152,7 +125,6 @@ namespace UnityEngine
     {
         public bool isDone { get; private set; }
         public float progress { get; private set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         internal void Complete(bool ok) { isDone = true; progress = 1f; }
     }
@@ -200,7 +172,6 @@ namespace UnityEngine
             return asset;
         }
         public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(true); return op; }
     }
 
     public static partial class PlayerPrefs
@@ -229,17 +200,10 @@ namespace UnityEngine
         public static void Reload() { values = null; }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; }
-        public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue; }
-        public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue; }
-        public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", CultureInfo.InvariantCulture); }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);

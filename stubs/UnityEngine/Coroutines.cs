@@ -1,5 +1,6 @@
-// Stand-in for the engine's coroutine scheduler and yield instructions: a coroutine runs to its first
-// yield at once, then resumes in the frame loop when what it yielded is done.
+// Stand-in for the engine's coroutine scheduler: a coroutine runs to its first yield at once, then resumes
+// in the frame loop when what it yielded (a frame, a coroutine, a custom yield instruction or an async
+// operation) is done.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,16 +16,7 @@ namespace UnityEngine
         internal IEnumerator routine;
         internal object waitingFor;
         internal bool done;
-        internal Coroutine parent;
     }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -33,30 +25,10 @@ namespace UnityEngine
         public bool MoveNext() { return keepWaiting; }
         public void Reset() { }
     }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
 
     internal static class Coroutines
     {
-        internal enum Phase { FixedUpdate, Update, EndOfFrame }
         static readonly List<Coroutine> running = new List<Coroutine>();
-        class Until { public float time; }
 
         internal static void Clear() { running.Clear(); }
 
@@ -76,10 +48,9 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (!more) { Finish(c); return; }
             object y = c.routine.Current;
-            if (y is WaitForSeconds w) y = new Until { time = Time.time + w.seconds };
-            else if (y is IEnumerator nested && !(y is CustomYieldInstruction))
+            if (y is IEnumerator nested && !(y is CustomYieldInstruction))
             {
-                Coroutine child = new Coroutine { owner = c.owner, routine = nested, parent = c };
+                Coroutine child = new Coroutine { owner = c.owner, routine = nested };
                 c.waitingFor = child;
                 running.Add(child);
                 Step(child);
@@ -94,40 +65,28 @@ namespace UnityEngine
             running.Remove(c);
         }
 
-        static bool Ready(Coroutine c, Phase phase)
+        static bool Ready(Coroutine c)
         {
             switch (c.waitingFor)
             {
-                case WaitForFixedUpdate _: return phase == Phase.FixedUpdate;
-                case WaitForEndOfFrame _: return phase == Phase.EndOfFrame;
-                case Until u: return phase == Phase.Update && Time.time >= u.time;
-                case Coroutine other: return phase == Phase.Update && other.done;
-                case CustomYieldInstruction cy: return phase == Phase.Update && !cy.keepWaiting;
-                case AsyncOperation op: return phase == Phase.Update && op.isDone;
-                default: return phase == Phase.Update;
+                case Coroutine other: return other.done;
+                case CustomYieldInstruction cy: return !cy.keepWaiting;
+                case AsyncOperation op: return op.isDone;
+                default: return true;
             }
         }
 
-        internal static void Resume(Phase phase)
+        /// <summary>Resumes each coroutine whose yield is done, after Update as the engine does.</summary>
+        internal static void Resume()
         {
             foreach (Coroutine c in running.ToList())
             {
                 if (c.done || !running.Contains(c)) continue;
                 if (c.owner == null || !c.owner.gameObject.activeInHierarchy) { Finish(c); continue; }
-                if (Ready(c, phase)) Step(c);
+                if (Ready(c)) Step(c);
             }
         }
 
-        internal static void Stop(MonoBehaviour owner, object key)
-        {
-            foreach (Coroutine c in running.Where(c => c.owner == (object)owner && (c == key || c.routine == key || (key is string s && c.routine.GetType().Name.Contains("<" + s + ">")))).ToList())
-                StopTree(c);
-        }
-        static void StopTree(Coroutine c)
-        {
-            Finish(c);
-            if (c.waitingFor is Coroutine child && child.parent == c) StopTree(child);
-        }
         internal static void StopAll(MonoBehaviour owner) { foreach (Coroutine c in running.Where(c => c.owner == (object)owner).ToList()) Finish(c); }
     }
 }

@@ -7,7 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
@@ -16,7 +15,6 @@ namespace UnityEngine.Events
 
         /// <summary>Adds a call saved with the scene: the named method of target, given the event's argument if it takes one.</summary>
         public void AddPersistentListener(Object target, string methodName) { persistent.Add((target, methodName)); }
-        public int GetPersistentEventCount() { return persistent.Count; }
 
         protected void InvokePersistent(object[] args)
         {
@@ -41,19 +39,13 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        event UnityAction calls;
-        public void AddListener(UnityAction call) { calls += call; }
-        public void RemoveListener(UnityAction call) { calls -= call; }
-        public void RemoveAllListeners() { calls = null; }
-        public void Invoke() { InvokePersistent(new object[0]); calls?.Invoke(); }
+        public void Invoke() { InvokePersistent(new object[0]); }
     }
 
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         event UnityAction<T0> calls;
         public void AddListener(UnityAction<T0> call) { calls += call; }
-        public void RemoveListener(UnityAction<T0> call) { calls -= call; }
-        public void RemoveAllListeners() { calls = null; }
         public void Invoke(T0 arg0) { InvokePersistent(new object[] { arg0 }); calls?.Invoke(arg0); }
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
             if (!levels.ContainsKey(name)) levelOrder.Add(name);
             levels[name] = build;
         }
-        internal static bool HasLevel(string name) { return levels.ContainsKey(name); }
         internal static int LevelIndex(string name) { return levelOrder.IndexOf(name); }
         internal static string LevelName(int index) { return index >= 0 && index < levelOrder.Count ? levelOrder[index] : null; }
 
@@ -74,15 +73,13 @@ namespace UnityEngine
             }
             List<MonoBehaviour> running = Behaviours().Where(b => b.started).ToList();
             Each("FixedUpdate", running);
-            Coroutines.Resume(Coroutines.Phase.FixedUpdate);
             Each("Update", running);
-            Coroutines.Resume(Coroutines.Phase.Update);
+            Coroutines.Resume();
             RunInvokes();
             Each("LateUpdate", running);
             // Scripts on an object with a visible renderer hear OnWillRenderObject when a camera renders.
             List<MonoBehaviour> visible = running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList();
             if (visible.Count > 0 && Object.FindObjectOfType(typeof(Camera)) != null) Each("OnWillRenderObject", visible);
-            Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             EndFrame();
         }
 
@@ -138,10 +135,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour target, string method)
         {
             invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
         }
     }
 }

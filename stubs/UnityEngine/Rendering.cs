@@ -42,26 +42,17 @@ namespace UnityEngine
         public Material[] materials { get { return (Material[])slots.Clone(); } set { slots = (Material[])value.Clone(); } }
         public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
     }
     public partial class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public partial class Font : Object { }
     public partial class TextMesh : Component
     {
         public string text { get; set; } = "";
-        public Color color { get; set; } = Color.white;
-        public Font font { get; set; }
-        public int fontSize { get; set; }
-        public float characterSize { get; set; } = 1f;
-        public TextAnchor anchor { get; set; }
-        public TextAlignment alignment { get; set; }
     }
 }

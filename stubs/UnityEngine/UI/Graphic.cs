@@ -27,7 +27,6 @@ namespace UnityEngine
         public void SetColor(Color color) { colorValue = color; }
         public Color GetColor() { return colorValue; }
         public void SetAlpha(float alpha) { colorValue.a = alpha; }
-        public float GetAlpha() { return colorValue.a; }
         public void SetMaterial(Material material, Texture texture) { this.material = material; this.texture = texture; }
     }
 

@@ -42,21 +42,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
-    }
+    public partial struct SpriteState { }
 
     [Serializable]
-    public partial class AnimationTriggers
-    {
-        public string normalTrigger { get; set; } = "Normal";
-        public string highlightedTrigger { get; set; } = "Highlighted";
-        public string pressedTrigger { get; set; } = "Pressed";
-        public string disabledTrigger { get; set; } = "Disabled";
-    }
+    public partial class AnimationTriggers { }
 
     public partial class Selectable : UIBehaviour
     {
