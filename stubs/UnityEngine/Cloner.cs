@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -17,7 +17,6 @@ namespace UnityEngine
             GameObject copy = CopyTree(source, map);
             copy.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map) CopyFields(pair.Key, pair.Value, map);
-            if (parent != null) copy.transform.SetParent(parent, false);
             Awaken(copy);
             return original is GameObject ? copy : map[original];
         }

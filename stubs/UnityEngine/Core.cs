@@ -53,10 +53,7 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
         public static void Break() { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
 
@@ -95,7 +92,6 @@ namespace UnityEngine
 
         public static void LoadLevelAdditive(string name) { Player.LoadLevel(name, true); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return LevelOperation(name, true); }
-        public static AsyncOperation LoadLevelAdditiveAsync(int index) { return LevelOperation(Player.LevelName(index), true); }
 
         static AsyncOperation LevelOperation(string name, bool additive)
         {

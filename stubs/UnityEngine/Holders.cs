@@ -38,7 +38,6 @@ namespace UnityEngine
         public Ray2D(Vector2 origin, Vector2 direction) { this.origin = origin; dir = direction.normalized; }
         public Vector2 origin { get; set; }
         public Vector2 direction { get { return dir; } set { dir = value.normalized; } }
-        public Vector2 GetPoint(float distance) { return origin + dir * distance; }
     }
 
     public partial struct RaycastHit
@@ -53,21 +52,8 @@ namespace UnityEngine
     public static partial class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public const int DefaultRaycastLayers = -5;
-        public static bool Raycast(Ray ray) { return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default(RaycastHit); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default(RaycastHit); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default(RaycastHit); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default(RaycastHit); return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
-        public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, Mathf.Infinity, DefaultRaycastLayers); }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return RaycastAll(ray, maxDistance, DefaultRaycastLayers); }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return Colliders.RaycastAll(ray, maxDistance, layerMask); }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
     }
 
     public enum ForceMode { Force, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
@@ -77,7 +63,6 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         public float mass { get; set; } = 1f;
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode)
         {
             switch (mode)
@@ -88,7 +73,6 @@ namespace UnityEngine
                 default: velocity += force; break;
             }
         }
-        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z)); }
     }
 
     public partial class Collider : Component
@@ -157,7 +141,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawIcon(Vector3 center, string name) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 
@@ -211,7 +194,6 @@ namespace UnityEngine
         public bool GetBool(string name) { return Get<bool>(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { parameters[name] = value; }
     }
 
     public partial class AudioClip : Object
@@ -226,7 +208,6 @@ namespace UnityEngine
         public float time { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; time = 0f; }
-        public void Play(ulong delay) { Play(); }
         public void Stop() { isPlaying = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)

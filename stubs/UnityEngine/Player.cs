@@ -31,7 +31,6 @@ namespace UnityEngine
             levels[name] = build;
         }
         internal static int LevelIndex(string name) { return levelOrder.IndexOf(name); }
-        internal static string LevelName(int index) { return index >= 0 && index < levelOrder.Count ? levelOrder[index] : null; }
 
         internal static bool LoadLevel(string name, bool additive)
         {
@@ -132,9 +131,9 @@ namespace UnityEngine
         {
             invokes.Add(new InvokeEntry { target = target, method = method, time = Time.time + delay, repeat = repeat });
         }
-        internal static void CancelInvoke(MonoBehaviour target, string method)
+        internal static void CancelInvoke(MonoBehaviour target)
         {
-            invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
+            invokes.RemoveAll(i => i.target == (object)target);
         }
     }
 }
