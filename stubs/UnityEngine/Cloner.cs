@@ -17,7 +17,7 @@ namespace UnityEngine
             GameObject copy = CopyTree(source, map);
             copy.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map) CopyFields(pair.Key, pair.Value, map);
-            Awaken(copy);
+            if (copy.activeSelf) Lifecycle.ActiveChanged(copy, true);
             return original is GameObject ? copy : map[original];
         }
 
@@ -67,13 +67,6 @@ namespace UnityEngine
                     else if (v is Events.UnityEventBase e) v = e.CopyFor(t => !ReferenceEquals(t, null) && map.TryGetValue(t, out Object m) ? m : t);
                     f.SetValue(to, v);
                 }
-        }
-
-        static void Awaken(GameObject go)
-        {
-            if (!go.activeInHierarchy) return;
-            foreach (Component c in go.components.ToArray()) Lifecycle.Awaken(c);
-            foreach (Transform child in go.transform.Children()) Awaken(child.gameObject);
         }
     }
 }

@@ -21,9 +21,7 @@ namespace UnityEngine.Events
             foreach ((Object target, string method) in persistent.ToList())
             {
                 if (target == null) continue;
-                MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length)
-                    ?? target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                MethodInfo m = Lifecycle.Find(target.GetType(), method, args.Length) ?? Lifecycle.Find(target.GetType(), method, 0);
                 m.Invoke(target, m.GetParameters().Length == 0 ? null : args);
             }
         }
