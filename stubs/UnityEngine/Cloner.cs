@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -17,8 +17,7 @@ namespace UnityEngine
             GameObject copy = CopyTree(source, map);
             copy.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map) CopyFields(pair.Key, pair.Value, map);
-            if (parent != null) copy.transform.SetParent(parent, false);
-            Awaken(copy);
+            if (copy.activeSelf) Lifecycle.ActiveChanged(copy, true);
             return original is GameObject ? copy : map[original];
         }
 
@@ -68,13 +67,6 @@ namespace UnityEngine
                     else if (v is Events.UnityEventBase e) v = e.CopyFor(t => !ReferenceEquals(t, null) && map.TryGetValue(t, out Object m) ? m : t);
                     f.SetValue(to, v);
                 }
-        }
-
-        static void Awaken(GameObject go)
-        {
-            if (!go.activeInHierarchy) return;
-            foreach (Component c in go.components.ToArray()) Lifecycle.Awaken(c);
-            foreach (Transform child in go.transform.Children()) Awaken(child.gameObject);
         }
     }
 }

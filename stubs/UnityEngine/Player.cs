@@ -30,9 +30,7 @@ namespace UnityEngine
             if (!levels.ContainsKey(name)) levelOrder.Add(name);
             levels[name] = build;
         }
-        internal static bool HasLevel(string name) { return levels.ContainsKey(name); }
         internal static int LevelIndex(string name) { return levelOrder.IndexOf(name); }
-        internal static string LevelName(int index) { return index >= 0 && index < levelOrder.Count ? levelOrder[index] : null; }
 
         internal static bool LoadLevel(string name, bool additive)
         {
@@ -74,15 +72,13 @@ namespace UnityEngine
             }
             List<MonoBehaviour> running = Behaviours().Where(b => b.started).ToList();
             Each("FixedUpdate", running);
-            Coroutines.Resume(Coroutines.Phase.FixedUpdate);
             Each("Update", running);
-            Coroutines.Resume(Coroutines.Phase.Update);
+            Coroutines.Resume();
             RunInvokes();
             Each("LateUpdate", running);
             // Scripts on an object with a visible renderer hear OnWillRenderObject when a camera renders.
-            if (Object.FindObjectOfType(typeof(Camera)) != null)
-                Each("OnWillRenderObject", running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList());
-            Coroutines.Resume(Coroutines.Phase.EndOfFrame);
+            List<MonoBehaviour> visible = running.Where(b => b.GetComponent<Renderer>() is Renderer r && r.isVisible).ToList();
+            if (visible.Count > 0 && Object.FindObjectOfType(typeof(Camera)) != null) Each("OnWillRenderObject", visible);
             EndFrame();
         }
 
@@ -135,13 +131,9 @@ namespace UnityEngine
         {
             invokes.Add(new InvokeEntry { target = target, method = method, time = Time.time + delay, repeat = repeat });
         }
-        internal static void CancelInvoke(MonoBehaviour target, string method)
+        internal static void CancelInvoke(MonoBehaviour target)
         {
-            invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
+            invokes.RemoveAll(i => i.target == (object)target);
         }
     }
 }
