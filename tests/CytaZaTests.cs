@@ -9,13 +9,6 @@ namespace Tests
 {
     public class CytaZaTests : Scene
     {
-        /// <summary>A node block; properties are written with ' for " to keep them short.</summary>
-        static string Node(int id, string type, params string[] props)
-        {
-            return ("{\n\t'id':" + id + ",\n\t'type':'CytaZa." + type + "',\n" + string.Concat(props.Select(p => "\t" + p + ",\n")) +
-                    "\t'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
-        }
-
         static string Call(int id, string type, string method, int next, params string[] args)
         {
             return Node(id, "ReflectionCallMethodScriptAction", new[] { "'reflectionType':'" + type + "'", "'methodName':'" + method + "'", "'onFinished':'" + next + "'" }.Concat(args).ToArray());

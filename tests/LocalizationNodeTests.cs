@@ -10,22 +10,9 @@ namespace Tests
 {
     public class LocalizationNodeTests : Scene
     {
-        /// <summary>A node block; properties are written with ' for " to keep them short.</summary>
-        static string Node(int id, string type, params string[] props)
-        {
-            return ("{\n\t'id':" + id + ",\n\t'type':'" + type + "',\n" + string.Concat(props.Select(p => "\t" + p + ",\n")) +
-                    "\t'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
-        }
-
         static string Action(int id, string node, params string[] props)
         {
             return Node(id, "Localization.Nodes." + node, props.Concat(new[] { "'onFinished':'" + (id + 1) + "'" }).ToArray());
-        }
-
-        static string Print(int id, string value)
-        {
-            return Node(id, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
-                        "'param-message':" + value, "'onFinished':'" + (id + 1) + "'");
         }
 
         /// <summary>Runs the nodes as a one-stage script in a ScriptComponent.</summary>
@@ -43,12 +30,12 @@ namespace Tests
         [Fact]
         public void SetLanguageSwitchesLookupsAndReportsIt()
         {
-            Run(Entry(2), Action(2, "LocalizationSetLanguage", "'languageCode':'DE'"), Print(3, "link(2:result)"),
-                Action(4, "LocalizationGetCurrentLanguage"), Print(5, "link(4:languageCode)"),
-                Action(6, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(7, "link(6:result)"),
-                Action(8, "LocalizationSetLanguage", "'languageCode':'zz'"), Print(9, "link(8:result)"),
-                Action(10, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(11, "link(10:result)"),
-                Action(12, "LocalizationGetDefaultLanguage"), Print(13, "link(12:languageCode)"), Node(14, "CytaZa.StageExitScriptAction"));
+            Run(Entry(2), Action(2, "LocalizationSetLanguage", "'languageCode':'DE'"), Print(3, "link(2:result)", 4),
+                Action(4, "LocalizationGetCurrentLanguage"), Print(5, "link(4:languageCode)", 6),
+                Action(6, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(7, "link(6:result)", 8),
+                Action(8, "LocalizationSetLanguage", "'languageCode':'zz'"), Print(9, "link(8:result)", 10),
+                Action(10, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(11, "link(10:result)", 12),
+                Action(12, "LocalizationGetDefaultLanguage"), Print(13, "link(12:languageCode)", 14), Node(14, "CytaZa.StageExitScriptAction"));
             Frames(2);
             Assert.Equal(new[] { "True", "de", "Hallo!", "Unable to set localization to language code [zz]: localization file not found!", "False", "{greeting}", "de" }, Log);
             Assert.Equal("de", PlayerPrefs.GetString("SetLang"));
@@ -57,7 +44,7 @@ namespace Tests
         [Fact]
         public void LanguageChangedEventFiresOnTheNextUpdate()
         {
-            Run(Node(1, "CytaZa.StageEntrypointScriptEvent"), Node(2, "Localization.Nodes.LocalizationLanguageChanged", "'onEvent':'3'"), Print(3, "link(2:languageCode)"),
+            Run(Node(1, "CytaZa.StageEntrypointScriptEvent"), Node(2, "Localization.Nodes.LocalizationLanguageChanged", "'onEvent':'3'"), Print(3, "link(2:languageCode)", 4),
                 Node(4, "CytaZa.StageExitScriptAction"));
             Frames(2);
             Assert.Empty(Log);

@@ -107,11 +107,6 @@ namespace Tests
             finally { Environment.SetEnvironmentVariable("ANDROID_NFC", null); }
         }
 
-        static string Node(int id, string type, string ports)
-        {
-            return ("{\n'id':" + id + ",\n'type':'" + type + "',\n" + ports + ",\n'position':'0,0'\n}\n").Replace('\'', '"');
-        }
-
         [Fact]
         public void ScanEventNodeHandsTheScriptEachRecordsBytesAndVersion()
         {

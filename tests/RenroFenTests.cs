@@ -191,11 +191,7 @@ namespace Tests
             Assert.False((bool)muted.GetValue(null));
         }
 
-        static string Node(int id, string type, params string[] props)
-        {
-            return ("{\n'id':" + id + ",\n'type':'" + (type.Contains('.') ? type : "RenroFen.ScriptingNodes." + type) + "',\n" +
-                    string.Concat(props.Select(p => p + ",\n")) + "'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
-        }
+        static string Ble(int id, string type, params string[] props) { return Node(id, "RenroFen.ScriptingNodes." + type, props); }
 
         /// <summary>Logs the text followed by the value (nodes id and id + 50).</summary>
         static string LogNode(int id, string text, string value, int next)
@@ -211,17 +207,17 @@ namespace Tests
         {
             Devices("2 pen 50 30 oid:D204", "1 reader 80 25");
             string text = "<script>\n<stage index=0 name=\"BLE\">\n" + Node(1, "CytaZa.StageEntrypointScriptEvent", "'onEvent':'2'") +
-                Node(2, "BluetoothIsSupported", "'onTrue':'3'") + Node(3, "BluetoothIsEnabled", "'onTrue':'5'", "'onFalse':'4'") +
-                Node(4, "BluetoothRequestEnable", "'onFinished':'5'") + Node(5, "BluetoothGetEnabledNode", "'onFinished':'6'") +
-                LogNode(6, "enabled ", "link(5:outBluetoothEnabled)", 7) + Node(7, "BluetoothSetMultiModeNode", "'inMultiMode':true", "'onFinished':'8'") +
-                Node(8, "BluetoothGetMultiModeNode", "'onFinished':'9'") + LogNode(9, "multi mode ", "link(8:outMultiMode)", 10) +
-                Node(10, "BluetoothOpenDeviceManager", "'onFinished':'11'") + Node(11, "BluetoothCloseDeviceManager") +
-                Node(20, "BluetoothDeviceActionEvent", "'onEvent':'21'") + Node(21, "BluetoothDeviceInfoScriptAction", "'inDevice':link(20:outDevice)", "'onFinished':'22'") +
+                Ble(2, "BluetoothIsSupported", "'onTrue':'3'") + Ble(3, "BluetoothIsEnabled", "'onTrue':'5'", "'onFalse':'4'") +
+                Ble(4, "BluetoothRequestEnable", "'onFinished':'5'") + Ble(5, "BluetoothGetEnabledNode", "'onFinished':'6'") +
+                LogNode(6, "enabled ", "link(5:outBluetoothEnabled)", 7) + Ble(7, "BluetoothSetMultiModeNode", "'inMultiMode':true", "'onFinished':'8'") +
+                Ble(8, "BluetoothGetMultiModeNode", "'onFinished':'9'") + LogNode(9, "multi mode ", "link(8:outMultiMode)", 10) +
+                Ble(10, "BluetoothOpenDeviceManager", "'onFinished':'11'") + Ble(11, "BluetoothCloseDeviceManager") +
+                Ble(20, "BluetoothDeviceActionEvent", "'onEvent':'21'") + Ble(21, "BluetoothDeviceInfoScriptAction", "'inDevice':link(20:outDevice)", "'onFinished':'22'") +
                 LogNode(22, "action ", "link(20:outAction)", 23) + LogNode(23, "battery ", "link(21:outBattery)", 25) +
-                Node(25, "BluetoothDeviceListAction", "'inStatusFilter':Connected", "'onFinished':'26'") +
-                Node(26, "BluetoothDeviceAnyConnectedNode", "'inDeviceList':link(25:outDevices)", "'onTrue':'27'", "'onFalse':'29'") +
-                Node(27, "BluetoothDeviceDisconnect", "'device':link(26:outDeviceResult)", "'onFinished':'28'") + Node(28, "CytaZa.StageExitScriptAction") +
-                Node(29, "BluetoothDeviceConnect", "'device':link(20:outDevice)") + "</stage>\n</script>\n";
+                Ble(25, "BluetoothDeviceListAction", "'inStatusFilter':Connected", "'onFinished':'26'") +
+                Ble(26, "BluetoothDeviceAnyConnectedNode", "'inDeviceList':link(25:outDevices)", "'onTrue':'27'", "'onFalse':'29'") +
+                Ble(27, "BluetoothDeviceDisconnect", "'device':link(26:outDeviceResult)", "'onFinished':'28'") + Node(28, "CytaZa.StageExitScriptAction") +
+                Ble(29, "BluetoothDeviceConnect", "'device':link(20:outDevice)") + "</stage>\n</script>\n";
             ScriptComponent script = null;
             Start(RuntimePlatform.WindowsPlayer, () =>
             {

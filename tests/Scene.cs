@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -36,5 +37,19 @@ namespace Tests
 
         /// <summary>Sets a serialized field, as a scene file does.</summary>
         protected static void Set(object target, string field, object value) { Program.Set(target, field, value); }
+
+        /// <summary>A node of the script text format (quotes written as '): id, type (a bare name is a CytaZa node), the port lines and a position.</summary>
+        protected static string Node(int id, string type, params string[] props)
+        {
+            return ("{\n'id':" + id + ",\n'type':'" + (type.Contains('.') ? type : "CytaZa." + type) + "',\n" +
+                    string.Concat(props.Select(p => p + ",\n")) + "'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
+        }
+
+        /// <summary>A node that logs the value, then triggers node next (none when 0).</summary>
+        protected static string Print(int id, string value, int next = 0)
+        {
+            return Node(id, "ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
+                        "'param-message':" + value, "'onFinished':'" + (next == 0 ? "" : next.ToString()) + "'");
+        }
     }
 }

@@ -10,15 +10,9 @@ namespace Tests
     public class UINodeTests : Scene
     {
         /// <summary>A node block leading to the next id; properties are written with ' for " to keep them short.</summary>
-        static string Node(int id, string type, params string[] props)
+        static string Step(int id, string type, params string[] props)
         {
-            return ("{\n\t'id':" + id + ",\n\t'type':'" + (type.Contains(".") ? type : "CytaZa." + type) + "',\n" + string.Concat(props.Select(p => "\t" + p + ",\n")) +
-                    "\t'onFinished':'" + (id + 1) + "',\n\t'position':'" + id * 100 + ",0'\n}\n").Replace('\'', '"');
-        }
-
-        static string Print(int id, string value)
-        {
-            return Node(id, "ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'", "'param-message':" + value);
+            return Node(id, type, props.Append("'onFinished':'" + (id + 1) + "'").ToArray());
         }
 
         /// <summary>Runs the nodes (ids 2, 3, ...) in a ScriptComponent whose public variables get the objects, as a scene gives them.</summary>
@@ -46,7 +40,7 @@ namespace Tests
         public void TextNodesSetAndReadTheLabel()
         {
             Text label = UI<Text>("label");
-            Run(new Component[] { label }, Node(2, "TextSetText", "'text':var(label)", "'text_2':'Hi'"), Node(3, "TextGetText", "'text':var(label)"), Print(4, "link(3:result)"));
+            Run(new Component[] { label }, Step(2, "TextSetText", "'text':var(label)", "'text_2':'Hi'"), Step(3, "TextGetText", "'text':var(label)"), Print(4, "link(3:result)", 5));
             Assert.Equal("Hi", label.text);
             Assert.Equal(new[] { "Hi" }, Log);
         }
@@ -55,8 +49,8 @@ namespace Tests
         public void ImageAndGraphicNodesSetFillAndColour()
         {
             Image image = UI<Image>("image");
-            Run(new Component[] { image }, Node(2, "ImageSetFillAmount", "'image':var(image)", "'fillAmount':1.5"), Node(3, "ImageGetFillAmount", "'image':var(image)"),
-                Print(4, "link(3:result)"), Node(5, "GraphicSetColor", "'graphic':var(image)", "'color':'1,0,0,1'"), Node(6, "GraphicGetColor", "'graphic':var(image)"), Print(7, "link(6:result)"));
+            Run(new Component[] { image }, Step(2, "ImageSetFillAmount", "'image':var(image)", "'fillAmount':1.5"), Step(3, "ImageGetFillAmount", "'image':var(image)"),
+                Print(4, "link(3:result)", 5), Step(5, "GraphicSetColor", "'graphic':var(image)", "'color':'1,0,0,1'"), Step(6, "GraphicGetColor", "'graphic':var(image)"), Print(7, "link(6:result)", 8));
             Assert.Equal(new[] { "1", Color.red.ToString() }, Log);
             Assert.Equal(Color.red, image.color);
         }
@@ -65,8 +59,8 @@ namespace Tests
         public void CanvasScalerNodesSetAndReadTheScale()
         {
             CanvasScaler scaler = UI<CanvasScaler>("scaler");
-            Run(new Component[] { scaler }, Node(2, "CanvasScalerSetScaleFactor", "'canvasScaler':var(scaler)", "'scaleFactor':2"),
-                Node(3, "CanvasScalerGetScaleFactor", "'canvasScaler':var(scaler)"), Print(4, "link(3:result)"));
+            Run(new Component[] { scaler }, Step(2, "CanvasScalerSetScaleFactor", "'canvasScaler':var(scaler)", "'scaleFactor':2"),
+                Step(3, "CanvasScalerGetScaleFactor", "'canvasScaler':var(scaler)"), Print(4, "link(3:result)", 5));
             Assert.Equal(new[] { "2" }, Log);
         }
 
@@ -78,9 +72,9 @@ namespace Tests
             far.transform.position = new Vector3(600, 0, 0);
             up.transform.position = new Vector3(0, 200, 0);
             up.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = far };
-            Run(new Component[] { left, up }, Node(2, "SelectableCallFindSelectableOnRight", "'selectable':var(left)"),
-                Node(3, "SelectableSetInteractable", "'selectable':link(2:result)", "'interactable':false"),
-                Node(4, "SelectableCallFindSelectableOnRight", "'selectable':var(up)"), Node(5, "SelectableSetInteractable", "'selectable':link(4:result)", "'interactable':false"));
+            Run(new Component[] { left, up }, Step(2, "SelectableCallFindSelectableOnRight", "'selectable':var(left)"),
+                Step(3, "SelectableSetInteractable", "'selectable':link(2:result)", "'interactable':false"),
+                Step(4, "SelectableCallFindSelectableOnRight", "'selectable':var(up)"), Step(5, "SelectableSetInteractable", "'selectable':link(4:result)", "'interactable':false"));
             Assert.False(right.interactable);
             Assert.False(far.interactable);
             Assert.True(up.interactable);
@@ -92,8 +86,8 @@ namespace Tests
             Scrollbar bar = UI<Scrollbar>("bar");
             float changed = -1f;
             bar.onValueChanged.AddListener(v => changed = v);
-            Run(new Component[] { bar }, Node(2, "ScrollbarSetNumberOfSteps", "'scrollbar':var(bar)", "'numberOfSteps':5"),
-                Node(3, "ScrollbarSetValue", "'scrollbar':var(bar)", "'value':0.3"), Node(4, "ScrollbarGetValue", "'scrollbar':var(bar)"), Print(5, "link(4:result)"));
+            Run(new Component[] { bar }, Step(2, "ScrollbarSetNumberOfSteps", "'scrollbar':var(bar)", "'numberOfSteps':5"),
+                Step(3, "ScrollbarSetValue", "'scrollbar':var(bar)", "'value':0.3"), Step(4, "ScrollbarGetValue", "'scrollbar':var(bar)"), Print(5, "link(4:result)", 6));
             Assert.Equal(new[] { "0.25" }, Log);
             Assert.Equal(0.25f, changed);
         }
@@ -106,8 +100,8 @@ namespace Tests
             a.group = group;
             b.group = group;
             a.isOn = true;
-            Run(new Component[] { a, b }, Node(2, "ToggleSetIsOn", "'toggle':var(b)", "'isOn':true"), Node(3, "ToggleGetIsOn", "'toggle':var(a)"), Print(4, "link(3:result)"),
-                Node(5, "ToggleSetIsOn", "'toggle':var(b)", "'isOn':false"));
+            Run(new Component[] { a, b }, Step(2, "ToggleSetIsOn", "'toggle':var(b)", "'isOn':true"), Step(3, "ToggleGetIsOn", "'toggle':var(a)"), Print(4, "link(3:result)", 5),
+                Step(5, "ToggleSetIsOn", "'toggle':var(b)", "'isOn':false"));
             Assert.Equal(new[] { "False" }, Log);
             Assert.True(b.isOn);
         }
@@ -117,8 +111,8 @@ namespace Tests
         {
             InputField input = UI<InputField>("input");
             input.textComponent = UI<Text>("shown");
-            Run(new Component[] { input }, Node(2, "InputFieldSetContentType", "'inputField':var(input)", "'contentType':IntegerNumber"),
-                Node(3, "InputFieldSetText", "'inputField':var(input)", "'text':'-1a2b3'"), Node(4, "InputFieldGetText", "'inputField':var(input)"), Print(5, "link(4:result)"));
+            Run(new Component[] { input }, Step(2, "InputFieldSetContentType", "'inputField':var(input)", "'contentType':IntegerNumber"),
+                Step(3, "InputFieldSetText", "'inputField':var(input)", "'text':'-1a2b3'"), Step(4, "InputFieldGetText", "'inputField':var(input)"), Print(5, "link(4:result)", 6));
             Assert.Equal(new[] { "-123" }, Log);
             Assert.Equal("-123", input.textComponent.text);
         }
@@ -130,9 +124,9 @@ namespace Tests
             Image image = UI<Image>("image");
             image.transform.SetParent(UI<Canvas>("canvas").transform);
             Input.FeedPointer(new Vector3(30, -40, 0), false);
-            Run(new Component[0], Node(2, "CalmUI.ScriptingNodes.IsPointerOverUIScriptAction"), Print(3, "link(2:result)"));
+            Run(new Component[0], Step(2, "CalmUI.ScriptingNodes.IsPointerOverUIScriptAction"), Print(3, "link(2:result)", 4));
             Input.FeedPointer(new Vector3(30, -60, 0), false);
-            Run(new Component[0], Node(2, "CalmUI.ScriptingNodes.IsPointerOverUIScriptAction"), Print(3, "link(2:result)"));
+            Run(new Component[0], Step(2, "CalmUI.ScriptingNodes.IsPointerOverUIScriptAction"), Print(3, "link(2:result)", 4));
             Assert.Equal(new[] { "True", "False" }, Log);
         }
     }

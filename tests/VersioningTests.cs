@@ -11,17 +11,6 @@ namespace Tests
 {
     public class VersioningTests : Scene
     {
-        static string Node(int id, string type, params string[] props)
-        {
-            return ("{\n'id':" + id + ",\n'type':'" + type + "',\n" + string.Concat(props.Select(p => p + ",\n")) + "'position':'0,0'\n}\n").Replace('\'', '"');
-        }
-
-        static string Print(int id, string message, int next)
-        {
-            return Node(id, "CytaZa.ReflectionCallMethodScriptAction", "'reflectionType':'UnityEngine.Debug'", "'methodName':'Log(object)'",
-                "'param-message':" + message, "'onFinished':'" + (next == 0 ? "" : next.ToString()) + "'");
-        }
-
         [Fact]
         public void VersionNodesGiveTheShippedAssetsValues()
         {
