@@ -219,6 +219,7 @@ namespace Tests
                 Ble(27, "BluetoothDeviceDisconnect", "'device':link(26:outDeviceResult)", "'onFinished':'28'") + Node(28, "CytaZa.StageExitScriptAction") +
                 Ble(29, "BluetoothDeviceConnect", "'device':link(20:outDevice)") + "</stage>\n</script>\n";
             ScriptComponent script = null;
+            int listeners = 0;
             Start(RuntimePlatform.WindowsPlayer, () =>
             {
                 GameObject go = new GameObject("ble");
@@ -226,6 +227,9 @@ namespace Tests
                 script = go.AddComponent<ScriptComponent>();
                 Set(script, "script", new ScriptBrowser { scriptAsset = new TextAsset(text) { name = "ble" } });
                 go.SetActive(true);
+                // The engine initializes the node for the script and for the stage; it hears each device action once.
+                BLE.DeviceDataReceived += (d, type, seq, data) => listeners = ((Delegate)typeof(BLE).GetField("deviceConnectedInvoker",
+                    BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).GetInvocationList().Count(h => h.Target is ScriptEvent);
             });
             Frames(10);
 
@@ -235,6 +239,7 @@ namespace Tests
                 Log.Where(l => l.StartsWith("enabled") || l.StartsWith("multi") || l.StartsWith("action") || l.StartsWith("battery")));
             Assert.Equal(new[] { "BLE 1: 1234" }, Messages);
             Assert.Contains("Disconnected from device: 2", Log);
+            Assert.Equal(1, listeners);
             Assert.False(script.Script.IsActive);
         }
     }

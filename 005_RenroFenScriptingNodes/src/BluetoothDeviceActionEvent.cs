@@ -53,32 +53,35 @@ namespace RenroFen.ScriptingNodes
 
 		protected override void OnInit(bool stage)
 		{
-			// Fills the pool with DeviceActionCacheSize (200) pre-made pairs so queuing device
-			// events normally reuses objects instead of allocating.
-			var cachedActions = new DeviceActionPair[DeviceActionCacheSize];
-
-			for (var i = 0; i < cachedActions.Length; i++)
+			if (stage)
 			{
-				cachedActions [i] = new DeviceActionPair();
-			}
+				// Fills the pool with DeviceActionCacheSize (200) pre-made pairs so queuing device
+				// events normally reuses objects instead of allocating.
+				var cachedActions = new DeviceActionPair[DeviceActionCacheSize];
 
-			deviceActionPool = new Queue<DeviceActionPair>(cachedActions);
-			deviceActions = new Queue<DeviceActionPair>(DeviceActionCacheSize);
+				for (var i = 0; i < cachedActions.Length; i++)
+				{
+					cachedActions [i] = new DeviceActionPair();
+				}
 
-			// Handlers are subscribed before the device list is copied, so a device detected in
-			// between is either in the snapshot or added by the handler; the Contains check keeps
-			// it from being listed twice.
-			BLE.DeviceDetected += BLE_DeviceDetected;
-			BLE.DeviceRemoved += BLE_DeviceRemoved;
-			BLE.DeviceConnected += BLE_DeviceConnected;
-			BLE.DeviceDisconnected += BLE_DeviceDisconnected;
-			BLE.DeviceFailedToConnect += BLE_DeviceFailedToConnect;
+				deviceActionPool = new Queue<DeviceActionPair>(cachedActions);
+				deviceActions = new Queue<DeviceActionPair>(DeviceActionCacheSize);
 
-			// The BLE handlers take this lock too, so the list is never read while it is being
-			// replaced.
-			lock (detectedDevicesSyncObj) 
-			{
-				detectedDevices = new List<BLEDevice> (BLE.GetDeviceList ());
+				// Handlers are subscribed before the device list is copied, so a device detected in
+				// between is either in the snapshot or added by the handler; the Contains check keeps
+				// it from being listed twice.
+				BLE.DeviceDetected += BLE_DeviceDetected;
+				BLE.DeviceRemoved += BLE_DeviceRemoved;
+				BLE.DeviceConnected += BLE_DeviceConnected;
+				BLE.DeviceDisconnected += BLE_DeviceDisconnected;
+				BLE.DeviceFailedToConnect += BLE_DeviceFailedToConnect;
+
+				// The BLE handlers take this lock too, so the list is never read while it is being
+				// replaced.
+				lock (detectedDevicesSyncObj) 
+				{
+					detectedDevices = new List<BLEDevice> (BLE.GetDeviceList ());
+				}
 			}
 
 			base.OnInit(stage);
@@ -86,25 +89,28 @@ namespace RenroFen.ScriptingNodes
 
 		protected override void OnDeinit(bool stage)
 		{
-			BLE.DeviceDetected -= BLE_DeviceDetected;
-			BLE.DeviceRemoved -= BLE_DeviceRemoved;
-			BLE.DeviceConnected -= BLE_DeviceConnected;
-			BLE.DeviceDisconnected -= BLE_DeviceDisconnected;
-			BLE.DeviceFailedToConnect -= BLE_DeviceFailedToConnect;
-
-			// Setting the list to null under the lock makes any handler still running after
-			// unsubscribing see null and do nothing.
-			lock (detectedDevicesSyncObj) 
+			if (stage)
 			{
-				if (detectedDevices != null) 
-				{
-					detectedDevices.Clear ();
-					detectedDevices = null;
-				}
-			}
+				BLE.DeviceDetected -= BLE_DeviceDetected;
+				BLE.DeviceRemoved -= BLE_DeviceRemoved;
+				BLE.DeviceConnected -= BLE_DeviceConnected;
+				BLE.DeviceDisconnected -= BLE_DeviceDisconnected;
+				BLE.DeviceFailedToConnect -= BLE_DeviceFailedToConnect;
 
-			deviceActionPool = null;
-			deviceActions = null;
+				// Setting the list to null under the lock makes any handler still running after
+				// unsubscribing see null and do nothing.
+				lock (detectedDevicesSyncObj) 
+				{
+					if (detectedDevices != null) 
+					{
+						detectedDevices.Clear ();
+						detectedDevices = null;
+					}
+				}
+
+				deviceActionPool = null;
+				deviceActions = null;
+			}
 
 			base.OnDeinit(stage);
 		}
