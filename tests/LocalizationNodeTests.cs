@@ -30,6 +30,9 @@ namespace Tests
         [Fact]
         public void SetLanguageSwitchesLookupsAndReportsIt()
         {
+            // The first use of Localization (a fresh load of the game's assembly) sets and reports the language.
+            System.Type loader = new System.Runtime.Loader.AssemblyLoadContext("first use").LoadFromAssemblyPath(typeof(LanguageLoader).Assembly.Location).GetType("Localization.LanguageLoader");
+            Assert.Equal("de", loader.GetMethod("SetLanguage").Invoke(null, new object[] { "de" }) is true ? loader.GetProperty("CurrentLanguage").GetValue(null) : null);
             Run(Entry(2), Action(2, "LocalizationSetLanguage", "'languageCode':'DE'"), Print(3, "link(2:result)", 4),
                 Action(4, "LocalizationGetCurrentLanguage"), Print(5, "link(4:languageCode)", 6),
                 Action(6, "LocalizationLocalizeText", "'stringID':'greeting'"), Print(7, "link(6:result)", 8),

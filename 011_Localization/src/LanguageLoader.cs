@@ -32,6 +32,10 @@ namespace Localization
 				LocalizationDatabase db = new LocalizationDatabase();
 				db.LoadLocalizationDefinition(localizationDefinition.text);
 
+				// Localization's static constructor loads the default language on first use; it runs
+				// here, before the new code is set, so that it does not set the code back.
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Localization).TypeHandle);
+
 				// currentLanguageCode and the saved preference change only when the file exists. A
 				// missing file clears the database instead, and lookups then return "{id}".
 				currentLanguageCode = languageCode;
