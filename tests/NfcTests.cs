@@ -90,6 +90,10 @@ namespace Tests
             Readers("ACS ACR122U PICC Interface 00 00 | " + Head + "02 " + V2Record, "SCR3310 v2.0 USB SC Reader 00 00");
             Frames(40);
             Assert.Equal(2, records.Count);
+            // A reader plugged in leaves the tags lying on the others unread.
+            Readers("ACS ACR122U PICC Interface 00 00 | " + Head + "02 " + V2Record, "SCR3310 v2.0 USB SC Reader 00 00", "DUALi DE-620 Combi 00 00");
+            Frames(40);
+            Assert.Equal(2, records.Count);
         }
 
         [Fact]

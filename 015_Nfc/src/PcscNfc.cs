@@ -90,7 +90,7 @@ namespace Nfc.Internal {
 			foreach (Reader reader in readers)
 				reader.Uninitialize ();
 			readers.Clear ();
-			tagPresent.Clear ();
+			tagPresent.IntersectWith (names);
 
 			List<ReaderStatus> found = new List<ReaderStatus> ();
 			foreach (string name in names) {
