@@ -48,6 +48,11 @@ namespace Tests
             Assert.Equal(0.1f, music.volume, 4);
             Frames(12);
             Assert.Equal(0.5f, music.volume, 4);
+            // A voice line that does not loop stops at its end and hands the priority back.
+            voice.clip.length = 0.5f;
+            voiceGroup.Play();
+            Frames(90);
+            Assert.Equal(0.5f, music.volume, 4);
 
             SoundGroup.InterpolateSetGroupVolume("music", 1f, 0.5f);
             Frames(16);

@@ -209,6 +209,12 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; time = 0f; }
         public void Stop() { isPlaying = false; }
+        /// <summary>The frame loop plays the clip on: time advances, and a source that does not loop stops at the clip's end.</summary>
+        internal void Advance(float deltaTime)
+        {
+            if (!isPlaying || clip == null || (time += deltaTime) < clip.length) return;
+            if (loop) time -= clip.length; else isPlaying = false;
+        }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {

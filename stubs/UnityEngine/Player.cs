@@ -64,6 +64,7 @@ namespace UnityEngine
         {
             Time.BeginFrame(deltaTime);
             Input.BeginFrame();
+            foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>()) source.Advance(deltaTime);
             foreach (MonoBehaviour mb in Behaviours().Where(b => !b.started))
             {
                 if (!mb.isActiveAndEnabled || mb.destroyed || mb.started) continue;
