@@ -23,6 +23,7 @@ static class VersioningScene
     sealed class ObbLoadingScreen : MonoBehaviour
     {
         int shown = -1;
+        bool completed;
 
         void Start()
         {
@@ -41,10 +42,10 @@ static class VersioningScene
                 shown = (int)(CalmOBB.Progress * 10);
                 Debug.Log("[OBB] " + CalmOBB.DownloadedBytes + " of " + CalmOBB.TotalBytes + " bytes, " + CalmOBB.TimeLeft.TotalSeconds.ToString("0.0") + " s left");
             }
-            if (CalmOBB.State == CalmOBB.DownloaderState.STATE_COMPLETED && CalmOBB.IsUpToDate() && shown >= 0)
+            if (CalmOBB.State == CalmOBB.DownloaderState.STATE_COMPLETED && CalmOBB.IsUpToDate() && !completed)
             {
                 Debug.Log("[OBB] up to date: " + CalmOBB.MainPath);
-                shown = -1;
+                completed = true;
             }
         }
     }
