@@ -212,7 +212,9 @@ namespace UnityEngine
         /// <summary>The frame loop plays the clip on: time advances, and a source that does not loop stops at the clip's end.</summary>
         internal void Advance(float deltaTime)
         {
-            if (!isPlaying || clip == null || (time += deltaTime) < clip.length) return;
+            if (!isPlaying || clip == null) return;
+            time += deltaTime;
+            if (time < clip.length) return;
             if (loop) time -= clip.length; else isPlaying = false;
         }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
