@@ -30,7 +30,7 @@ namespace RenroFen.NFC
             int len = Math.Min(4, data.Length);
             byte[] v1Data = new byte[len];
             Buffer.BlockCopy(data, 0, v1Data, 0, len);
-            UInt32 productValue = BitConverter.ToUInt32(v1Data, 0);
+            UInt32 productValue = v1 ? BitConverter.ToUInt32(v1Data, 0) : 0;
             string productCode = Base32.GetStringFromBase32(v1Data);
 
             DecodedV1 ret = null;
@@ -52,8 +52,8 @@ namespace RenroFen.NFC
             {
                 UInt16 encodingVersion = (UInt16)((data[1] << 8) | (data[0]));
                 UInt16 toyType = (UInt16)((data[3] << 8) | (data[2]));
-                UInt64 toyCode = (UInt64)((data[10] << 16) | (data[9] << 8) | (data[8]) |
-                                          (data[7] << 24) | (data[6] << 16) | (data[5] << 8) | (data[4]));
+                UInt64 toyCode = ((UInt64)data[10] << 48) | ((UInt64)data[9] << 40) | ((UInt64)data[8] << 32) |
+                                 ((UInt64)data[7] << 24) | ((UInt64)data[6] << 16) | ((UInt64)data[5] << 8) | (data[4]);
                 //validate the toy code against the toy type
                 bool valid = false;
 
