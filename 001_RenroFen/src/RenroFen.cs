@@ -161,11 +161,13 @@ namespace RenroFen
                     else
                     {
                         int sequence = 0;
+                        bool hasSequence = false;
                         // The sequence byte is read only when a byte follows the payload;
                         // otherwise it stays 0.
                         if (actualLength > (3 + dataLength))
                         {
                             sequence = (int)data[dataLength + 4];
+                            hasSequence = true;
                         }
 
                         byte[] nfcData = new byte[dataLength];
@@ -195,8 +197,8 @@ namespace RenroFen
                            }
                        }
                        // Two scans in a row that share a sequence number are treated as one, even
-                       // when their bytes differ.
-                       if (newData && sequence != HIDSequence)
+                       // when their bytes differ. A scan without a sequence byte is always sent.
+                       if (newData && (!hasSequence || sequence != HIDSequence))
                        {
                            HIDSequence = sequence;
                            HIDData = nfcData;
