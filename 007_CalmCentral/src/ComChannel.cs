@@ -62,11 +62,12 @@ namespace CalmCentral
         public void Broadcast(ComUser sender, int messageID, params object[] args) {
             // Listener callbacks run on the calling thread while this lock is held.
             lock (users) {
-                for (int i = 0; i < users.Count; i++) {
+                ComUser[] snapshot = users.ToArray();
+                for (int i = 0; i < snapshot.Length; i++) {
                     // Compared by reference. A null sender matches no member, so every member
-                    // receives the message.
-                    if (users[i] != sender) {
-                        users[i].Broadcast(this, sender, messageID, args);
+                    // receives the message. A member that left during this broadcast is skipped.
+                    if (snapshot[i] != sender && users.Contains(snapshot[i])) {
+                        snapshot[i].Broadcast(this, sender, messageID, args);
                     }
                 }
             }
@@ -80,9 +81,10 @@ namespace CalmCentral
         /// <param name="args">Custom arguments sent in the message.</param>
         public void Broadcast(ComUser sender, string messageName, params object[] args) {
             lock (users) {
-                for (int i = 0; i < users.Count; i++) {
-                    if (users[i] != sender) {
-                        users[i].Broadcast(this, sender, messageName, args);
+                ComUser[] snapshot = users.ToArray();
+                for (int i = 0; i < snapshot.Length; i++) {
+                    if (snapshot[i] != sender && users.Contains(snapshot[i])) {
+                        snapshot[i].Broadcast(this, sender, messageName, args);
                     }
                 }
             }
