@@ -275,7 +275,7 @@ namespace CytaZa {
 			var averageSpan = TimeSpan.FromTicks(entry.totalTicks / entry.runCount);
 			var selfSpan = TimeSpan.FromTicks(selfTicks);
 
-			string format = "{0,-" + (maxNameLength - tabIndex) + "} | {1:00.00000,10} | {2:00.00000,10} | {3,10} | {4,16} | {5,16} | {6,16} |";
+			string format = "{0,-" + (maxNameLength - tabIndex) + "} | {1,10:00.00000} | {2,10:00.00000} | {3,10} | {4,16} | {5,16} | {6,16} |";
 			writer.Write(string.Format(format , entry.name, percentage, selfPercentage, entry.runCount, totalSpan, averageSpan, selfSpan));
 
 			writer.Write('\n');
