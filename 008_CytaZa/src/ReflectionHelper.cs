@@ -401,7 +401,12 @@ namespace CytaZa {
 					}
 
 					var type = types[i];
-					sb.Append(GetTypeString(type));
+					if(type.HasElementType) {
+						GetTypeArrayString(sb, new Type[] { type.GetElementType() }, separatorChar);
+					}
+					else {
+						sb.Append(GetTypeString(type));
+					}
 
 					// Handle genercics
 					if(type.IsGenericType) {
