@@ -182,13 +182,13 @@ namespace CytaZa
 					}
 					else
 					{
+						methodInfo = null;
 						LogError(string.Format("Unable to find property with name [{0}] in type [{1}].", propName, type.FullName));
 					}
 				}
 				else
 				{
-					// Only the setter is cleared here, and when the property is not found
-					// methodInfo keeps its earlier value.
+					// Only the setter is cleared here.
 					methodInfo = null;
 				}
 			}
