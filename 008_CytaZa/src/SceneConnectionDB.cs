@@ -236,6 +236,8 @@ namespace CytaZa
 
 						if(!functions[i].IsEmpty)
 							newFunctions.Add(functions[i]);
+						else if(functionMap != null)
+							functionMap.Remove(functions[i].Name);
 					}
 
 					functions = newFunctions.ToArray();
