@@ -1333,7 +1333,7 @@ namespace CytaZa
 		{
 			for (int i = 0; i < s_loadedScripts.Count; i++)
 			{
-				if (!findReadOnly || s_loadedScripts[i].isReadOnly)
+				if (findReadOnly || !s_loadedScripts[i].isReadOnly)
 				{
 					if (string.Equals(s_loadedScripts[i].instanceName, instanceName))
 					{
