@@ -342,6 +342,7 @@ namespace CytaZa
 			hasExecutedOnce = false;
 			isDone = false;
 			waitingTriggerCompletes = 0;
+			executedTriggers = null;
 			
 			if (registeredTriggerArray == null && registeredTriggers != null)
 				registeredTriggerArray = registeredTriggers.ToArray();
