@@ -109,8 +109,9 @@ namespace CytaZa {
 
 		private void BroadcastMessage(string messageName, object[] args) {
 			// Listeners for the message name fire before global listeners. An exception from a
-			// listener leaves isBroadcasting true, after which every add or remove throws.
+			// listener still resets isBroadcasting before it propagates.
 			isBroadcasting = true;
+			try {
 
 			// Fire the message to listeners to this message.
 			List<IChannelListener> listeners;
@@ -127,7 +128,9 @@ namespace CytaZa {
 				}
 			}
 
-			isBroadcasting = false;
+			} finally {
+				isBroadcasting = false;
+			}
 		}
 
         public static ScriptChannel Find(string channelName) {
