@@ -334,12 +334,15 @@ namespace CytaZa
         /// </summary>
         protected void Start()
         {
-            if (CanInvoke && onStart != null)
+            if (CanInvoke)
             {
                 // The stage is refreshed before invoking. Otherwise a stage switched by a yield
                 // would still fire the previous stage's cached start event.
                 CheckChangedStage();
-                onStart.Invoke();
+                if (onStart != null)
+                {
+                    onStart.Invoke();
+                }
             }
         }
 
@@ -447,10 +450,13 @@ namespace CytaZa
         /// <param name="focusStatus"></param>
         protected void OnApplicationFocus(bool focusStatus)
         {
-            if (CanInvoke && onApplicationFocus != null)
+            if (CanInvoke)
             {
                 CheckChangedStage();
-                onApplicationFocus.Invoke(focusStatus);
+                if (onApplicationFocus != null)
+                {
+                    onApplicationFocus.Invoke(focusStatus);
+                }
             }
         }
 
@@ -460,10 +466,13 @@ namespace CytaZa
         /// <param name="pauseStatus"></param>
         protected void OnApplicationPause(bool pauseStatus)
         {
-            if (CanInvoke && onApplicationPause != null)
+            if (CanInvoke)
             {
                 CheckChangedStage();
-                onApplicationPause.Invoke(pauseStatus);
+                if (onApplicationPause != null)
+                {
+                    onApplicationPause.Invoke(pauseStatus);
+                }
             }
         }
 
@@ -472,14 +481,17 @@ namespace CytaZa
         /// </summary>
         protected void OnApplicationQuit()
         {
-            if (CanInvoke && onApplicationQuit != null)
+            if (CanInvoke)
             {
                 // Check changed stage..
                 CheckChangedStage();
-                onApplicationQuit.Invoke();
-                // Triggers raised by the quit event run immediately, because no Update follows
-                // the quit in which they could run.
-                loadedScript.ExecuteTriggers();
+                if (onApplicationQuit != null)
+                {
+                    onApplicationQuit.Invoke();
+                    // Triggers raised by the quit event run immediately, because no Update follows
+                    // the quit in which they could run.
+                    loadedScript.ExecuteTriggers();
+                }
             }
         }
 
@@ -522,10 +534,13 @@ namespace CytaZa
         /// </summary>
         protected void LateUpdate()
         {
-            if (loadedScript != null && loadedScript.IsActive && onLateUpdate != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onLateUpdate.Invoke();
+                if (onLateUpdate != null)
+                {
+                    onLateUpdate.Invoke();
+                }
             }
         }
 
@@ -534,10 +549,13 @@ namespace CytaZa
         /// </summary>
         protected void FixedUpdate()
         {
-            if (loadedScript != null && loadedScript.IsActive && onFixedUpdate != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onFixedUpdate.Invoke();
+                if (onFixedUpdate != null)
+                {
+                    onFixedUpdate.Invoke();
+                }
             }
         }
 
@@ -547,10 +565,13 @@ namespace CytaZa
         /// <param name="level"></param>
         protected void OnLevelWasLoaded(int level)
         {
-            if (loadedScript != null && loadedScript.IsActive && onLevelWasLoaded != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onLevelWasLoaded.Invoke(level);
+                if (onLevelWasLoaded != null)
+                {
+                    onLevelWasLoaded.Invoke(level);
+                }
             }
             // Base class...
             base.OnLevelWasLoaded(level);
@@ -562,10 +583,13 @@ namespace CytaZa
         /// <param name="collider"></param>
         protected void OnTriggerEnter(Collider collider)
         {
-            if (loadedScript != null && loadedScript.IsActive && onTriggerEnter != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onTriggerEnter.Invoke(collider);
+                if (onTriggerEnter != null)
+                {
+                    onTriggerEnter.Invoke(collider);
+                }
             }
         }
 
@@ -575,10 +599,13 @@ namespace CytaZa
         /// <param name="collider"></param>
         protected void OnTriggerExit(Collider collider)
         {
-            if (loadedScript != null && loadedScript.IsActive && onTriggerExit != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onTriggerExit.Invoke(collider);
+                if (onTriggerExit != null)
+                {
+                    onTriggerExit.Invoke(collider);
+                }
             }
         }
 
@@ -588,10 +615,13 @@ namespace CytaZa
         /// <param name="collider"></param>
         protected void OnTriggerStay(Collider collider)
         {
-            if (loadedScript != null && loadedScript.IsActive && onTriggerStay != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onTriggerStay.Invoke(collider);
+                if (onTriggerStay != null)
+                {
+                    onTriggerStay.Invoke(collider);
+                }
             }
         }
 
@@ -601,10 +631,13 @@ namespace CytaZa
         /// <param name="collider"></param>
         protected void OnTriggerEnter2D(Collider2D collider)
         {
-            if (loadedScript != null && loadedScript.IsActive && onTriggerEnter2D != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onTriggerEnter2D.Invoke(collider);
+                if (onTriggerEnter2D != null)
+                {
+                    onTriggerEnter2D.Invoke(collider);
+                }
             }
         }
 
@@ -614,10 +647,13 @@ namespace CytaZa
         /// <param name="collider"></param>
         protected void OnTriggerExit2D(Collider2D collider)
         {
-            if (loadedScript != null && loadedScript.IsActive && onTriggerExit2D != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onTriggerExit2D.Invoke(collider);
+                if (onTriggerExit2D != null)
+                {
+                    onTriggerExit2D.Invoke(collider);
+                }
             }
         }
 
@@ -627,10 +663,13 @@ namespace CytaZa
         /// <param name="collider"></param>
         protected void OnTriggerStay2D(Collider2D collider)
         {
-            if (loadedScript != null && loadedScript.IsActive && onTriggerStay2D != null)
+            if (loadedScript != null && loadedScript.IsActive)
             {
                 CheckChangedStage();
-                onTriggerStay2D.Invoke(collider);
+                if (onTriggerStay2D != null)
+                {
+                    onTriggerStay2D.Invoke(collider);
+                }
             }
         }
 
@@ -639,10 +678,13 @@ namespace CytaZa
         /// </summary>
         protected void OnDrawGizmos()
         {
-            if (CanInvoke && onDrawGizmos != null)
+            if (CanInvoke)
             {
                 CheckChangedStage();
-                onDrawGizmos.Invoke();
+                if (onDrawGizmos != null)
+                {
+                    onDrawGizmos.Invoke();
+                }
             }
         }
 
@@ -651,10 +693,13 @@ namespace CytaZa
         /// </summary>
         protected void OnDrawGizmosSelected()
         {
-            if (CanInvoke && onDrawGizmosSelected != null)
+            if (CanInvoke)
             {
                 CheckChangedStage();
-                onDrawGizmosSelected.Invoke();
+                if (onDrawGizmosSelected != null)
+                {
+                    onDrawGizmosSelected.Invoke();
+                }
             }
         }
         #endregion 
