@@ -131,9 +131,9 @@ namespace CytaZa
                 if (currentIndex == startExpressionBracketIndex)
                 {
                     startExpressionBracketIndex++;
-                    // Pairs with the last ")" in the whole string, so "(A) && (B)" takes "A) &&
-                    // (B" as the sub-expression; nested groups rely on this.
-                    int endBracket = defineExpression.LastIndexOf(')');
+                    // Pairs with the matching ")" so that nested and sibling groups each take
+                    // only their own contents as the sub-expression.
+                    int endBracket = FindClosingBracket(defineExpression, startExpressionBracketIndex);
                     if (endBracket != -1)
                     {
                         var subExpression = defineExpression.Substring(startExpressionBracketIndex, endBracket - startExpressionBracketIndex);
@@ -164,9 +164,10 @@ namespace CytaZa
                     if (currentIndex != andIndex && currentIndex != orIndex)
                         break;
                     // Text between the last position and the operator becomes an operand; an empty
-                    // string here is pushed as is and evaluated later as a name.
+                    // string right after a group is skipped, otherwise it is pushed and evaluated later as a name.
                     string left = defineExpression.Substring(i, currentIndex - i).Trim();
-                    conditionstack.Push(left);
+                    if (left.Length > 0 || i == 0 || defineExpression[i - 1] != ')')
+                        conditionstack.Push(left);
                     if (currentIndex == andIndex)
                         conditionstack.Push("&&");
                     else
@@ -181,6 +182,7 @@ namespace CytaZa
             }
 
             // Convert to boolean
+            bool orResult = false;
             while (conditionstack.Count > 0)
             {
                 string res = conditionstack.Pop();
@@ -206,7 +208,9 @@ namespace CytaZa
                         }
                         else if (String.Equals(op, "||"))
                         {
-                            if (va || vb) conditionstack.Push("TRUE"); else conditionstack.Push("FALSE");
+                            // "&&" binds tighter, so the left side is reduced on its own and ORed in at the end.
+                            if (va) orResult = true;
+                            conditionstack.Push(right);
                         }
                         else
                         {
@@ -226,10 +230,10 @@ namespace CytaZa
                 }
                 else
                 {
-                    // A lone remaining operand decides the result; false returns immediately, true
-                    // continues the loop, which then ends.
+                    // A lone remaining operand is ORed with the earlier "||" terms; false returns
+                    // immediately, true continues the loop, which then ends.
                     if (!EvaluteExpression(res, logErrors, out wasError))
-                        return false;
+                        return orResult && !wasError;
                 }
             }
 
@@ -237,8 +241,7 @@ namespace CytaZa
         }
 
         /// <summary>
-        /// A leading "!" inverts the result, but the name is looked up with the "!" still attached,
-        /// so "!A" queries "!A" and is usually true.
+        /// A leading "!" inverts the result; the name is looked up without the "!".
         /// </summary>
         private static bool EvaluateSingleExpression(string defineExpression)
         {
@@ -255,11 +258,24 @@ namespace CytaZa
             }
             else
             {
-                isDefined = IsDefined(defineExpression);
+                isDefined = IsDefined(ignore ? defineExpression.Substring(1) : defineExpression);
             }
             if (ignore)
                 isDefined = !isDefined;
             return isDefined;
+        }
+
+        private static int FindClosingBracket(string expression, int start)
+        {
+            int depth = 0;
+            for (int k = start; k < expression.Length; k++)
+            {
+                if (expression[k] == '(')
+                    depth++;
+                else if (expression[k] == ')' && depth-- == 0)
+                    return k;
+            }
+            return -1;
         }
     }
 }
