@@ -235,7 +235,25 @@ namespace CytaZa
 			{
 				// After a reimport the reference is looked up again by name, because the old
 				// object may belong to the replaced library.
+				if (function != null && functionIsCopy)
+				{
+					function.Executed -= OnFunctionExecuted;
+					function.EventExecuted -= OnFunctionEventExecuted;
+					function.Dispose();
+				}
+				functionIsCopy = false;
 				function = Library.FindFunction(funcName);
+				if (function != null && Library.IsReadOnly && Stage.LinkedScript != null)
+				{
+					function = function.CreateCopy(Stage.LinkedScript);
+					function.Executed += OnFunctionExecuted;
+					function.EventExecuted += OnFunctionEventExecuted;
+					functionIsCopy = true;
+				}
+				// The ports are rebuilt on the new function, so the node's inputs, returns and
+				// events reach it rather than the disposed copy.
+				UpdateCachedName(function);
+				ResetPorts();
 			}
 		}
 
@@ -457,7 +475,7 @@ namespace CytaZa
 				{
 					// The lookup name is a path whenever the function lives outside the
 					// destination stage's library.
-					string functionName = (function.Library != stage.Library) ? ScriptUtility.GetLibraryPath(Stage.Library, function, false) : function.Name;
+					string functionName = (function.Library != stage.Library) ? ScriptUtility.GetLibraryPath(stage.Library, function, false) : function.Name;
 					res.funcName = functionName;
 					ScriptFunction functionObj = stage.Library.FindFunction(functionName);
 					if (functionObj != null && functionObj.IsParsed)
