@@ -1084,9 +1084,9 @@ namespace CytaZa
                                     // Did the inspector context give us a null value because the scene reference is supposed to be null, or because we don't have an inspector context?
                                     Guid refGuid = inputPorts[i].SceneRefGuid;
                                     string fieldName = inputPorts[i].fieldName;
-                                    // An index of -1 makes the lookup key the plain field name,
-                                    // not "field[index]".
-                                    unityObj = FindSceneObject(refGuid, -1, fieldName);
+                                    // Passing the element index makes the lookup key
+                                    // "field[index]", not the plain field name.
+                                    unityObj = FindSceneObject(refGuid, arrayIndex, fieldName);
                                     if (unityObj == null)
                                     {
                                         WarnAboutSceneRefMissing(inputPorts[i], refGuid);
@@ -1132,7 +1132,7 @@ namespace CytaZa
 
         private UnityEngine.Object FindSceneObject(Guid refGuid, int index, string fieldName)
         {
-            UnityEngine.Object unityObj = ScriptReferences.FindSceneObject(refGuid);
+            UnityEngine.Object unityObj = ScriptReferences.FindSceneObject(refGuid, index);
             if (unityObj == null)
             {
                 // With index 2 and field "targets" the key is "targets[2]"; with index -1 it is
