@@ -673,7 +673,7 @@ namespace CytaZa
 
             // Paths are normalised to forward slashes so the prefix test and the folder split work
             // on Windows too.
-            string assemblyPath = assembly.Location.Replace('\\', '/');
+            string assemblyPath = (assembly.IsDynamic ? string.Empty : assembly.Location).Replace('\\', '/');
             string unityDataPath = Application.dataPath.Replace('\\', '/');
 
             if (!assemblyPath.StartsWith(unityDataPath))
