@@ -1459,6 +1459,7 @@ namespace CytaZa
 			this.outputPortsByID.Clear();
 			this.variables.Clear();
 			this.variableRoot.Clean();
+			this.stageDescription = null;
 			this.variableDefaultNames = null;
 			this.variableDefaultValues = null;
 
