@@ -234,7 +234,7 @@ namespace CytaZa
         /// </summary>
         public IScriptVariable CreateCopy()
         {
-            return new ScriptVariable<T>(variableName, variablePath, isLocal) { library = library, val = val };
+            return new ScriptVariable<T>(variableName, variablePath, isLocal) { library = library, val = val, isPublic = isPublic, variableTooltip = variableTooltip };
         }
 
         public override string ToString()
