@@ -132,7 +132,7 @@ namespace CytaZa
             if (!String.IsNullOrEmpty(excludeCharacters))
             {
                 for (int i = 0; i < excludeCharacters.Length; i++)
-                    characters.Remove(excludeCharacters[i]);
+                    characters.RemoveAll(c => c == excludeCharacters[i]);
             }
 
             return characters.ToArray();
