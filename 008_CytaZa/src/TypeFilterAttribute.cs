@@ -35,6 +35,9 @@ namespace CytaZa
             if (onlyEnums && !type.IsEnum)
                 return false;
 
+            if (!allowArrayTypes && type.IsArray)
+                return false;
+
             // With includeSubclassType, the base type itself also passes; otherwise only strict
             // subclasses pass.
             if (subclassOfType != null)
