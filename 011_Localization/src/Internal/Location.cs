@@ -18,7 +18,9 @@ namespace Localization.Internal
 				case SystemLanguage.Belarusian: return "BE";
 				case SystemLanguage.Bulgarian: return "BG";
 				case SystemLanguage.Catalan: return "CA";
-				case SystemLanguage.Chinese: return "ZH";
+				case SystemLanguage.Chinese:
+				case SystemLanguage.ChineseSimplified:
+				case SystemLanguage.ChineseTraditional: return "ZH";
 				case SystemLanguage.Czech: return "CS";
 				case SystemLanguage.Danish: return "DA";
 				case SystemLanguage.Dutch: return "NL";
