@@ -32,7 +32,7 @@ namespace Localization.Nodes
 		/// </summary>
 		protected override void OnExecuted ()
 		{
-			// The input port itself is handed to SetLanguage rather than its GetValue result. The
+			// The input port converts to its value as it is handed to SetLanguage. The
 			// boolean result reports whether the change succeeded, and the graph can branch on it.
 			this.result.Value	= LanguageLoader.SetLanguage(this.languageCode);
 			this.SetAsDone();
