@@ -156,6 +156,7 @@ namespace Movement.Components
 					if (currentSpeed >= minWalkSpeed)
 					{
 						animator.SetBool(walkBoolParameter, true);
+						wasWalking = true;
 
 						//running
 						if (currentSpeed >= minRunSpeed)
@@ -231,6 +232,7 @@ namespace Movement.Components
 						}
 
 						animator.SetBool(walkBoolParameter, false);
+						wasWalking = false;
 						animator.speed = 1;
 						return;
 					}
