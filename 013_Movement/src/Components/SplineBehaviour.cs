@@ -439,13 +439,17 @@ namespace Movement.Components
         /// <returns>The closest point at the curve in world coordinates.</returns>
         public Vector3 GetClosestPoint(Vector3 point, int samples = 100)
         {
-            // The input and result are not converted by this transform, so they agree with world
-            // space only when the spline's coordinates already are world coordinates.
+            // The input and result are converted by this transform unless the spline is
+            // optimized, in which case the spline's own coordinates are used as they are.
             SplineBase sp = Spline;
             if (sp != null)
             {
                 // More samples give a closer match at a linear cost; the default is 100.
-                return sp.GetClosestPoint(point, samples);
+                if (optimized)
+                {
+                    return sp.GetClosestPoint(point, samples);
+                }
+                return transform.TransformPoint(sp.GetClosestPoint(transform.InverseTransformPoint(point), samples));
             }
             return Vector3.zero;
         }
@@ -463,7 +467,7 @@ namespace Movement.Components
             SplineBase sp = Spline;
             if (sp != null)
             {
-                return sp.GetClosestT(point, samples);
+                return sp.GetClosestT(optimized ? point : transform.InverseTransformPoint(point), samples);
             }
             // Returns 0, a valid time at the start of the curve, so a caller cannot tell a missing
             // spline from a closest point at the start.
@@ -483,7 +487,11 @@ namespace Movement.Components
             SplineBase sp = Spline;
             if (sp != null)
             {
-                return sp.GetDistanceFromPoint(point, samples);
+                if (optimized)
+                {
+                    return sp.GetDistanceFromPoint(point, samples);
+                }
+                return Vector3.Distance(point, transform.TransformPoint(sp.GetClosestPoint(transform.InverseTransformPoint(point), samples)));
             }
             // Returns 0 without a spline, which looks the same as standing on the curve.
             return 0;
