@@ -399,7 +399,7 @@ namespace Movement.Components
 			{
 				// With acceleration on, the follower keeps moving after StopMoving until
 				// currentSpeed has decayed to zero.
-				if (isRunning || (useAcceleration && currentSpeed > 0f))
+				if (isRunning || (useAcceleration && currentSpeed != 0f))
 				{
 					float dt = Time.deltaTime;
 					
