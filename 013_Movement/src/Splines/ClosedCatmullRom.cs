@@ -276,18 +276,13 @@ namespace Movement.Splines
         protected override float ArcLength(float t1, float t2)
         {
             // Make sure the time values lie within the deltaTimes.
-            var length = times[times.Length - 1] - times[0];
-            // Both times are folded into the loop range, and a negative time becomes its absolute
-            // value. Note that t2 is only folded when it exceeds 1.
-            t1 %= length;
-            if (t2 > 1) {
-                t2 %= length;
+            // Both times are wrapped into the loop range. Note that t1 at the end time wraps to the
+            // start time, while t2 may stay at the end time.
+            if (t1 < times[0] || t1 >= times[times.Length - 1]) {
+                t1 = WrapTime(t1);
             }
-            if (t1 < 0) {
-                t1 = -t1;
-            }
-            if (t2 < 0) {
-                t2 = -t2;
+            if (t2 < times[0] || t2 > times[times.Length - 1]) {
+                t2 = WrapTime(t2);
             }
 
             // The length should be 0 if the times are the same.
