@@ -224,7 +224,9 @@ namespace Nfc {
 		/// </summary>
 		private static DecodedV1 DecodeV1 (NfcRecord record) {
 			System.Byte[] data  = record.Data;
-			System.Boolean valid = (data.Length == 4);
+			System.Boolean valid = (data != null && data.Length == 4);
+			if (!valid)
+				return null;
 			int bytesLength = System.Math.Min (4, data.Length);
 			System.Byte[] bytes = new System.Byte [bytesLength];
 			System.Buffer.BlockCopy (data, 0, bytes, 0, bytesLength);
@@ -257,7 +259,7 @@ namespace Nfc {
 				// bytes are read, even for 24-byte records.
 				System.UInt16 encodingVersion = (System.UInt16)((data[1] << 8) | data[0]);
 				System.UInt16 toyType = (System.UInt16)((data[3] << 8) | data[2]);
-				System.UInt64 toyCode =  (System.UInt64)((data[10] << 16) | (data[9] << 8) | data[8] | (data[7] << 24) | (data[6] << 16) | (data[5] << 8) | data[4]);
+				System.UInt64 toyCode =  ((System.UInt64)data[10] << 48) | ((System.UInt64)data[9] << 40) | ((System.UInt64)data[8] << 32) | ((System.UInt64)data[7] << 24) | ((System.UInt64)data[6] << 16) | ((System.UInt64)data[5] << 8) | (System.UInt64)data[4];
 		
 				// From here on, a record of the right size is always returned, and Valid only
 				// reports whether the checksum byte matched.
@@ -1090,6 +1092,8 @@ namespace Nfc {
 			// ends it.
 			if (!BeginTransaction ())
 				return false;
+			bool started = false;
+			try {
 				
 			int responseLength = 128;
 			byte[] response = new byte[responseLength];
@@ -1190,7 +1194,12 @@ namespace Nfc {
 			
 			if (!AntiCollisionResponseSuccessful (trimmedResponse)) return false;
 
+			started = true;
 			return true;
+			} finally {
+				if (!started)
+					EndTransaction ();
+			}
 		}
 		
 		/// <summary>
