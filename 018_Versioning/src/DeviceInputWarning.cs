@@ -47,14 +47,17 @@ public class DeviceInputWarning : MonoBehaviour, IComChannelListener
 		}
 
 		// toggle non-mobile platform ui
-		for (int i = 0; i < enableOnNonMobile.Length; i++)
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android)
 		{
-			enableOnNonMobile[i].SetActive(true);
-		}
+			for (int i = 0; i < enableOnNonMobile.Length; i++)
+			{
+				enableOnNonMobile[i].SetActive(true);
+			}
 
-		for (int i = 0; i < disableOnNonMobile.Length; i++)
-		{
-			disableOnNonMobile[i].SetActive(false);
+			for (int i = 0; i < disableOnNonMobile.Length; i++)
+			{
+				disableOnNonMobile[i].SetActive(false);
+			}
 		}
 
 		if (UnityEngine.Debug.isDebugBuild)
