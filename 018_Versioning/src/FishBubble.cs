@@ -43,7 +43,7 @@ public class FishBubble : InteractableObject
         }
 
         // A small new push in a random direction every frame makes the drift.
-        Vector3 randomForce = Random.onUnitSphere;
+        Vector3 randomForce = Random.onUnitSphere * randomForceAmount;
         rigidbody.AddForce(randomForce, ForceMode.Force);
     }
 
