@@ -26,8 +26,8 @@ public class ScaleUpOnSpawn : MonoBehaviour {
 			// The clamp keeps t in 0..1; if spawnTime is zero or less the else branch runs on the
 			// first frame.
 			float t = Mathf.Clamp01( timer / spawnTime );
-			// Plain linear Lerp; scaleCurve is not read here.
-			transform.localScale = Vector3.Lerp( Vector3.zero, Vector3.one, t );
+			// Lerp driven by scaleCurve evaluated at t.
+			transform.localScale = Vector3.Lerp( Vector3.zero, Vector3.one, scaleCurve.Evaluate( t ) );
 		}
 		else {
 			transform.localScale = Vector3.one;
