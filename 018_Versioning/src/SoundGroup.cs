@@ -363,6 +363,11 @@ public class SoundGroup : MonoBehaviour {
 	public void Play() {
 		int priority = registeredGroup != null ? registeredGroup.Priority : GetGroupPriority( groupName );
 
+		// Our group's priority was lowered while we played exclusively: give up the old level first.
+		if( isExclusive && priority < exclusivePrio ) {
+			OnStopExclusive();
+		}
+
 		// Calculate priority.
 		if( priority > 0 ) {
 			// Equal or higher priority joins or takes over exclusive play; lower priority only
@@ -377,7 +382,8 @@ public class SoundGroup : MonoBehaviour {
 				var samePrio = priority == exclusivePrio;
 
 				exclusivePrio = priority;
-				++exclusivePlayingCount;
+				if( !isExclusive )
+					++exclusivePlayingCount;
 
 				isExclusive = true;
 				isWaitingExclusive = false;
@@ -546,10 +552,9 @@ public class SoundGroup : MonoBehaviour {
 			isExclusive = false;
 
 			// Exclusive sound is not playing anymore.
-			int priority = registeredGroup != null ? registeredGroup.Priority : GetGroupPriority( groupName );
-			// Only sounds at the current exclusive level count down; one replaced by a higher
+			// Every sound still marked exclusive is counted; one replaced by a higher
 			// level was already subtracted when that level took over.
-			if( exclusivePrio == priority ) {
+			if( exclusivePlayingCount > 0 ) {
 				--exclusivePlayingCount;
 
 				if( exclusivePlayingCount == 0 ) {
@@ -599,6 +604,7 @@ public class SoundGroup : MonoBehaviour {
 		if( maxExclusivePrio >= 0 ) {
 			foreach( var sound in maxExclusiveSounds ) {
 				sound.isExclusive = true;
+				sound.isWaitingExclusive = false;
 				++exclusivePlayingCount;
 			}
 			TempSetGroupVolumes( exclusiveOtherVolume, exclusivePrio );
@@ -628,12 +634,17 @@ public class SoundGroup : MonoBehaviour {
 				pair.Value.SetExclusive( false );
 
 				if( exclusiveOtherFadeTime > 0.0f ) {
-					// Skips starting a fade when the modifier is already at the target.
+					// Skips starting a fade when the modifier is already at the target, but still
+					// cancels a restore fade that has not moved it yet.
 					if( pair.Value.VolumeMod != temporaryVolume ) {
 						TimedJobs.RunCoroutine( InterpolateGroupVolumeModRoutine( pair.Value, pair.Value.VolumeMod, temporaryVolume, exclusiveOtherFadeTime ) );
 					}
+					else {
+						pair.Value.ModInterpolateIndex = -1;
+					}
 				}
 				else {
+					pair.Value.ModInterpolateIndex = -1;
 					pair.Value.SetVolumeMod( groupVolume );
 				}
 			}
@@ -648,6 +659,7 @@ public class SoundGroup : MonoBehaviour {
 					TimedJobs.RunCoroutine( InterpolateGroupVolumeModRoutine( pair.Value, pair.Value.VolumeMod, 1.0f, exclusiveOtherResetTime ) );
 				}
 				else {
+					pair.Value.ModInterpolateIndex = -1;
 					pair.Value.SetVolumeMod( 1.0f );
 				}
 			}
