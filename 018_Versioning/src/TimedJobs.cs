@@ -81,7 +81,7 @@ public class TimedJobs : MonoBehaviour {
 		var dT = Time.deltaTime;
 		for( int i = 0; i < entries.Count; ++i ) {
 			entries[i].waitTime -= dT;
-			if( entries[i].waitTime <= 0.0f ) {
+			if( entries[i].waitTime <= 0.0f && !removeEntries.Contains( entries[i] ) ) {
 				// Runs before removal, so a job may queue new jobs; those are added at the end and
 				// checked later in the same loop.
 				entries[i].Execute();
@@ -165,7 +165,7 @@ public class TimedJobs : MonoBehaviour {
 		if( instance != null ) {
 			int terminated = 0;
 			for( int i = 0; i < instance.entries.Count && limitCount > 0; ++i ) {
-				if( instance.entries[i].jobName == jobName ) {
+				if( instance.entries[i].jobName == jobName && !instance.removeEntries.Contains( instance.entries[i] ) ) {
 					// Remove entry.
 					instance.removeEntries.Add( instance.entries[i] );
 					--limitCount;
