@@ -265,7 +265,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TouchGoesToTheLowestDepthCameraThatTakesItUnlessOverUI()
+        public void TouchGoesToTheHighestDepthCameraThatTakesItUnlessOverUI()
         {
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
@@ -275,9 +275,9 @@ namespace Tests
             panel.transform.localPosition = new Vector3(640, 360, 0);
             RaycastAgainstRect blocker = panel.AddComponent<RaycastAgainstRect>();
             GameObject pop = new GameObject("Pop");
-            FishBubble bubble = Seen<FishBubble>("Bubble", 100, 1);
+            FishBubble bubble = Seen<FishBubble>("Bubble", 100, 0);
             bubble.popParticleEffect = pop;
-            Grab grab = Seen<Grab>("Grab", 0, 0);
+            Grab grab = Seen<Grab>("Grab", 0, 1);
             Frames(1);
 
             Touch((640, 360));

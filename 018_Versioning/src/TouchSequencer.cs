@@ -83,9 +83,9 @@ public class TouchSequencer : MonoBehaviour
         if (!touchHandlers.Contains(handler))
         {
             touchHandlers.Add(handler);
-            // Sorted by ascending Depth, so the lowest camera depth is asked first; duplicates are
+            // Sorted by descending Depth, so the highest camera depth is asked first; duplicates are
             // skipped.
-            touchHandlers.Sort((x, y) => { return x.Depth.CompareTo(y.Depth); });
+            touchHandlers.Sort((x, y) => { return y.Depth.CompareTo(x.Depth); });
         }
     }
 
