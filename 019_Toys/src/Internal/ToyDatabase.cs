@@ -33,14 +33,13 @@ namespace Toys.Internal
 
 
 		/// <summary>
-		/// Only the first four decoded bytes are used; fewer than four leaves the array short and
-		/// BitConverter.ToUInt32 throws.
+		/// Only the first four decoded bytes are used; fewer than four are zero-padded.
 		/// </summary>
 		public static uint StringToCode32(string encodedCode)
 		{
 			byte[] bytes = Base32.GetBytesFromBase32(encodedCode);
 			int byteSize = Mathf.Min(4, bytes.Length);
-			byte[] fourBytes = new byte[byteSize];
+			byte[] fourBytes = new byte[4];
 
 			for(int i = 0; i < byteSize; i++)
 			{
