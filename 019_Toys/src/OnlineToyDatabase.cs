@@ -255,6 +255,7 @@ namespace Toys
 							// Codes are stored as text in the database and turned into the same
 							// 32-bit form the scanner produces.
 							uint[] codesArray = ConvertToyCodes(db.QueryMultiple<string>(string.Format("SELECT `code` FROM `toy` WHERE `toy_type` = {0};", (int) type)));
+							Array.Sort(codesArray);
 							collections[i] = new CodeCollection(type, codesArray);
 						}
 					}
@@ -356,8 +357,8 @@ namespace Toys
 				}
 				else
 				{
-					// Binary search requires codes sorted ascending; the load query has no ORDER
-					// BY on code.
+					// Binary search requires codes sorted ascending; LoadDatabase sorts them after
+					// converting them, as the load query has no ORDER BY on code.
 					findUsingLinearSearch = Array.BinarySearch(codes, code) >= 0;
 				}
 
