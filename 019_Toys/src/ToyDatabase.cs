@@ -41,10 +41,9 @@ namespace Toys
 		{
 			byte[] code = Base32.GetBytesFromBase32(encodedCode);
 
-			// Takes at most the first 4 decoded bytes; fewer bytes make BitConverter.ToUInt32
-			// throw.
+			// Takes at most the first 4 decoded bytes; fewer bytes are zero-padded.
 			int getLength = Mathf.Min(4, code.Length);
-			byte[] code32 = new byte[getLength];
+			byte[] code32 = new byte[4];
 
 			for (int i = 0; i < getLength; ++i) code32[i] = code[i];
 
