@@ -15,7 +15,7 @@ namespace Toys {
 		public static string ToyTypeString(ToyType type) {
 			// Enum names are upper case, so "LETTER_A" becomes "letter_a"; StringToyType reverses
 			// this by upper-casing.
-			return type.ToString().ToLower();
+			return type.ToString().ToLowerInvariant();
 		}
 
 		/// <summary>
@@ -28,7 +28,7 @@ namespace Toys {
 		public static ToyType StringToyType(string type) {
 			// Throws ArgumentException for a name that is not a member and NullReferenceException
 			// for null, as documented above.
-			return (ToyType) Enum.Parse(typeof(ToyType), type.ToUpper());
+			return (ToyType) Enum.Parse(typeof(ToyType), type.ToUpperInvariant());
 		}
 	}
 }
