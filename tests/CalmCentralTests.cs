@@ -33,6 +33,48 @@ namespace Tests
             Assert.Equal(b.Received, c.Received);
         }
 
+        public class Leaver : Listener
+        {
+            public Behaviour DisableOnMessage;
+            public override void OnComMessageReceived(ComChannel channel, ComUser sender, int messageID, object[] args)
+            {
+                base.OnComMessageReceived(channel, sender, messageID, args);
+                if (DisableOnMessage != null) DisableOnMessage.enabled = false; else UnlistenToChannel(channel);
+            }
+        }
+
+        [Fact]
+        public void MemberLeavingDuringBroadcastSkipsNoOtherAndHearsNoMore()
+        {
+            Listener s = new GameObject("s").AddComponent<Listener>();
+            Leaver a = new GameObject("a").AddComponent<Leaver>();
+            Listener b = new GameObject("b").AddComponent<Listener>();
+            s.Broadcast("TestChannel", 1);
+            s.Broadcast("TestChannel", 2);
+            Assert.Equal(new[] { "s:1:" }, a.Received);
+            Assert.Equal(new[] { "s:1:", "s:2:" }, b.Received);
+
+            // A later member disabled during the broadcast does not get it.
+            Leaver c = new GameObject("c").AddComponent<Leaver>();
+            Listener d = new GameObject("d").AddComponent<Listener>();
+            c.DisableOnMessage = d;
+            s.Broadcast("TestChannel", 3);
+            Assert.Empty(d.Received);
+        }
+
+        [Fact]
+        public void UnregisteringAStaleUserLeavesTheUserThatReusedItsId()
+        {
+            ComUser old = Communicator.RegisterUser("stale", null);
+            Assert.True(Communicator.UnregisterUser(old));
+            List<ComUser> fresh = new List<ComUser>();
+            do fresh.Add(Communicator.RegisterUser("fresh" + fresh.Count, null)); while (fresh[fresh.Count - 1].ID != old.ID);
+            ComUser reused = fresh[fresh.Count - 1];
+            Assert.False(Communicator.UnregisterUser(old));
+            Assert.Same(reused, Communicator.FindUserByName(reused.Name));
+            foreach (ComUser u in fresh) Assert.True(Communicator.UnregisterUser(u));
+        }
+
         [Fact]
         public void TakenNameIsRefusedAndFreedOnDisable()
         {

@@ -68,6 +68,30 @@ namespace Tests
         }
 
         [Fact]
+        public void FunctionNodeRunsTheReimportedFunctionWithItsInputs()
+        {
+            string text = "<script>\n" + Library.Replace("</library>", Bigger + "</library>") +
+                Stage(0, Node(2, "ScriptFunctionNode", "'function':'Bigger'", "'param-x':var(base)", "'onFinished':'3'") +
+                         Call(3, "UnityEngine.Debug", "Log(object)", 4, "'param-message':link(2:return-y)") + Node(4, "StageExitScriptAction")) + "</script>\n";
+            ScriptActivator activator = Holder<ScriptActivator>(text);
+            Frames(3);
+            Log.Clear();
+            activator.Script.Library.FindVariable("base").SetValue(20f);
+            activator.Script.OnLibraryReimport(activator.Script.Library);
+            activator.Activate();
+            Frames(3);
+            Assert.Equal(new[] { "20" }, Log);
+        }
+
+        [Fact]
+        public void DefineExpressionsHonourGroupsNegationAndPrecedence()
+        {
+            Assert.False(ScriptDefines.EvaluteExpression("!UNITY_STANDALONE"));
+            Assert.True(ScriptDefines.EvaluteExpression("(UNITY_STANDALONE) && (!UNITY_EDITOR)"));
+            Assert.True(ScriptDefines.EvaluteExpression("UNITY_EDITOR && UNITY_IOS || UNITY_STANDALONE"));
+        }
+
+        [Fact]
         public void ActivatorNavigatesAndRestartsWithStageDefaults()
         {
             string text = "<script>\n" + Stage(0,
@@ -303,6 +327,57 @@ namespace Tests
                 Assert.IsType(value.GetType(), parsed, false);
                 Assert.Equal(text, ScriptUtility.SerializeBoxedValue(parsed, null));
             }
+        }
+
+        sealed class ThrowingListener : IChannelListener
+        {
+            public void OnMessageReceived(ScriptChannel channel, string messageName, object[] args) { throw new InvalidOperationException("boom"); }
+        }
+
+        [Fact]
+        public void ChannelTakesListenersAgainAfterAListenerThrew()
+        {
+            ScriptChannel channel = ScriptChannel.FindOrCreate("throwing-listener");
+            ThrowingListener listener = new ThrowingListener();
+            channel.AddListener(listener, "Boom");
+            Assert.Throws<InvalidOperationException>(() => channel.Broadcast("Boom"));
+            channel.RemoveListener(listener, "Boom");
+            channel.AddListener(listener);
+            channel.RemoveListener(listener);
+        }
+
+        [Fact]
+        public void EngineMessagesAfterASwitchToAStageWithoutTheirEventDoNotThrow()
+        {
+            string text = "<script>\n" + Stage(0, Node(2, "OnUnityStartScriptEvent", "'onEvent':''")) + Stage(1, Print(2, "'second'")) + "</script>\n";
+            Holder<ScriptComponent>(text).Script.NavigateToStage(1);
+            Frames(1);
+            Assert.Equal(new[] { "second" }, Log);
+            Log.Clear();
+            text = "<script>\n" + Stage(0, Node(2, "NavigateStageScriptAction", "'stageIndex':1") + Node(3, "OnUnityLateUpdateScriptEvent", "'onEvent':''")) +
+                Stage(1, Print(2, "'second'")) + "</script>\n";
+            Holder<ScriptComponent>(text);
+            Frames(2);
+            Assert.Equal(new[] { "second" }, Log);
+        }
+
+        [Fact]
+        public void ExecuteOnAllActionWaitsAgainForEveryTriggerAfterAStageRestart()
+        {
+            string text = "<script>\n<actor name=\"this\">\n" + Stage(0, Print(2, "'entry'") +
+                Node(3, "ActorEventScriptEvent", "'actor':actor(this)", "'eventName':'A'", "'onEvent':'5'") +
+                Node(4, "ActorEventScriptEvent", "'actor':actor(this)", "'eventName':'B'", "'onEvent':'6'") +
+                Print(5, "'a'", 7) + Print(6, "'b'", 7) + Print(7, "'both'")) + "</script>\n";
+            ScriptComponent component = Holder<ScriptComponent>(text);
+            component.Script.CurrentStage.FindNodesOfType<ReflectionCallMethodScriptAction>().Single(a => a.TriggerLinkCount == 2).ExecuteMode = ScriptAction.ExecuteModes.ExecuteOnAll;
+            Frames(1);
+            component.SendEvent("A", null);
+            Frames(1);
+            component.Script.NavigateToStage(0);
+            Frames(1);
+            component.SendEvent("B", null);
+            Frames(1);
+            Assert.Equal(new[] { "entry", "a", "entry", "b" }, Log);
         }
     }
 }

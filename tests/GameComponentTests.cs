@@ -65,6 +65,48 @@ namespace Tests
         }
 
         [Fact]
+        public void AVoiceLinePlayedTwiceOrPromotedFromWaitingHandsThePriorityBack()
+        {
+            new GameObject("Jobs").AddComponent<TimedJobs>();
+            AudioSource music = Source("Music", "music", out SoundGroup musicGroup);
+            AudioSource voice = Source("Voice", "voice", out SoundGroup voiceGroup);
+            AudioSource sfx = Source("Sfx", "sfx", out SoundGroup sfxGroup);
+            voice.loop = sfx.loop = true;
+            SoundGroup.SetGroupVolume("music", 0.8f);
+            SoundGroup.SetGroupPriority("sfx", 5);
+            try
+            {
+                voiceGroup.Play();
+                voiceGroup.Play();
+                voiceGroup.Stop();
+                Frames(20);
+                Assert.Equal(0.8f, music.volume, 4);
+
+                // A lower-priority sound waits under the voice, takes over when it stops, then ends.
+                voiceGroup.Play();
+                sfxGroup.Play();
+                voiceGroup.Stop();
+                Frames(20);
+                Assert.Equal(0.16f, music.volume, 4);
+                sfxGroup.Stop();
+                Frames(20);
+                Assert.Equal(0.8f, music.volume, 4);
+            }
+            finally { SoundGroup.SetGroupPriority("sfx", 0); }
+        }
+
+        [Fact]
+        public void AJobTerminatedBeforeItsTimeRunsOutDoesNotRun()
+        {
+            new GameObject("Jobs").AddComponent<TimedJobs>();
+            int runs = 0;
+            TimedJobs.EnqueueJob("soon", 0.01f, () => runs++);
+            Assert.True(TimedJobs.TerminateJob("soon"));
+            Frames(2);
+            Assert.Equal(0, runs);
+        }
+
+        [Fact]
         public void TerminatedJobsDoNotRunAndJobsNeedAnActiveTimedJobs()
         {
             int runs = 0;
@@ -337,6 +379,28 @@ namespace Tests
                 Assert.False(window.activeSelf);
             }
             finally { Debug.isDebugBuild = true; }
+        }
+
+        [Fact]
+        public void InputWarningKeepsTheMobileUIOnAMobilePlatform()
+        {
+            GameObject desktopOnly = null, mobileOnly = null;
+            Devices("9 reader 80 0.5");
+            Start(RuntimePlatform.Android, () =>
+            {
+                desktopOnly = new GameObject("DesktopHint");
+                desktopOnly.SetActive(false);
+                mobileOnly = new GameObject("MobileHint");
+                GameObject go = new GameObject("DeviceInputWarning");
+                go.SetActive(false);
+                DeviceInputWarning warning = go.AddComponent<DeviceInputWarning>();
+                warning.window = new GameObject("Window");
+                warning.enableOnNonMobile = new[] { desktopOnly };
+                warning.disableOnNonMobile = new[] { mobileOnly };
+                go.SetActive(true);
+            });
+            Assert.False(desktopOnly.activeSelf);
+            Assert.True(mobileOnly.activeSelf);
         }
 
         [Fact]

@@ -303,5 +303,60 @@ namespace Tests
             Assert.True(mover.IsActive);
             Assert.Equal(new[] { "landed" }, Log);
         }
+
+        [Fact]
+        public void ClosedSplineAdvancesBackwardAcrossALongFirstSegment()
+        {
+            // A 10 by 1 loop: the first segment holds nearly half the length, so the first guess
+            // for 8 units back from time 0.25 falls below time 0.
+            var rect = new ClosedCatmullRom(new[] { Vector3.zero, new Vector3(10, 0, 0), new Vector3(10, 0, 1), new Vector3(0, 0, 1) });
+            rect.CalculateDistance();
+            float back = rect.AdvanceTimeByDistance(0.25f, -8f);
+            Assert.InRange(back, 0f, 0.25f);
+            Assert.Equal(0.25f, rect.AdvanceTimeByDistance(back, 8f), 3);
+        }
+
+        [Fact]
+        public void FollowerWithNegativeSpeedEasesOutAfterStopMoving()
+        {
+            var path = Path<OpenCatmullRomSpline>(new OpenCatmullRom(new[] { Vector3.zero, Vector3.right, 2 * Vector3.right, 3 * Vector3.right }));
+            var follower = new GameObject("mover").AddComponent<SplineFollower>();
+            Set(follower, "spline", path);
+            Set(follower, "speed", -0.5f);
+            Set(follower, "useAcceleration", true);
+            Set(follower, "acceleration", 1f);
+            follower.SplineTime = 1f;
+            follower.StartMoving();
+            Frames(60);
+            follower.StopMoving();
+            float stoppedAt = follower.SplineTime;
+            // At 0.5 a second with a deceleration of 1, it slows to rest within half a second.
+            Frames(10);
+            Assert.True(follower.SplineTime < stoppedAt, "kept moving back after StopMoving");
+            Frames(40);
+            float rest = follower.SplineTime;
+            Frames(10);
+            Assert.Equal(rest, follower.SplineTime);
+        }
+
+        [Fact]
+        public void BlendedMovementAnimatorClearsTheWalkInTheAir()
+        {
+            var go = new GameObject("unit");
+            var mover = go.AddComponent<GroundMover>();
+            var animator = go.AddComponent<Animator>();
+            Set(go.AddComponent<MovementAnimator>(), "useBlending", true);
+
+            Walk(go, 1.5f, 10);
+            Assert.True(animator.GetBool("IsWalking"));
+            Assert.Equal(1.5f, animator.speed, 2);
+
+            // The jump turns the mover off: the unit is in the air.
+            mover.IsActive = false;
+            Walk(go, 1.5f, 1);
+            Assert.False(mover.IsOnGround);
+            Assert.False(animator.GetBool("IsWalking"));
+            Assert.Equal(1f, animator.speed);
+        }
 }
 }

@@ -68,6 +68,17 @@ namespace Tests
         }
 
         [Fact]
+        public void V2ToyCodeTakesAllSevenCodeBytes()
+        {
+            Readers("ACS ACR122U PICC Interface 00 00 | " + Head + "02 01 00 07 00 40 E2 01 80 CD AB 00 6C 00 00 00 00 00 00 00");
+            Listener listener = new Listener();
+            StartNfc(RuntimePlatform.WindowsPlayer);
+            Frames(40);
+
+            Assert.Equal(new[] { "2:7,188899104252480" }, listener.Received);
+        }
+
+        [Fact]
         public void ReadersUpdatedFiresWhenReadersChangeAndATagIsReadOncePerPlacing()
         {
             Readers("ACS ACR122U PICC Interface 00 00");

@@ -91,6 +91,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ScannerLineWithoutSequenceByteIsBroadcast()
+        {
+            Start(RuntimePlatform.LinuxPlayer);
+            Type("0FFF020C0100070040E20100000000A4");     // no trailing sequence byte
+            Assert.Equal(new[] { "NFC 2: 7, 123456" }, Messages);
+        }
+
+        [Fact]
+        public void ScannerV2CodeTakesAllSevenCodeBytes()
+        {
+            Start(RuntimePlatform.LinuxPlayer);
+            Type("10FF020C0100070040E20180CDAB006C07");   // code bytes 4-10: 40 E2 01 80 CD AB 00
+            Assert.Equal(new[] { "NFC 2: 7, 188899104252480" }, Messages);
+        }
+
+        [Fact]
         public void BleFacadeConnectsADeviceAndBroadcastsItsData()
         {
             Devices("1 reader 80 0.5", "2 pen 50 30 oid:000102");

@@ -102,6 +102,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TypeNamesConvertUnderATurkishCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+                Assert.Equal(ToyType.LETTER_I, ToyTypeUtility.StringToyType("letter_i"));
+                Assert.Equal("letter_i", ToyTypeUtility.ToyTypeString(ToyType.LETTER_I));
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void ToyNodesFireOnScansAndActOnMappings()
         {
             const string N = "Toys.ScriptingNodes.";
