@@ -65,6 +65,48 @@ namespace Tests
         }
 
         [Fact]
+        public void AVoiceLinePlayedTwiceOrPromotedFromWaitingHandsThePriorityBack()
+        {
+            new GameObject("Jobs").AddComponent<TimedJobs>();
+            AudioSource music = Source("Music", "music", out SoundGroup musicGroup);
+            AudioSource voice = Source("Voice", "voice", out SoundGroup voiceGroup);
+            AudioSource sfx = Source("Sfx", "sfx", out SoundGroup sfxGroup);
+            voice.loop = sfx.loop = true;
+            SoundGroup.SetGroupVolume("music", 0.8f);
+            SoundGroup.SetGroupPriority("sfx", 5);
+            try
+            {
+                voiceGroup.Play();
+                voiceGroup.Play();
+                voiceGroup.Stop();
+                Frames(20);
+                Assert.Equal(0.8f, music.volume, 4);
+
+                // A lower-priority sound waits under the voice, takes over when it stops, then ends.
+                voiceGroup.Play();
+                sfxGroup.Play();
+                voiceGroup.Stop();
+                Frames(20);
+                Assert.Equal(0.16f, music.volume, 4);
+                sfxGroup.Stop();
+                Frames(20);
+                Assert.Equal(0.8f, music.volume, 4);
+            }
+            finally { SoundGroup.SetGroupPriority("sfx", 0); }
+        }
+
+        [Fact]
+        public void AJobTerminatedBeforeItsTimeRunsOutDoesNotRun()
+        {
+            new GameObject("Jobs").AddComponent<TimedJobs>();
+            int runs = 0;
+            TimedJobs.EnqueueJob("soon", 0.01f, () => runs++);
+            Assert.True(TimedJobs.TerminateJob("soon"));
+            Frames(2);
+            Assert.Equal(0, runs);
+        }
+
+        [Fact]
         public void TerminatedJobsDoNotRunAndJobsNeedAnActiveTimedJobs()
         {
             int runs = 0;
@@ -265,7 +307,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TouchGoesToTheLowestDepthCameraThatTakesItUnlessOverUI()
+        public void TouchGoesToTheHighestDepthCameraThatTakesItUnlessOverUI()
         {
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
@@ -275,9 +317,9 @@ namespace Tests
             panel.transform.localPosition = new Vector3(640, 360, 0);
             RaycastAgainstRect blocker = panel.AddComponent<RaycastAgainstRect>();
             GameObject pop = new GameObject("Pop");
-            FishBubble bubble = Seen<FishBubble>("Bubble", 100, 1);
+            FishBubble bubble = Seen<FishBubble>("Bubble", 100, 0);
             bubble.popParticleEffect = pop;
-            Grab grab = Seen<Grab>("Grab", 0, 0);
+            Grab grab = Seen<Grab>("Grab", 0, 1);
             Frames(1);
 
             Touch((640, 360));
@@ -337,6 +379,28 @@ namespace Tests
                 Assert.False(window.activeSelf);
             }
             finally { Debug.isDebugBuild = true; }
+        }
+
+        [Fact]
+        public void InputWarningKeepsTheMobileUIOnAMobilePlatform()
+        {
+            GameObject desktopOnly = null, mobileOnly = null;
+            Devices("9 reader 80 0.5");
+            Start(RuntimePlatform.Android, () =>
+            {
+                desktopOnly = new GameObject("DesktopHint");
+                desktopOnly.SetActive(false);
+                mobileOnly = new GameObject("MobileHint");
+                GameObject go = new GameObject("DeviceInputWarning");
+                go.SetActive(false);
+                DeviceInputWarning warning = go.AddComponent<DeviceInputWarning>();
+                warning.window = new GameObject("Window");
+                warning.enableOnNonMobile = new[] { desktopOnly };
+                warning.disableOnNonMobile = new[] { mobileOnly };
+                go.SetActive(true);
+            });
+            Assert.False(desktopOnly.activeSelf);
+            Assert.True(mobileOnly.activeSelf);
         }
 
         [Fact]
