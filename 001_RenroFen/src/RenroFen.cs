@@ -183,10 +183,10 @@ namespace RenroFen
                        {
                            if (deviceList[i].DeviceType == BLEDeviceType.RalvonexReader)
                            {
-                               bool sameDevice = deviceList[i].DataSequence == sequence;
+                               bool sameSequence = deviceList[i].DataSequence == sequence;
                                bool sameData = CompareData(deviceList[i].Data, nfcData);
 
-                               if(sameDevice)
+                               if(sameSequence)
                                {
                                    if(sameData)
                                    {

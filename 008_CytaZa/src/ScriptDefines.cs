@@ -142,8 +142,8 @@ namespace CytaZa
                             return false;
                         // startExpressionBracketIndex is now one past "(", so index - 2 is the
                         // character just before it, e.g. "!(A)" negates the group.
-                        bool isIgnore = startExpressionBracketIndex > 1 && defineExpression[startExpressionBracketIndex - 2] == '!';
-                        if (isIgnore)
+                        bool isNegated = startExpressionBracketIndex > 1 && defineExpression[startExpressionBracketIndex - 2] == '!';
+                        if (isNegated)
                             expressionValue = !expressionValue;
                         if (expressionValue)
                             conditionstack.Push("TRUE");
@@ -245,7 +245,7 @@ namespace CytaZa
         /// </summary>
         private static bool EvaluateSingleExpression(string defineExpression)
         {
-            bool ignore = defineExpression.Length > 0 && defineExpression[0] == '!';
+            bool negate = defineExpression.Length > 0 && defineExpression[0] == '!';
             bool isDefined = false;
             // "TRUE" and "FALSE" are the literals this class itself pushes for evaluated groups.
             if (String.Equals(defineExpression, "TRUE"))
@@ -258,9 +258,9 @@ namespace CytaZa
             }
             else
             {
-                isDefined = IsDefined(ignore ? defineExpression.Substring(1) : defineExpression);
+                isDefined = IsDefined(negate ? defineExpression.Substring(1) : defineExpression);
             }
-            if (ignore)
+            if (negate)
                 isDefined = !isDefined;
             return isDefined;
         }

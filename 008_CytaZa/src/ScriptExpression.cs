@@ -1338,9 +1338,9 @@ namespace CytaZa
 				// Letters, digits and '.' gather into one run. Any other character first flushes
 				// the run as a Value token, so "12+3" yields "12", Add, "3".
 				bool notEndOfString = (i + 1) < this.expression.Length;
-				bool somethingElse = char.IsLetterOrDigit(ch) || ch == '.';
+				bool isValueChar = char.IsLetterOrDigit(ch) || ch == '.';
 
-				if (!somethingElse)
+				if (!isValueChar)
 					ParseFinishToken(tempTokenChars, ref tempTokenLength);
 
 				if (ch == '+')
@@ -1457,7 +1457,7 @@ namespace CytaZa
 				else if (ch == ',')
 					this.tokens.Add(new Token(TokenTypes.FunctionParameterSeparator));
 
-				else if (somethingElse)
+				else if (isValueChar)
 					tempTokenChars[tempTokenLength++] = ch;
 
 				else

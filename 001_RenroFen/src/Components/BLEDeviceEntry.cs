@@ -129,10 +129,10 @@ namespace RenroFen.Components
 			}
 
 			// While a connect attempt is pending neither status icon shows, only the spinner.
-			bool disconnected = !connecting;
+			bool notConnecting = !connecting;
 
-			deviceDisconnectedStatusIcon.gameObject.SetActive( disconnected && !connected );
-			deviceConnectedStatusIcon.gameObject.SetActive( disconnected ? connected : false );
+			deviceDisconnectedStatusIcon.gameObject.SetActive( notConnecting && !connected );
+			deviceConnectedStatusIcon.gameObject.SetActive( notConnecting ? connected : false );
 		}
 
 		public void SetConnecting()

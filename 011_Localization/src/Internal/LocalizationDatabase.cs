@@ -80,32 +80,32 @@ namespace Localization.Internal
 			// The first line reads as "code|name". Each later line is "id|text": only the second
 			// piece is kept, and text after a further '|' is dropped. Lines without '|' are
 			// skipped.
-			String[] locales = definition.Split(StringDelimiter);
+			String[] lines = definition.Split(StringDelimiter);
 
-			for (int i = 0; i < locales.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				String locale = locales[i];
-				String[] localePair = locale.Split(LocalizationDelimiter);
-				if (localePair.Length > 1)
+				String line = lines[i];
+				String[] fields = line.Split(LocalizationDelimiter);
+				if (fields.Length > 1)
 				{
 					if (i == 0)
 					{
 						// The header line is stored as an entry too, which lets a lookup by the
 						// language code return the language name.
-						LanguageCode = localePair[0];
-						LanguageName = localePair[1];
+						LanguageCode = fields[0];
+						LanguageName = fields[1];
 					}
 					
 					// The first occurrence of an id wins, and later duplicates are only logged.
-					if (!localizedStrings.ContainsKey(localePair[0]))
+					if (!localizedStrings.ContainsKey(fields[0]))
 					{
 						// Only the value is trimmed, so a trailing '\r' from CRLF files stays on
 						// keys but is removed from values.
-						localizedStrings.Add(localePair[0], localePair[1].Trim());
+						localizedStrings.Add(fields[0], fields[1].Trim());
 					}
 					else
 					{
-						Debug.LogWarning(String.Format("[{0}]: Duplicate localization entry: '{1}' ... Ignoring.", languageID, localePair[0]));
+						Debug.LogWarning(String.Format("[{0}]: Duplicate localization entry: '{1}' ... Ignoring.", languageID, fields[0]));
 					}
 				}
 			}

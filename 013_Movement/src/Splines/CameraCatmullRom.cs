@@ -410,7 +410,7 @@ namespace Movement.Splines
             var a2 = 2 * sp0 - 5 * sp1 + 4 * sp2 - sp3;
             var a3 = sp2 - sp0;
 
-            var pump1 = sp1 + 0.5f * normalizedTime * (a3 + normalizedTime * (a2 + normalizedTime * a1));
+            var position = sp1 + 0.5f * normalizedTime * (a3 + normalizedTime * (a2 + normalizedTime * a1));
 
             // Up spline
             var v0 = Vector3.up * desiredDistance;
@@ -425,7 +425,7 @@ namespace Movement.Splines
 
             var upPosition = up1 + 0.5f * normalizedTime * (upc + normalizedTime * (upb + normalizedTime * upa));
 
-            var up = (upPosition - pump1).normalized;
+            var up = (upPosition - position).normalized;
 
             // Look rotation
             var v02 = Vector3.forward * desiredDistance;
@@ -438,9 +438,9 @@ namespace Movement.Splines
             var r2pp0 = 2 * r2p00 - 5 * r2p01 + 4 * r2p02 - r2p03;
             var r2p3p0 = r2p02 - r2p00;
 
-            var r2part1 = r2p01 + 0.5f * normalizedTime * (r2p3p0 + normalizedTime * (r2pp0 + normalizedTime * r2lp0));
+            var forwardPosition = r2p01 + 0.5f * normalizedTime * (r2p3p0 + normalizedTime * (r2pp0 + normalizedTime * r2lp0));
 
-            var forward = r2part1 - pump1;
+            var forward = forwardPosition - position;
 
             return Quaternion.LookRotation(forward, up);
         }
@@ -503,12 +503,12 @@ namespace Movement.Splines
                 Quaternion[] temp = new Quaternion[controlPoints.Length];
                 // Missing rotations copy the last existing rotation, or identity when there are
                 // none.
-                Quaternion lastPoint = rotations.Length > 0 ? rotations[rotations.Length - 1] : Quaternion.identity;
+                Quaternion lastRotation = rotations.Length > 0 ? rotations[rotations.Length - 1] : Quaternion.identity;
                 for (int i = 0; i < rotations.Length; ++i) {
                     temp[i] = rotations[i];
                 }
                 for (int i = rotations.Length; i < controlPoints.Length; ++i) {
-                    temp[i] = lastPoint;
+                    temp[i] = lastRotation;
                 }
 
                 rotations = temp;
