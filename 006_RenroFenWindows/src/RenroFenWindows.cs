@@ -311,7 +311,7 @@ namespace RenroFen.Windows
                 // gives an empty payload.
                 System.Runtime.InteropServices.Marshal.Copy(data, buf, 0, length);
                 // Other data types pass the raw copied bytes through unchanged.
-                var buf_ = buf;
+                var oidData = buf;
                 switch ((WindowsBLE.BleDeviceData)dataType)
                 {
                     case WindowsBLE.BleDeviceData.OID_ASCII:
@@ -325,10 +325,10 @@ namespace RenroFen.Windows
                         int.TryParse(sData, out number);
                         // Example: "1234" is 0x04D2, which becomes {0xD2, 0x04}. Only the low 16
                         // bits survive, so 70000 becomes {0x70, 0x11}.
-                        buf_ = new byte[] { (byte)(number & 0xFF), (byte)(number >> 8) };
+                        oidData = new byte[] { (byte)(number & 0xFF), (byte)(number >> 8) };
                         break;
                 }
-                PushEvent(new BLEDeviceDataEvent(device, ntype, buf_, sequence));
+                PushEvent(new BLEDeviceDataEvent(device, ntype, oidData, sequence));
             }
             catch (Exception e)
             {

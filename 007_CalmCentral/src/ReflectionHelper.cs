@@ -11,17 +11,17 @@ namespace CalmCentral
             } catch (ReflectionTypeLoadException exp) {
                 // After a partial load failure, Types holds null for each type that failed. Only
                 // the loaded types from this assembly are kept.
-                Type[] el = exp.Types;
-                List<Type> elOut = new List<Type>();
-                for (int i = 0; i < el.Length; i++) {
+                Type[] types = exp.Types;
+                List<Type> loadedTypes = new List<Type>();
+                for (int i = 0; i < types.Length; i++) {
                     // Touching a broken type can throw, and such a type is skipped.
                     try {
-                        if (el[i] != null && el[i].Assembly == assembly) {
-                            elOut.Add(el[i]);
+                        if (types[i] != null && types[i].Assembly == assembly) {
+                            loadedTypes.Add(types[i]);
                         }
                     } catch { }
                 }
-                return elOut.ToArray();
+                return loadedTypes.ToArray();
             }
         }
     }

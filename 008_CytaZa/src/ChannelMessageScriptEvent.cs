@@ -39,8 +39,8 @@ namespace CytaZa
 		/// This caches the channel and message name used at subscription. Deinit then removes
 		/// exactly that listener, even if the ports have changed since.
 		/// </summary>
-		private ScriptChannel tmpChannel;
-		private string tmpMessageName;
+		private ScriptChannel subscribedChannel;
+		private string subscribedMessageName;
 
 		internal ScriptChannel ChannelValue
 		{ get { return this.channel.GetValue(); } }
@@ -55,25 +55,25 @@ namespace CytaZa
 
 			if(stage)
 			{
-				this.tmpChannel = this.channel.GetValue();
-				this.tmpMessageName = this.messageName.GetValue();
-				if(this.tmpChannel != null)
+				this.subscribedChannel = this.channel.GetValue();
+				this.subscribedMessageName = this.messageName.GetValue();
+				if(this.subscribedChannel != null)
 				{
-					if(!string.IsNullOrEmpty(this.tmpMessageName))
-						this.tmpChannel.AddListener(this, this.tmpMessageName);
+					if(!string.IsNullOrEmpty(this.subscribedMessageName))
+						this.subscribedChannel.AddListener(this, this.subscribedMessageName);
 					else
 					{
 						// With an empty name, no listener is added. Clearing the name makes deinit
 						// skip removal.
-						this.tmpMessageName = null;
+						this.subscribedMessageName = null;
 						this.LogError("ChannelMessageScriptEvent needs message name set.");
 					}
 				}
 			}
 			else
 			{
-				this.tmpChannel = null;
-				this.tmpMessageName = null;
+				this.subscribedChannel = null;
+				this.subscribedMessageName = null;
 			}
 		}
 
@@ -81,14 +81,14 @@ namespace CytaZa
 		{
 			// Removal only happens when both cached values are set, which mirrors a successful
 			// AddListener.
-			if(this.tmpChannel != null)
+			if(this.subscribedChannel != null)
 			{
-				if(this.tmpMessageName != null)
+				if(this.subscribedMessageName != null)
 				{
-					this.tmpChannel.RemoveListener(this, this.tmpMessageName);
-					this.tmpMessageName = null;
+					this.subscribedChannel.RemoveListener(this, this.subscribedMessageName);
+					this.subscribedMessageName = null;
 				}
-				this.tmpChannel = null;
+				this.subscribedChannel = null;
 			}
 
 			base.OnDeinit(stage);

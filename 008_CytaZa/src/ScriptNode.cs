@@ -1295,24 +1295,24 @@ namespace CytaZa
                 }
             }
 
-            StringBuilder name2 = new StringBuilder(fullname.Length + 6);
+            StringBuilder spacedName = new StringBuilder(fullname.Length + 6);
             // An empty type name would fail here; after the suffix is dropped, a name equal to the
             // suffix is empty.
-            name2.Append(char.ToUpper(fullname[0]));
+            spacedName.Append(char.ToUpper(fullname[0]));
             for (int i = 1; i < fullname.Length; i++)
             {
                 char c = fullname[i];
                 if (!char.IsUpper(c))
                 {
-                    name2.Append(c);
+                    spacedName.Append(c);
                 }
                 else
                 {
-                    name2.Append(' ');
-                    name2.Append(c);
+                    spacedName.Append(' ');
+                    spacedName.Append(c);
                 }
             }
-            return name2.ToString();
+            return spacedName.ToString();
         }
 
         /// <summary>
@@ -1629,14 +1629,14 @@ namespace CytaZa
 
                         inputFieldName.Add(port.Name);
 
-                        Attribute[] attributes2 = null;
+                        Attribute[] extraAttributes = null;
                         // Other attributes on the port field are kept only in the editor; outside
                         // it input.attributes stays null.
                         if (Application.isEditor)
                         {
                             object[] attributesOfAllKinds = port.GetCustomAttributes(true);
                             // With only one attribute, which is the ScriptPortAttribute itself,
-                            // there is nothing extra to keep and attributes2 stays null.
+                            // there is nothing extra to keep and extraAttributes stays null.
                             if (attributesOfAllKinds != null && attributesOfAllKinds.Length > 1)
                             {
                                 var attributeList = new List<Attribute>();
@@ -1648,7 +1648,7 @@ namespace CytaZa
                                         attributeList.Add(attributesOfAllKinds[i] as Attribute);
                                     }
                                 }
-                                attributes2 = attributeList.ToArray();
+                                extraAttributes = attributeList.ToArray();
                             }
                         }
 
@@ -1657,7 +1657,7 @@ namespace CytaZa
                         input.displayName = attribute.Name;
                         input.description = attribute.Description;
                         input.portIndex = inputs.Count - 1;
-                        input.attributes = attributes2;
+                        input.attributes = extraAttributes;
                     }
                     else if (fieldValue is OutputPort)
                     {
@@ -1705,8 +1705,8 @@ namespace CytaZa
                 }
                 else
                 {
-                    var attributes2 = port.GetCustomAttributes(typeof (ScriptPropertyAttribute), true);
-                    if (attributes2.Length > 0)
+                    var propertyAttributes = port.GetCustomAttributes(typeof (ScriptPropertyAttribute), true);
+                    if (propertyAttributes.Length > 0)
                     {
                         scriptNodeProperties.Add(port);
                     }

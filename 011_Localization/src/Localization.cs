@@ -94,12 +94,12 @@ namespace Localization
 			
 			// The delegate is copied so that handlers removed during the call do not affect it. An
 			// exception from one handler is logged and stops the handlers after it.
-			LocalizationCallback tmpCB = languageLoadedInvoker;
-			if (tmpCB != null)
+			LocalizationCallback callback = languageLoadedInvoker;
+			if (callback != null)
 			{
 				try
 				{
-					tmpCB();
+					callback();
 				}
 				catch(Exception e)
 				{

@@ -40,9 +40,9 @@ namespace Movement.ScriptingNodes
         /// <summary>
         /// These fields hold the jump state between OnExecuted and the Update calls that follow it.
         /// </summary>
-        private Transform tmpTransform;
-        private float tmpTime;
-        private float tmpTimer;
+        private Transform jumpTransform;
+        private float jumpDuration;
+        private float jumpElapsed;
         private QuadraticBezierCurve jumpCurve;
         private Quaternion fromRot = Quaternion.identity;
         private Quaternion toRot = Quaternion.identity;
@@ -70,11 +70,11 @@ namespace Movement.ScriptingNodes
 
             if (transformValue != null)
             {
-                tmpTransform = transformValue;
-                tmpTime = jumpTime.GetValue();
-                tmpTimer = 0f;
+                jumpTransform = transformValue;
+                jumpDuration = jumpTime.GetValue();
+                jumpElapsed = 0f;
 
-                var navMesh = tmpTransform.GetComponent<NavMeshAgent>();
+                var navMesh = jumpTransform.GetComponent<NavMeshAgent>();
 
                 // Stops the agent and stops it from writing position and rotation, so it does not
                 // fight the curve. The agent is not restored when the jump ends.
@@ -86,7 +86,7 @@ namespace Movement.ScriptingNodes
                     navMesh.updateRotation = false;
                 }
 
-                var follower = tmpTransform.GetComponent<SplineFollower>();
+                var follower = jumpTransform.GetComponent<SplineFollower>();
 
                 // Stops spline motion so the follower does not overwrite the position while the
                 // jump runs.
@@ -95,7 +95,7 @@ namespace Movement.ScriptingNodes
                     follower.StopMoving();
                 }
 
-                var mover = tmpTransform.GetComponent<GroundMover>();
+                var mover = jumpTransform.GetComponent<GroundMover>();
 
                 // Only an active mover is recorded, so only that mover is restored by
                 // OnFinishedJump.
@@ -112,19 +112,19 @@ namespace Movement.ScriptingNodes
                 // otherwise the previous values stay unused.
                 if (useRotation)
                 {
-                    fromRot = tmpTransform.rotation;
+                    fromRot = jumpTransform.rotation;
                     toRot = desiredRot.GetValue();
                 }
 
-                var start = tmpTransform.position;
+                var start = jumpTransform.position;
                 var end = destination.GetValue();
 
                 // The control point is raised by twice the height because a quadratic Bezier
                 // reaches half its control offset at t = 0.5. For example, start and end at y = 0
                 // with height 2 give a control point at y = 4 and a peak at y = 2.
-                var tmpPos = Vector3.Lerp(start, end, 0.5f) + new Vector3(0f, jumpHeight * 2f, 0f);
+                var controlPoint = Vector3.Lerp(start, end, 0.5f) + new Vector3(0f, jumpHeight * 2f, 0f);
 
-                jumpCurve = new QuadraticBezierCurve(start, tmpPos, end);
+                jumpCurve = new QuadraticBezierCurve(start, controlPoint, end);
             }
             else
             {
@@ -135,36 +135,36 @@ namespace Movement.ScriptingNodes
         public override void Update(float dt)
         {
             // A null transform ends the action right away.
-            if (tmpTransform != null)
+            if (jumpTransform != null)
             {
-                tmpTimer += dt;
+                jumpElapsed += dt;
 
                 // t runs over [0, 1) here. For example, with a 1 s jump and 0.25 s elapsed, t =
                 // 0.25.
-                if (tmpTimer < tmpTime)
+                if (jumpElapsed < jumpDuration)
                 {
-                    var t = tmpTimer / tmpTime;
+                    var t = jumpElapsed / jumpDuration;
 
                     var point = jumpCurve.Evaluate(t);
 
-                    tmpTransform.position = point;
+                    jumpTransform.position = point;
 
                     if (useRotation)
                     {
                         // Lerp is used on the quaternions rather than Slerp, so angular speed is
                         // not constant over the jump.
-                        tmpTransform.rotation = Quaternion.Lerp(fromRot, toRot, t);
+                        jumpTransform.rotation = Quaternion.Lerp(fromRot, toRot, t);
                     }
                 }
                 else
                 {
                     var point = jumpCurve.Evaluate(1f);
 
-                    tmpTransform.position = point;
+                    jumpTransform.position = point;
 
                     if (useRotation)
                     {
-                        tmpTransform.rotation = Quaternion.Lerp(fromRot, toRot, 1f);
+                        jumpTransform.rotation = Quaternion.Lerp(fromRot, toRot, 1f);
                     }
 
                     OnFinishedJump();

@@ -265,11 +265,11 @@ namespace Nfc {
 				// reports whether the checksum byte matched.
 				valid = false;
 				// Validate checksum round 1.
-				System.Byte encTY1 = (System.Byte)(toyType & 0xFF);
-				System.Byte encTY2 = (System.Byte)((toyType >> 8) & 0xFF);
+				System.Byte encodingL = (System.Byte)(toyType & 0xFF);
+				System.Byte encodingH = (System.Byte)((toyType >> 8) & 0xFF);
 				// This already carries 0x6D, and the second table lookup XORs 0x6D in again. The
-				// two cancel, so that index works out to chkB ^ encTY1 ^ encTY2.
-				System.Byte chk64 = (System.Byte)((encTY1 ^ encTY2 ^ 0x6D) & 0xFF);
+				// two cancel, so that index works out to chkB ^ encodingL ^ encodingH.
+				System.Byte encoding = (System.Byte)((encodingL ^ encodingH ^ 0x6D) & 0xFF);
 	
 				// The eight toy-code slices (bits 0, 5, 12, 20, 27, 32, 40 and 48) are XORed with
 				// 0x92 and inverted, then cut to a byte. Changing any shift or constant changes
@@ -291,7 +291,7 @@ namespace Nfc {
 				
 				// The second lookup mixes the toy-code byte (chkB) with both toy-type bytes, so
 				// byte 11 depends on every field read above.
-				System.Byte chkC = ValidatorTable[(int)(chkB ^ chk64 ^ 0x6D)];
+				System.Byte chkC = ValidatorTable[(int)(chkB ^ encoding ^ 0x6D)];
 				
 				// Test checksum round 4.
 				valid = data [11] == chkC;

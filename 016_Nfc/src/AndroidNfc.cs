@@ -104,11 +104,11 @@ namespace Nfc
 							// remaining bytes are the payload; a 5-byte record gives a 4-byte
 							// payload.
 							var recordType = (Version)record[0];
-							var recordData2 = new byte[record.Length - 1];
-							Buffer.BlockCopy(record, 1, recordData2, 0, record.Length - 1);
+							var payload = new byte[record.Length - 1];
+							Buffer.BlockCopy(record, 1, payload, 0, record.Length - 1);
 
-							Debug.Log($"[Nfc] Reading {recordData2.Length} bytes from Java!");
-							AddRecord(new NfcRecord(recordType, recordData2));
+							Debug.Log($"[Nfc] Reading {payload.Length} bytes from Java!");
+							AddRecord(new NfcRecord(recordType, payload));
 						}
 					}
 				}
