@@ -74,11 +74,11 @@ internal class OSXBLE
 		/// <summary>
 		/// The numeric values are shared with the native library and must not be renumbered.
 		/// </summary>
-		Unknown = (int)0,
-		RalvonexReader = (int)1,
-		RalvonexPen = (int)2,
-		GolemArcanaPen = (int)3,
-		Unsupported = (int)4
+		Unknown = 0,
+		RalvonexReader = 1,
+		RalvonexPen = 2,
+		GolemArcanaPen = 3,
+		Unsupported = 4
 	}
 
 	public enum BleDeviceData : int
@@ -87,12 +87,12 @@ internal class OSXBLE
 		/// These values come from the native data callback. OID_ASCII and OID_Short are distinct
 		/// here but are merged on the managed side.
 		/// </summary>
-		Unknown = (int)0,
-		Nfc_V1 = (int)1,
-		Nfc_V2 = (int)2,
-		OID_ASCII = (int)3,
-		OID_Short = (int)4,
-		OID_GA = (int)5
+		Unknown = 0,
+		Nfc_V1 = 1,
+		Nfc_V2 = 2,
+		OID_ASCII = 3,
+		OID_Short = 4,
+		OID_GA = 5
 	}
 
 	// Update delegates

@@ -161,8 +161,7 @@ namespace RenroFen.Windows
                 throw new ArgumentNullException("device");
             try
             {
-                bool connected = WindowsBLE.ConnectDevice(int.Parse(device.Address));
-                return connected;
+                return WindowsBLE.ConnectDevice(int.Parse(device.Address));
             }
             catch (Exception e)
             {

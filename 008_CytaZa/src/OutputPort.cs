@@ -390,7 +390,7 @@ namespace CytaZa
 					variable = value;
 					// Both fields are set together so HasVariableBound and GetBoundVariable see
 					// typed bindings too.
-					generalVariable = (IScriptVariable)value;
+					generalVariable = value;
 					cachedString = null;
 					
 					// parentNode must be set before binding a variable.

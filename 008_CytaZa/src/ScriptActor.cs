@@ -271,14 +271,14 @@ namespace CytaZa {
         /// Execute an event with the given name.
         /// </summary>
         public bool SendEvent(string eventName, int argument) {
-            return SendEvent(eventName, (object)argument, true);
+            return SendEvent(eventName, argument, true);
         }
 
         /// <summary>
         /// Execute an event with the given name.
         /// </summary>
         public bool SendEvent(string eventName, float argument) {
-            return SendEvent(eventName, (object)argument, true);
+            return SendEvent(eventName, argument, true);
         }
 
         /// <summary>

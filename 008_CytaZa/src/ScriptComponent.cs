@@ -787,7 +787,7 @@ namespace CytaZa
                 {
                     // FindEventOfType returns null when the stage has no event of that type. The
                     // field then becomes null and the matching Unity handler skips invoking it.
-                    return (T)stage.FindEventOfType<T>();
+                    return stage.FindEventOfType<T>();
                 }
             }
             return null;

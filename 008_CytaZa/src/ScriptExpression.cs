@@ -1960,8 +1960,7 @@ namespace CytaZa
 			if (this.compiled == null)
 				throw new Exception("Unable to execute before compiling.");
 
-			double result = this.compiled.ExecDouble();
-			return result;
+			return this.compiled.ExecDouble();
 		}
 
 		public bool ExecuteDoubleAsLogical()
@@ -1979,8 +1978,7 @@ namespace CytaZa
 			if (this.compiled == null)
 				throw new Exception("Unable to execute before compiling.");
 
-			long result = this.compiled.ExecLong();
-			return result;
+			return this.compiled.ExecLong();
 		}
 
 		public bool ExecuteLongAsLogical()

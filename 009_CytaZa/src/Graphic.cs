@@ -279,8 +279,7 @@ namespace CytaZa {
             if (value != null) {
                 // The rect is copied to the output only after the call returns. A missing graphic
                 // instead gets an empty rect.
-                Rect temp = value.GetPixelAdjustedRect();
-                result.Value = temp;
+                result.Value = value.GetPixelAdjustedRect();
             } else {
                 // new Rect() has x, y, width and height all 0.
                 result.Value = new Rect();
@@ -306,8 +305,7 @@ namespace CytaZa {
             var value = graphic.GetValue();
             var a0 = point.GetValue();
             if (value != null) {
-                Vector2 temp = value.PixelAdjustPoint(a0);
-                result.Value = temp;
+                result.Value = value.PixelAdjustPoint(a0);
             } else {
                 // new Vector2() equals (0, 0). This is the same neutral point used when no graphic
                 // is present.
@@ -338,8 +336,7 @@ namespace CytaZa {
             // as-is.
             var a1 = eventCamera.GetValue();
             if (value != null) {
-                bool temp = value.Raycast(a0, a1);
-                result.Value = temp;
+                result.Value = value.Raycast(a0, a1);
             } else {
                 // A missing graphic reports a miss (false) rather than raising an error.
                 result.Value = false;

@@ -38,9 +38,7 @@ namespace CytaZa
 			UnityEngine.UI.Image value = image.GetValue();
 			if (value != null)
 			{
-				// The cast selects mainTexture as declared on Graphic, so the value comes through
-				// the base-class member rather than any Image-specific lookup.
-				result.Value = ((UnityEngine.UI.Graphic)value).mainTexture;
+				result.Value = value.mainTexture;
 			}
 			else
 			{
@@ -312,8 +310,7 @@ namespace CytaZa
 			{
 				// eventCamera may be null and is passed through unchanged; the result depends only
 				// on what the image reports for that point and camera.
-				bool b = value.IsRaycastLocationValid(value2, value3);
-				result.Value = b;
+				result.Value = value.IsRaycastLocationValid(value2, value3);
 			}
 			else
 			{
@@ -328,7 +325,7 @@ namespace CytaZa
 
 
 	/// <summary>
-	/// Resizes through the Graphic base member; nothing happens when the image is missing.
+	/// Resizes the image to its native size; nothing happens when the image is missing.
 	/// </summary>
 	public sealed class ImageCallSetNativeSize : ScriptAction
 	{
@@ -339,7 +336,7 @@ namespace CytaZa
 			UnityEngine.UI.Image value = image.GetValue();
 			if (value != null)
 			{
-				((UnityEngine.UI.Graphic)value).SetNativeSize();
+				value.SetNativeSize();
 			}
 
 			SetAsDone();

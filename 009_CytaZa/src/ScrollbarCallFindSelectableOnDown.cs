@@ -24,8 +24,7 @@ namespace CytaZa
             Scrollbar source = scrollbar.GetValue();
             if (source != null)
             {
-                Selectable temp = source.FindSelectableOnDown();
-                result.Value = temp;
+                result.Value = source.FindSelectableOnDown();
             }
             else
             {

@@ -24,8 +24,7 @@ namespace CytaZa
             Scrollbar source = scrollbar.GetValue();
             if (source != null)
             {
-                Selectable temp = source.FindSelectableOnLeft();
-                result.Value = temp;
+                result.Value = source.FindSelectableOnLeft();
             }
             else
             {

@@ -24,8 +24,7 @@ namespace CytaZa
             Scrollbar source = scrollbar.GetValue();
             if (source != null)
             {
-                Selectable temp = source.FindSelectableOnRight();
-                result.Value = temp;
+                result.Value = source.FindSelectableOnRight();
             }
             else
             {

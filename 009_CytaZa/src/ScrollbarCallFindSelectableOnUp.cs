@@ -24,8 +24,7 @@ namespace CytaZa
             Scrollbar source = scrollbar.GetValue();
             if (source != null)
             {
-                Selectable temp = source.FindSelectableOnUp();
-                result.Value = temp;
+                result.Value = source.FindSelectableOnUp();
             }
             else
             {

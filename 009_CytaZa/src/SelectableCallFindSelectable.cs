@@ -30,8 +30,7 @@ namespace CytaZa
             Vector3 dir = this.dir.GetValue();
             if (selectable != null)
             {
-                Selectable temp = selectable.FindSelectable(dir);
-                result.Value = temp;
+                result.Value = selectable.FindSelectable(dir);
             }
             else
             {

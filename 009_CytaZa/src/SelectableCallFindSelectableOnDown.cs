@@ -24,8 +24,7 @@ namespace CytaZa
             Selectable selectable = this.selectable.GetValue();
             if (selectable != null)
             {
-                Selectable temp = selectable.FindSelectableOnDown();
-                result.Value = temp;
+                result.Value = selectable.FindSelectableOnDown();
             }
             else
             {

@@ -24,8 +24,7 @@ namespace CytaZa
             Selectable selectable = this.selectable.GetValue();
             if (selectable != null)
             {
-                Selectable temp = selectable.FindSelectableOnRight();
-                result.Value = temp;
+                result.Value = selectable.FindSelectableOnRight();
             }
             else
             {

@@ -25,8 +25,7 @@ namespace CytaZa
             Selectable selectable = this.selectable.GetValue();
             if (selectable != null)
             {
-                bool temp = selectable.IsInteractable();
-                result.Value = temp;
+                result.Value = selectable.IsInteractable();
             }
             else
             {

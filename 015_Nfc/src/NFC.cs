@@ -622,8 +622,7 @@ namespace Nfc {
 			if (cardReader.IsConnected)
 				return true;
 			
-			bool connected = Connect ();
-			return connected;
+			return Connect ();
 		}
 		
 		public virtual bool Disconnect () {
@@ -959,7 +958,7 @@ namespace Nfc {
 		public override byte[] ReadData (byte page, byte length, out byte responseByte) {
 			responseByte = 0xFF; // not supported - set
 			int offset = 0;
-			byte[] data = new byte [(int)length];
+			byte[] data = new byte [length];
 			// Each command reads one block of four pages, so i steps by 4. For example, page 4
 			// with length 16 gives l = 8, so blocks 4 and 8 at most, and the loop stops as soon as
 			// 16 bytes have been copied.

@@ -62,9 +62,8 @@ namespace Toys {
 		internal static bool BroadcastEvent(OIDEventData scanEvent) {
 			bool consumed = false;
 			for( int i=0; i < listeners.Count; i++ ) {
-				// The list is already typed, so this cast does not filter anything; only null
-				// entries are skipped.
-				IOIDEventReceiver listener = listeners[i] as IOIDEventReceiver;
+				// Only null entries are skipped.
+				IOIDEventReceiver listener = listeners[i];
 				if( listener != null ) {
 					bool exclusive = false;
 					listener.OnOIDScanned(scanEvent, out exclusive);
@@ -97,7 +96,7 @@ namespace Toys {
 			// Same first-consumer-wins order as the raw broadcast, but mapped IDs go to
 			// OnMappedOIDScan.
 			for( int i=0; i < listeners.Count; i++ ) {
-				IOIDEventReceiver listener = listeners[i] as IOIDEventReceiver;
+				IOIDEventReceiver listener = listeners[i];
 				if( listener != null ) {
 					bool exclusive = false;
 					listener.OnMappedOIDScan(mappedOID, out exclusive);
