@@ -38,7 +38,7 @@ namespace RenroFen.Components
 			if( DeviceManagerLoader.ShowOnLoad ) { Show(); }
 			else { Hide(); }
 
-			// check to see if EventSysmte is in scene, warn if not (buttons might not activate)
+			// check to see if EventSystem is in scene, warn if not (buttons might not activate)
 			EventSystem eventSystem = FindObjectOfType<EventSystem>();
 			if( eventSystem == null )
 			{
