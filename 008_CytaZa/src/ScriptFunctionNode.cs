@@ -241,15 +241,7 @@ namespace CytaZa
 					function.EventExecuted -= OnFunctionEventExecuted;
 					function.Dispose();
 				}
-				functionIsCopy = false;
-				function = Library.FindFunction(funcName);
-				if (function != null && Library.IsReadOnly && Stage.LinkedScript != null)
-				{
-					function = function.CreateCopy(Stage.LinkedScript);
-					function.Executed += OnFunctionExecuted;
-					function.EventExecuted += OnFunctionEventExecuted;
-					functionIsCopy = true;
-				}
+				UseFunction(Library.FindFunction(funcName), Stage);
 				// The ports are rebuilt on the new function, so the node's inputs, returns and
 				// events reach it rather than the disposed copy.
 				UpdateCachedName(function);
@@ -407,20 +399,7 @@ namespace CytaZa
 				ScriptFunction functionObj = stage.Library.FindFunction(funcName);
 				if (functionObj != null && functionObj.IsParsed)
 				{
-					// A copy is made only for read-only libraries that have a linked script.
-					// Otherwise the library function is used directly.
-					if (!stage.Library.IsReadOnly || stage.LinkedScript == null)
-					{
-						function = functionObj;
-						functionIsCopy = false;
-					}
-					else
-					{
-						function = functionObj.CreateCopy(stage.LinkedScript);
-						function.Executed += OnFunctionExecuted;
-						function.EventExecuted += OnFunctionEventExecuted;
-						functionIsCopy = true;
-					}
+					UseFunction(functionObj, stage);
 					UpdateCachedName(function);
 					ResetPorts();
 				}
@@ -480,18 +459,7 @@ namespace CytaZa
 					ScriptFunction functionObj = stage.Library.FindFunction(functionName);
 					if (functionObj != null && functionObj.IsParsed)
 					{
-						if (!stage.Library.IsReadOnly || stage.LinkedScript == null)
-						{
-							res.function = functionObj;
-							res.functionIsCopy = false;
-						}
-						else
-						{
-							res.function = functionObj.CreateCopy(stage.LinkedScript);
-							res.function.Executed += res.OnFunctionExecuted;
-							res.function.EventExecuted += res.OnFunctionEventExecuted;
-							res.functionIsCopy = true;
-						}
+						res.UseFunction(functionObj, stage);
 						res.ResetPorts();
 						// Ports are reset before CopyTo so the copied values land on the new
 						// function's ports.
@@ -509,6 +477,26 @@ namespace CytaZa
 				}
 			}
 			return res;
+		}
+
+		/// <summary>
+		/// A copy is made only for read-only libraries that have a linked script. Otherwise the
+		/// library function, or null, is used directly.
+		/// </summary>
+		private void UseFunction(ScriptFunction functionObj, ScriptStage stage)
+		{
+			if (functionObj == null || !stage.Library.IsReadOnly || stage.LinkedScript == null)
+			{
+				function = functionObj;
+				functionIsCopy = false;
+			}
+			else
+			{
+				function = functionObj.CreateCopy(stage.LinkedScript);
+				function.Executed += OnFunctionExecuted;
+				function.EventExecuted += OnFunctionEventExecuted;
+				functionIsCopy = true;
+			}
 		}
 
 		private void UpdateCachedName(ScriptFunction function)
