@@ -87,7 +87,7 @@ namespace CalmCentral
             lock (users) {
                 // A second unregistration, or one through a stale handle whose ID was reused,
                 // finds the slot null or held by another user and returns false.
-                if (id >= 0 && id < users.Count && users[id] != null && users[id] == user) {
+                if (id >= 0 && id < users.Count && users[id] == user) {
                     string lowerName = users[id].Name.ToLower();
                     users[id] = null;
                     lock (userMap) {

@@ -227,17 +227,13 @@ namespace Nfc {
 			System.Boolean valid = (data != null && data.Length == 4);
 			if (!valid)
 				return null;
-			int bytesLength = System.Math.Min (4, data.Length);
-			System.Byte[] bytes = new System.Byte [bytesLength];
-			System.Buffer.BlockCopy (data, 0, bytes, 0, bytesLength);
+			System.Byte[] bytes = new System.Byte [4];
+			System.Buffer.BlockCopy (data, 0, bytes, 0, 4);
 			// BitConverter reads in the machine's byte order. The same 4 bytes also feed the
 			// Base32 product code below.
 			System.UInt32 toyType = System.BitConverter.ToUInt32 (bytes, 0);
 			System.String pCode = Base32.GetStringFromBase32 (bytes);
-			DecodedV1 decoded = null;
-			if (valid)
-				decoded = new NfcRecordDecoder.DecodedV1 (toyType, pCode, valid, bytes);
-			return decoded;
+			return new NfcRecordDecoder.DecodedV1 (toyType, pCode, valid, bytes);
 		}
 		
 		private static DecodedV2 DecodeV2 (NfcRecord record) {
