@@ -286,6 +286,8 @@ namespace Tests
             Assert.True(expression.Parse("7 / 2 + max(B, 3) - e"));
             expression.SetVariableValue('B', 4L);
             Assert.Equal(5L, expression.ExecuteLong());
+            Assert.True(expression.Parse("0xFE + 1e3 + 2E1"));
+            Assert.Equal(1274L, expression.ExecuteLong());
             Assert.False(expression.Parse("sqrt(2"));
             Assert.True(expression.HasError);
         }

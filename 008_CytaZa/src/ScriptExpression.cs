@@ -1493,6 +1493,16 @@ namespace CytaZa
 			}
 		}
 
+		/// <summary>
+		/// A hex literal ("0xFF") or a number with an exponent ("1e3") is read whole by
+		/// ExecValue.FromString, so its letters are not split off as constants or variables.
+		/// </summary>
+		private static bool IsNumberLiteral(string str)
+		{
+			double value;
+			return str.StartsWith("0x") || ((char.IsDigit(str[0]) || str[0] == '.') && double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value));
+		}
+
 		private bool AnalyzeTokens()
 		{
 			// Is it a negative number?
@@ -1519,7 +1529,7 @@ namespace CytaZa
 				// A function name followed by '(' (such as "exp" or "ceil") is left whole for the
 				// function pass.
 				bool isFunctionCall = this.tokens[i].tokenType == TokenTypes.Value && i + 1 < this.tokens.Count && this.tokens[i + 1].tokenType == TokenTypes.BracketBegin && s_functions.ContainsKey(this.tokens[i].tokenStr);
-				if (this.tokens[i].tokenType == TokenTypes.Value && !isFunctionCall)
+				if (this.tokens[i].tokenType == TokenTypes.Value && !isFunctionCall && !IsNumberLiteral(this.tokens[i].tokenStr))
 				{
 					string exprStr = this.tokens[i].tokenStr;
 
@@ -1573,7 +1583,7 @@ namespace CytaZa
 			// Analyze variables
 			for (int i = 0; i < this.tokens.Count; i++)
 			{
-				if (this.tokens[i].tokenType == TokenTypes.Value)
+				if (this.tokens[i].tokenType == TokenTypes.Value && !IsNumberLiteral(this.tokens[i].tokenStr))
 				{
 					string exprStr = this.tokens[i].tokenStr;
 
