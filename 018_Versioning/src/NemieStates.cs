@@ -3,6 +3,7 @@ using RenroFen;
 
 public enum NemieStates
 {
+    Invalid = -1,
     Flying,
     Holding,
     Dragged,
